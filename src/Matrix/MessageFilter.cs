@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using Matrix.Xmpp.Client;
+
+namespace Matrix
+{
+	///<summary>
+	///            Generic message filter.
+	///        </summary>
+	public class MessageFilter : StanzaFilter
+	{
+		/// <summary>
+		/// Initializes a new instance of the MessageFilter class.
+		/// </summary>
+		/// <param name="con">The client whose incoming messages are filtered.</param>
+		public MessageFilter(XmppClient con)
+		{
+			this.client = con;
+			this.client.OnMessage += this.OnClientMessage;
+		}
+
+		/// <summary>
+		/// Add an entry to the MessageFilter.
+		/// </summary>
+		/// <param name="jid">The Jid</param>
+		/// <param name="comparer">The comparer to use to locate the registration entry.</param>
+		/// <param name="eh">The event to fire if a match is found.</param>
+		/// <returns>True once a registration for the Jid exists.</returns>
+		public bool Add(Jid jid, IComparer<Jid> comparer, EventHandler<MessageEventArgs> eh)
+		{
+			return this.Add(jid, comparer, eh, null);
+		}
+		
+
+		/// <summary>
+		/// Add an entry to the MessageFilter.
+		/// </summary>
+		/// <param name="jid">The Jid.</param>
+		/// <param name="comparer">The comparer to use to locate the registration entry.</param>
+		/// <param name="eh">The event to fire if a match is found.</param>
+		/// <param name="state">Associates state with this registration. This state will be returned to the event handler.</param>
+		/// <returns>True once a registration for the Jid exists.</returns>
+		public bool Add(Jid jid, IComparer<Jid> comparer, EventHandler<MessageEventArgs> eh, object state)
+		{
+			// If the Jid is already registered, the existing entry is kept and the new handler and
+			// state are dropped; true is returned either way.
+			object obj = this.syncRoot;
+			bool result;
+			lock (obj)
+			{
+				if (this.jidCallbacks.ContainsKey(jid))
+				{
+					result = true;
+				}
+				else
+				{
+					this.jidCallbacks.Add(jid, new PendingAck
+
+					{
+						MessageHandler = eh,
+						Comparer = comparer,
+						State = state
+					});
+					result = true;
+				}
+			}
+			return result;
+		}
+
+		private void OnClientMessage(object sender, MessageEventArgs e)
+		{
+			object obj = this.syncRoot;
+			lock (obj)
+			{
+				if (e.Message == null)
+				{
+					return;
+				}
+				// Keys and values are copied in the dictionary's matching enumeration order, so
+				// the same index pairs each Jid with its entry.
+				PendingAck[] array = new PendingAck[this.jidCallbacks.Count];
+				Jid[] array2 = new Jid[this.jidCallbacks.Count];
+				this.jidCallbacks.Values.CopyTo(array, 0);
+				this.jidCallbacks.Keys.CopyTo(array2, 0);
+				for (int i = 0; i < array.Length; i++)
+				{
+					PendingAck @class = array[i];
+					// Every entry whose comparer returns 0 against the sender fires, not just the
+					// first.
+					if (@class.Comparer.Compare(array2[i], e.Message.From) == 0)
+					{
+						// When several entries match, e.State ends up holding the last match's
+						// state.
+						e.State = @class.State;
+						// Handlers run while the lock is held.
+						@class.MessageHandler(this, new MessageEventArgs()
+						{
+							Message = e.Message,
+							State = @class.State
+						});
+					}
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using System;
+using Matrix.Xml;
+using Matrix.Util;
+
+namespace Matrix.Xmpp.Delay
+{
+    public partial class XDelay : XmppXElement
+    {
+        public XDelay(DateTime stamp): this()
+        {
+            Stamp = stamp;
+        }
+
+
+        public XDelay(DateTime stamp, Jid from): this(stamp)
+        {
+            From = from;
+        }
+
+        /// <summary>
+        /// Gets or sets the JID of the entity that originally sent the message, 
+        /// or the JID of the room if the delayed message was sent at some earlier time by an entity within a multi-user chat room.
+        /// </summary>
+        public Jid From
+        {
+            // Unlike Delay.From, this has no presence check before reading the attribute.
+            get { return GetAttributeJid(Uri.FROM); }
+            set { SetAttribute(Uri.FROM, value); }
+        }
+
+
+
+        /// <summary>
+        /// This element uses ParseISO8601 and ToISO8601Date, not the Delay formatter, so its stamp
+        /// format may differ.
+        /// </summary>
+        public DateTime Stamp
+        {
+            get { return Time.ParseISO8601(GetAttribute(Uri.STAMP)); }
+            set { SetAttribute(Uri.STAMP, Time.ToISO8601Date(value)); }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Matrix.Xml;
+using System.Xml.Linq;
+namespace Matrix.Xmpp.Rpc{
+	public abstract class XmlRpcBase : XmppXElement
+	{
+		/// <summary>
+		/// Reads the parameters back from the child elements, so a value set here reads back the
+		/// same way it was parsed.
+		/// </summary>
+		public Parameters GetParameters()
+		{
+			return XmlRpcParser.ParseParams(this);
+		}
+		/// <summary>
+		/// Existing RpcStructElement children are removed first, so a repeated call replaces the
+		/// parameters instead of adding a second set.
+		/// </summary>
+		public void SetParameters(Parameters @params)
+		{
+			RemoveAll<RpcStructElement>();
+			XElement el = XmlRpcSerializer.ToXElement(@params);
+			Add(el);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using Matrix.Xmpp.Base;
+namespace Matrix.Xmpp.Sasl{
+	public partial class Challenge : Matrix.Xmpp.Base.Sasl
+	{
+		/// <summary>
+		/// Content becomes the element text, and ToB64String can produce it from plain text.
+		/// </summary>
+		public Challenge(string content) : this()
+		{
+			this.Value = content;
+		}
+	}
+}

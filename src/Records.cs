@@ -1,0 +1,99 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal struct SequenceState
+{
+	public uint Value;
+	public int Index;
+
+	public SequenceState(int unused)
+	{
+		Value = 0u;
+		Index = 0;
+	}
+}
+
+internal struct ByteBuffers
+{
+	public byte[] First;
+	public byte[] Second;
+	public byte[] Third;
+	public byte[] Fourth;
+}
+
+/// <summary>
+/// Field order and the MarshalAs sizes define the native layout: Type and Code marshal as 16-bit
+/// values, Size and Offset as 32-bit values. Reordering fields changes that layout.
+/// </summary>
+internal struct RawDnsRecord
+{
+	public IntPtr Handle;
+	public string Name;
+	[MarshalAs(UnmanagedType.U2)]
+	public DnsRecordType Type;
+	[MarshalAs(UnmanagedType.U2)]
+	public ushort Code;
+	public ValueUnion Flags;
+	[MarshalAs(UnmanagedType.U4)]
+	public uint Size;
+	[MarshalAs(UnmanagedType.U4)]
+	public uint Offset;
+
+	/// <summary>
+	/// Bits and Raw share offset 0, so both read the same 32-bit value.
+	/// </summary>
+	[StructLayout(LayoutKind.Explicit)]
+	internal struct ValueUnion
+	{
+		[FieldOffset(0)]
+		[MarshalAs(UnmanagedType.U4)]
+		public uint Bits;
+		[FieldOffset(0)]
+		[MarshalAs(UnmanagedType.U4)]
+		public uint Raw;
+	}
+}
+
+internal struct EntryQuad
+{
+	public BigNumber First;
+	public BigNumber Second;
+	public BigNumber Third;
+	public BigNumber Fourth;
+}
+
+internal struct SrvRecordData
+{
+	public string Label;
+	public ushort Major;
+	public ushort Minor;
+	public ushort Build;
+	public ushort Revision;
+}
+
+internal struct UIntQuad
+{
+	public uint Alpha;
+	public uint Beta;
+	public uint Gamma;
+	public uint Delta;
+}
+
+internal struct TaggedRecord
+{
+	public string Title;
+	public int TitleLength;
+	public string Subtitle;
+	public int SubtitleLength;
+	public string Description;
+	public int DescriptionLength;
+	public int Flags;
+}
+
+internal struct UIntSet
+{
+	public uint Eta;
+	public uint Theta;
+	public uint Iota;
+	public uint Kappa;
+}

@@ -1,0 +1,42 @@
+internal class SpanMarker
+{
+	/// <summary>
+	/// Both indexes start at -1, so an unset start or end can be told apart from position zero.
+	/// </summary>
+	private int startIndex = -1;
+	private int endIndex = -1;
+	private char startChar;
+	private char endChar;
+	public int GetStartIndex()
+	{
+		return this.startIndex;
+	}
+	public void SetStartIndex(int value)
+	{
+		this.startIndex = value;
+	}
+	public int GetEndIndex()
+	{
+		return this.endIndex;
+	}
+	public void SetEndIndex(int value)
+	{
+		this.endIndex = value;
+	}
+	public char GetStartChar()
+	{
+		return this.startChar;
+	}
+	public void SetStartChar(char value)
+	{
+		this.startChar = value;
+	}
+	public char GetEndChar()
+	{
+		return this.endChar;
+	}
+	public void SetEndChar(char value)
+	{
+		this.endChar = value;
+	}
+}
