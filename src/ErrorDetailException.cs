@@ -30,6 +30,10 @@ internal sealed class ErrorDetailException : ErrorBaseException
 
 internal sealed class StringResources : Exception
 {
+    public StringResources(string message) : base(message)
+    {
+    }
+
     public static string MessageTextOne = StringLookup.smethod_1(674356374);
     public static string MessageTextTwo = StringLookup.smethod_1(674356399);
     public static string MessageTextThree = StringLookup.smethod_1(674356288);

@@ -62,10 +62,10 @@ internal sealed class KoreanSortKeyBuilder
         
             if (i > 0)
             {
-                // A mark is blocked from the starter only when the previous character has the same
-                // nonzero weight. Two weight-0 characters in a row may still compose, for example
-                // L+V or LV+T jamo.
-                if (com1 == 0 || com1 != com2)
+                // After canonical ordering, a character is blocked from the starter unless the
+                // previous character is the starter itself (weight 0, e.g. L+V or LV+T jamo) or has a
+                // smaller weight than it; a starter after a mark is blocked.
+                if (com1 == 0 || com1 < com2)
                 {
                     // Try to compose with the first code point(Stater)
                     Char first = stringBuilder[starterPos];
@@ -289,7 +289,7 @@ internal sealed class KoreanSortKeyBuilder
         if (0 <= sindex && sindex < KoreanSortKeyBuilder.HangulSyllableCount && (sindex % 28) == 0)
         {
             int t = (int)second - 4519;
-            if (0 <= t && t <= 28)
+            if (0 < t && t < 28)
                 return ((int)first + t);
         }
 

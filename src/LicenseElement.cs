@@ -132,7 +132,7 @@ internal sealed class LicenseElement : XmppXElement
             }
 
             if (this.signature == null)
-                return LicenseError.Signature;
+                return LicenseError.InvalidSignature;
 
             byte[] bytes = Encoding.UTF8.GetBytes(this.ToString(false));
             byte[] array2 = Hash.Md5HashBytes(bytes);
@@ -143,11 +143,11 @@ internal sealed class LicenseElement : XmppXElement
                 flag = rsassaPKCS.vmethod_5(array2, this.signature);
 
             if (!flag)
-                return LicenseError.Signature;
+                return LicenseError.InvalidSignature;
             if (this.IsTrial() && !this.HasNotExpired())
-                return LicenseError.Expiration;
+                return LicenseError.EvaluationExpired;
             if (!this.IsIssuedAfterBuild())
-                return LicenseError.InvalidVersion;
+                return LicenseError.UpdateExpired;
         }
         finally
         {

@@ -2,6 +2,8 @@ using Matrix.Xml;
 
 internal sealed partial class NamedXmlElement : XmppXElement
 {
+    public NamedXmlElement() { }
+
     public NamedXmlElement(XmppXElement element)
         : this()
     {

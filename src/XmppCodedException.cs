@@ -2,7 +2,7 @@ using Matrix;
 
 internal sealed class XmppCodedException : XmppException
 {
-    internal XmppCodedException(FileTransferErrorCode errorCode) : base(EnumNameConverter.smethod_8(errorCode)) { 
-        this.Code = EnumNameConverter.smethod_9(errorCode);
+    internal XmppCodedException(FileTransferErrorCode errorCode) : base(errorCode) { 
+        this.Code = EnumNameConverter.GetEnumIntValue(errorCode);
     }
 }

@@ -9,6 +9,8 @@ namespace Matrix
 	{
         private int _code;
 
+        protected XmppException() { }
+
         protected XmppException(XmppXElement el) : this()
         {
             // this() runs first, then the related element is attached. Code is not set by this

@@ -1165,7 +1165,7 @@ namespace Matrix
 			{
                 // Open is refused while a stream is active. The error is reported through OnError
                 // and nothing is thrown.
-                FireOnError(new Exception(EnumNameConverter.GetErrorMessage(FileTransferErrorCode.StreamState)));
+                FireOnError(new Exception(EnumNameConverter.GetEnumStringValue(FileTransferErrorCode.StreamState)));
 				return;
 			}
 
@@ -1213,7 +1213,7 @@ namespace Matrix
             
             transportSocket.XmppDomain = XmppDomain;
 
-            licenseManager.CheckLicense();
+            licenseManager.EnsureLicensed();
 		    transportSocket.Connect();
             
 		}

@@ -86,7 +86,7 @@ namespace Matrix.License
 		{
 			if (!LicenseManager.IsLicensed() && !LicenseManager.licenseDialogShown)
 			{
-				new Form0().ShowDialog();
+				new EvaluationForm().ShowDialog();
 				// ShowDialog blocks, so the flag is set only after the notice closes.
 				LicenseManager.licenseDialogShown = true;
 			}

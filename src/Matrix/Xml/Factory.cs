@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml.Linq;
 
 namespace Matrix.Xml
 {
@@ -21,6 +22,10 @@ namespace Matrix.Xml
 		/// static, so registrations are shared by the whole AppDomain and last for its lifetime.
 		/// </summary>
 		private static readonly Dictionary<string, Type> elementTypes = new Dictionary<string, Type>();
+		/// <summary>
+		/// The name each type was first registered under, which its parameterless constructor takes.
+		/// </summary>
+		private static readonly Dictionary<Type, XName> registeredNames = new Dictionary<Type, XName>();
 
 		/// <summary>
 		/// Specify how XmppXElements are instianced.
@@ -65,7 +70,23 @@ namespace Matrix.Xml
 					elementTypes[name] = typeof(T);
 				else
 					elementTypes.Add(name, typeof(T));
+				if (!registeredNames.ContainsKey(typeof(T)))
+					registeredNames.Add(typeof(T), XName.Get(localName, ns ?? string.Empty));
 			}
+		}
+
+		/// <summary>
+		/// The registered name of type, or of its nearest registered base type; null when none is.
+		/// </summary>
+		internal static XName GetRegisteredName(Type type)
+		{
+			lock (elementTypes)
+			{
+				for (; type != null; type = type.BaseType)
+					if (registeredNames.ContainsKey(type))
+						return registeredNames[type];
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -117,7 +138,7 @@ namespace Matrix.Xml
 				if (TypeGeneration == TypeGeneration.Activator)
 					return (XmppXElement)Activator.CreateInstance(type);
 
-				return (XmppXElement)ObjectBuilder.CreateInstance(type);
+				return (XmppXElement)InstanceFactory.CreateInstance(type);
 			}
 
 			// For an unknown element, a null or empty namespace selects the local-name-only
@@ -226,7 +247,7 @@ namespace Matrix.Xml
 			RegisterElement<Xmpp.Vcard.Email>(StringTable.GetString(674363849), StringTable.GetString(674363892));
 			RegisterElement<Xmpp.Vcard.Address>(StringTable.GetString(674363849), StringTable.GetString(674363872));
 			RegisterElement<Xmpp.Vcard.Photo>(StringTable.GetString(674363849), StringTable.GetString(674363806));
-			RegisterElement<Xmpp.Vcard.Update.X>(StringTable.GetString(674363786), StringTable.GetString(674321732));
+			RegisterElement<Xmpp.Vcard.Update.PhotoUpdate>(StringTable.GetString(674363786), StringTable.GetString(674321732));
 			RegisterElement<Xmpp.Delay.XDelay>(StringTable.GetString(674363824), StringTable.GetString(674321732));
 			RegisterElement<Xmpp.Delay.Delay>(StringTable.GetString(674363739), StringTable.GetString(674363726));
 			RegisterElement<Xmpp.PubSub.Event.Collection>(StringTable.GetString(674363770), StringTable.GetString(674363668));

@@ -13,7 +13,7 @@ namespace Matrix.Xmpp.Base
     /// only the Handle methods they need.
     /// </summary>
     [ToolboxItem(true)]
-    public abstract class Manager : Component
+    public abstract class Manager : System.ComponentModel.Component
     {
         private  XmppClient xmppClient;
 
@@ -32,10 +32,10 @@ namespace Matrix.Xmpp.Base
                     IDesignerHost host = GetService(typeof(IDesignerHost)) as IDesignerHost;
                     if (host != null)
                     {
-                        Component rootComponent = host.RootComponent as Component;
+                        System.ComponentModel.Component rootComponent = host.RootComponent as System.ComponentModel.Component;
                         if (rootComponent != null)
                         {
-                            foreach (Component c in rootComponent.Container.Components)
+                            foreach (System.ComponentModel.Component c in rootComponent.Container.Components)
                             {
                                 if (c is XmppClient)
                                 {

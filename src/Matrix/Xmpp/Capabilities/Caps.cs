@@ -52,8 +52,8 @@ namespace Matrix.Xmpp.Capabilities
         /// </summary>
         public HashAlgorithms HashAlgorithm
         {
-            get { return Hash.ToEnum(); }
-            set { Hash = EnumNameConverter.ToTag(value); }
+            get { return EnumParser.ParseByName<HashAlgorithms>(Hash ?? string.Empty); }
+            set { Hash = EnumNameConverter.GetHashName(value); }
         }
 
 
@@ -64,7 +64,7 @@ namespace Matrix.Xmpp.Capabilities
         {
             // The hash attribute is set to Sha1 to match the algorithm that the one-argument
             // BuildHash uses.
-            Hash = EnumNameConverter.ToTag(HashAlgorithms.Sha1);
+            Hash = EnumNameConverter.GetHashName(HashAlgorithms.Sha1);
             this.Version = BuildHash(info);
         }
 

@@ -14,18 +14,18 @@ namespace Matrix.Xmpp.Client
         /// both always agree with the same enum value.
         /// </summary>
         internal FileTransferException(FileTransferErrorCode errorcode)
-            : base(EnumNameConverter.GetDescription(errorcode))
+            : base(errorcode)
         {
-            Code = EnumNameConverter.GetErrorCode(errorcode);
+            Code = EnumNameConverter.GetEnumIntValue(errorcode);
         }
 
         /// <summary>
         /// Same mapping as above, keeping the underlying failure as the inner exception.
         /// </summary>
         internal FileTransferException(FileTransferErrorCode errorcode, Exception ex)
-            : base(EnumNameConverter.GetDescription(errorcode), ex)
+            : base(errorcode, ex)
         {
-            Code = EnumNameConverter.GetErrorCode(errorcode);
+            Code = EnumNameConverter.GetEnumIntValue(errorcode);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Matrix.Extensions;
 using Matrix.Xmpp.Jingle;
 using Matrix.Xml;
 

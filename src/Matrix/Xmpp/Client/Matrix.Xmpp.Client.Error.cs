@@ -2,6 +2,8 @@ namespace Matrix.Xmpp.Client
 {
 	public partial class Error : Matrix.Xmpp.Base.Error
     {
+        public Error() { }
+
         public Error(Matrix.Xmpp.Base.ErrorCondition condition) : this()
 		{
 			Condition = condition;

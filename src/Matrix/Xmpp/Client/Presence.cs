@@ -1,5 +1,4 @@
 using System;
-using Matrix.Collections;
 using Matrix.Xmpp.Nickname;
 
 namespace Matrix.Xmpp.Client

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using Matrix.Extensions;
 using Matrix.Xmpp;
 using Matrix.Xmpp.Base;
 using Matrix.Xmpp.Client;

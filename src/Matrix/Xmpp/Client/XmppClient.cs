@@ -843,9 +843,9 @@ namespace Matrix.Xmpp.Client
             {
                 // The license is fetched twice. When there is none, an error iq without any
                 // payload is sent. License queries of type set or result are ignored.
-                if (Matrix.License.LicenseManager.GetLicense() != null)
+                if (Matrix.License.LicenseManager.GetLicenseDocument() != null)
                 {
-                    Send(new LicenseReply(Matrix.License.LicenseManager.GetLicense()) { To = iq.From, Type = IqType.Result, Id = iq.Id });
+                    Send(new LicenseReply(Matrix.License.LicenseManager.GetLicenseDocument()) { To = iq.From, Type = IqType.Result, Id = iq.Id });
                     return;
                 }
 

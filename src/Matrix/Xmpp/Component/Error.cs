@@ -7,6 +7,8 @@ namespace Matrix.Xmpp.Component
 {
     public partial class Error: Matrix.Xmpp.Base.Error
     {
+        public Error() { }
+
         #region << Constructors >>
         /// <summary>
         /// Chains to the parameterless constructor so the element is set up before the condition is

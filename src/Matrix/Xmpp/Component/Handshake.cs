@@ -6,6 +6,8 @@ namespace Matrix.Xmpp.Component
     //http://xmpp.org/extensions/xep-0114.html#handshake
     public partial class Handshake : XmppXElement
     {
+        public Handshake() { }
+
         #region << Constructors >>
         /// <summary>
         /// The handshake value is the hex SHA-1 of the stream id followed directly by the password,

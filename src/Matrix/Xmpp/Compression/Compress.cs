@@ -6,6 +6,8 @@ namespace Matrix.Xmpp.Compression
 
     public partial class Compress: XmppXElement
 	{
+        public Compress() { }
+
         /// <summary>
         /// An Unknown method is not written, leaving the element without a method child.
         /// </summary>
@@ -22,7 +24,7 @@ namespace Matrix.Xmpp.Compression
 			{
 				// Setting Unknown is ignored rather than clearing an existing method.
 				if(value != Methods.Unknown)
-					this.SetTag (Uri.METHOD, value.ToStringType());
+					this.SetTag (Uri.METHOD, EnumNameConverter.GetDisplayName(value));
 			}
 		}
     }

@@ -13,7 +13,7 @@ namespace Matrix.Xmpp.Compression
 				// present the result is UnknownCondition.
 				foreach(FailureCondition f in Enum.GetValues(typeof(FailureCondition)))
 				{
-					if (HasTag(f.ToStringType()))
+					if (HasTag(EnumNameConverter.GetDisplayName(f)))
 						return f;
 				}
 				return FailureCondition.UnknownCondition;
@@ -22,7 +22,7 @@ namespace Matrix.Xmpp.Compression
 			{
 				// UnknownCondition is never written, so it cannot clear a previous condition.
 				if(value != FailureCondition.UnknownCondition)
-					SetTag (Uri.FAILURE, value.ToStringType(), null);
+					SetTag (Uri.FAILURE, EnumNameConverter.GetDisplayName(value), null);
 			}
 		}
 	}

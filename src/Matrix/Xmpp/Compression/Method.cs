@@ -5,9 +5,11 @@ namespace Matrix.Xmpp.Compression
 {
     public partial class Method: XmppXElement
     {
+        public Method() { }
+
         public Method(Methods method): this()
         {
-            Value = method.ToStringType();
+            Value = EnumNameConverter.GetDisplayName(method);
         }
 
 
@@ -16,8 +18,8 @@ namespace Matrix.Xmpp.Compression
         /// </summary>
         public Methods CompressionMethod
         {
-            get { return Value.GetUsingAttribValue<Methods>(); }
-            set { this.Value = value.ToStringType();}
+            get { return EnumParser.ParseByName<Methods>(Value); }
+            set { this.Value = EnumNameConverter.GetDisplayName(value);}
         }
     }
 }

@@ -6,6 +6,8 @@ namespace Matrix.Xmpp.Delay
 {
     public partial class Delay : XmppXElement
     {
+        public Delay() { }
+
         public Delay(DateTime stamp): this()
         {
             Stamp = stamp;
@@ -42,8 +44,8 @@ namespace Matrix.Xmpp.Delay
         /// </summary>
         public DateTime Stamp
         {
-            get { return Time.Iso8601Date(GetAttribute(Uri.STAMP)); }
-            set { SetAttribute(Uri.STAMP, Time.Iso8601Date(value)); }
+            get { return Matrix.Util.Time.Iso8601Date(GetAttribute(Uri.STAMP)); }
+            set { SetAttribute(Uri.STAMP, Matrix.Util.Time.Iso8601Date(value)); }
         }
     }
 }

@@ -6,6 +6,8 @@ namespace Matrix.Xmpp.Delay
 {
     public partial class XDelay : XmppXElement
     {
+        public XDelay() { }
+
         public XDelay(DateTime stamp): this()
         {
             Stamp = stamp;
@@ -31,13 +33,12 @@ namespace Matrix.Xmpp.Delay
 
 
         /// <summary>
-        /// This element uses ParseISO8601 and ToISO8601Date, not the Delay formatter, so its stamp
-        /// format may differ.
+        /// Stamp goes through Iso8601Date in both directions, as Delay's does.
         /// </summary>
         public DateTime Stamp
         {
-            get { return Time.ParseISO8601(GetAttribute(Uri.STAMP)); }
-            set { SetAttribute(Uri.STAMP, Time.ToISO8601Date(value)); }
+            get { return Matrix.Util.Time.Iso8601Date(GetAttribute(Uri.STAMP)); }
+            set { SetAttribute(Uri.STAMP, Matrix.Util.Time.Iso8601Date(value)); }
         }
     }
 }

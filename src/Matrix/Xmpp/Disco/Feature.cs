@@ -9,6 +9,8 @@ namespace Matrix.Xmpp.Disco
     /// </summary>
     public partial class Feature : XmppXElement
     {
+        public Feature() { }
+
         /// <summary>
         /// Var holds the feature name given here.
         /// </summary>

@@ -9,6 +9,8 @@ namespace Matrix.Xmpp.Disco
     /// </summary>
     public partial class Identity : XmppXElement, IEquatable<Identity>
     {
+        public Identity() { }
+
         /// <summary>
         /// The argument order is type, name, category, unlike the attribute order used in Key.
         /// </summary>

@@ -3,11 +3,13 @@ using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl{
 	public partial class Auth : Matrix.Xmpp.Base.Sasl
 	{
+		public Auth() { }
+
 		public Auth(SaslMechanism mechanism) : this()
 		{
 			this.SaslMechanism = mechanism;
 		}
-		public Auth(string mechanism, string text) : this(mechanism)
+		public Auth(string mechanism, string text) : this(Mechanism.ParseMechanism(mechanism))
 		{
 			this.Value = text;
 		}

@@ -4,6 +4,8 @@ using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl{
 	public partial class Failure : XmppXElement
 	{
+		public Failure() { }
+
 		public Failure(FailureCondition condition) : this()
 		{
 			this.Condition = condition;

@@ -4,6 +4,8 @@ using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl{
 	public partial class Mechanism : XmppXElement
 	{
+		public Mechanism() { }
+
 		public Mechanism(SaslMechanism mechanism) : this()
 		{
 			this.SaslMechanism = mechanism;

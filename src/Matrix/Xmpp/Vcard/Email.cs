@@ -4,6 +4,8 @@ namespace Matrix.Xmpp.Vcard
 {
     public partial class Email : XmppXElement
     {    
+        public Email() { }
+
         public Email(string address)
             :   this()
         {

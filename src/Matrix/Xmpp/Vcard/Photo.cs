@@ -10,6 +10,8 @@ namespace Matrix.Xmpp.Vcard
 {
     public partial class Photo : XmppXElement
     {
+        public Photo() { }
+
         public Photo(byte[] imageBytes, ImageFormat imageFormat)
             :   this()
         {

@@ -106,6 +106,8 @@ namespace Matrix.Xmpp.XData
 	/// </example>
 	public partial class Data : FieldContainer
 	{
+		public Data() { }
+
 		// GENERIC FORM
 		// http://www.xmpp.org/extensions/xep-0004.html
 

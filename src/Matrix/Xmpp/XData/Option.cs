@@ -29,6 +29,8 @@ namespace Matrix.Xmpp.XData
 	/// </remarks>
 	public partial class Option : Matrix.Xml.XmppXElement
 	{
+		public Option() { }
+
 		/// <summary>
 		/// this() runs before Value is set, so the tag is written onto the fully constructed
 		/// element.

@@ -6,6 +6,8 @@ namespace Matrix.Xmpp.XData
 	/// </summary>
 	public partial class Value : Matrix.Xml.XmppXElement
 	{
+        public Value() { }
+
         /// <summary>
         /// Initializes a new instance of the <see cref="Value"/> class.
         /// </summary>

@@ -4,6 +4,8 @@ namespace Matrix.Xmpp.Vcard.Update
 {
     public partial class PhotoUpdate : XmppXElement
     {
+        public PhotoUpdate() { }
+
         /// <summary>
         /// Creates a vcard update x element.
         /// </summary>

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.AdHocCommands
+{
+    public class Command : XmppXElement
+    {
+    }
+}

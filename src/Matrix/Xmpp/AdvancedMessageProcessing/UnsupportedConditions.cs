@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.AdvancedMessageProcessing
+{
+    public class UnsupportedConditions : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Attention
+{
+    public class Attention : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Auth
+{
+    public class Auth : XmppXElement
+    {
+    }
+}

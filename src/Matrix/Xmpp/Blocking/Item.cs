@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Blocking
+{
+    public class Item : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Bookmarks
+{
+    public class Conference : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Bosh
+{
+    public class Body : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Bytestreams
+{
+    public class StreamhostUsed : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Chatstates
+{
+    public class Active : XmppXElement
+    {
+    }
+}

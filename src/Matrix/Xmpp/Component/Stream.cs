@@ -1,0 +1,17 @@
+using System.Xml.Linq;
+
+namespace Matrix.Xmpp.Component
+{
+    /// <summary>
+    /// The stream header of a component stream: it declares the stream prefix and the component
+    /// namespace as the default one.
+    /// </summary>
+    public class Stream : Matrix.Xmpp.Base.Stream
+    {
+        public Stream()
+        {
+            Add(new XAttribute(XNamespace.Xmlns + Name.LocalName, Name.NamespaceName));
+            Add(new XAttribute("xmlns", StringTable.GetString(674361916)));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Compression
+{
+    public class Compresed : XmppXElement
+    {
+    }
+}

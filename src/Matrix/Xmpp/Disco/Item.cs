@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Disco
+{
+    public class Item : XmppXElement
+    {
+    }
+}

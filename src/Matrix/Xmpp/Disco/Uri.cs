@@ -1,0 +1,10 @@
+namespace Matrix.Xmpp.Disco
+{
+    internal static class Uri
+    {
+        internal const string VAR = "var";
+        internal const string TYPE = "type";
+        internal const string NAME = "name";
+        internal const string CATEGORY = "category";
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.ExtendedStanzaAddressing
+{
+    public class Address : XmppXElement
+    {
+    }
+}

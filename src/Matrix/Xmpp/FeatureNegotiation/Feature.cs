@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.FeatureNegotiation
+{
+    public class Feature : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.GeoLoc
+{
+    public class GeoLoc : XmppXElement
+    {
+    }
+}

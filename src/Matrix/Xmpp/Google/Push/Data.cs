@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Google.Push
+{
+    public class Data : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.IBB
+{
+    public class Data : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Jingle
+{
+    public class Content : XmppXElement
+    {
+    }
+}

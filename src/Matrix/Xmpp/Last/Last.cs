@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Last
+{
+    public class Last : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.MessageArchiving
+{
+    public class Item : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Mood
+{
+    public class Mood : XmppXElement
+    {
+    }
+}

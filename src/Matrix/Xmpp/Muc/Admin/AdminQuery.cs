@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Muc.Admin
+{
+    public class AdminQuery : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Nickname
+{
+    public class Nick : XmppXElement
+    {
+    }
+}

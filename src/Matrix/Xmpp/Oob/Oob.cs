@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Oob
+{
+    public class Oob : XmppXElement
+    {
+    }
+}

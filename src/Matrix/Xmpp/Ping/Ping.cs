@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Ping
+{
+    public class Ping : XmppXElement
+    {
+    }
+}

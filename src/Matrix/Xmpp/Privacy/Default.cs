@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Privacy
+{
+    public class Default : XmppXElement
+    {
+    }
+}

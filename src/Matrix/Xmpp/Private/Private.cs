@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Private
+{
+    public class Private : XmppXElement
+    {
+    }
+}

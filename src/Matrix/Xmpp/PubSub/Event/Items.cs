@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.PubSub.Event
+{
+    public class Items : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.PubSub.Owner
+{
+    public class Affiliations : XmppXElement
+    {
+    }
+}

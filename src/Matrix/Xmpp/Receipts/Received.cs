@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Receipts
+{
+    public class Received : XmppXElement
+    {
+    }
+}

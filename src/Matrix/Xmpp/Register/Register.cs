@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Register
+{
+    public class Register : XmppXElement
+    {
+    }
+}

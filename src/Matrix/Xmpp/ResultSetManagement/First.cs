@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.ResultSetManagement
+{
+    public class First : XmppXElement
+    {
+    }
+}

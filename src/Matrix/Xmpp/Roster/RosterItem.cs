@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Roster
+{
+    public class RosterItem : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.RosterItemExchange
+{
+    public class Exchange : XmppXElement
+    {
+    }
+}

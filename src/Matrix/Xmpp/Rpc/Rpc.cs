@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Rpc
+{
+    public class Rpc : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Sasl
+{
+    public class Success : XmppXElement
+    {
+    }
+}

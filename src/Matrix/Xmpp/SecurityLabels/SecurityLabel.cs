@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.SecurityLabels
+{
+    public class SecurityLabel : XmppXElement
+    {
+    }
+}

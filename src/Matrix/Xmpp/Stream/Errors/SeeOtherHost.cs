@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Stream.Errors
+{
+    public class SeeOtherHost : XmppXElement
+    {
+    }
+}

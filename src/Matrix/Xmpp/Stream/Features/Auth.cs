@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Stream.Features
+{
+    public class Auth : XmppXElement
+    {
+    }
+}

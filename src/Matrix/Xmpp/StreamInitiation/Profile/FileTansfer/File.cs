@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.StreamInitiation.Profile.FileTansfer
+{
+    public class File : XmppXElement
+    {
+    }
+}

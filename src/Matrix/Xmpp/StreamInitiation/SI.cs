@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.StreamInitiation
+{
+    public class SI : XmppXElement
+    {
+    }
+}

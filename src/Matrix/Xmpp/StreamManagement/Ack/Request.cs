@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.StreamManagement.Ack
+{
+    public class Request : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Time
+{
+    public class Time : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Tls
+{
+    public class StartTls : XmppXElement
+    {
+    }
+}

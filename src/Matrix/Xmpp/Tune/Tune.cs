@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Tune
+{
+    public class Tune : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.Vcard
+{
+    public class Vcard : XmppXElement
+    {
+    }
+}

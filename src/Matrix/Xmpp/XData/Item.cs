@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.XData
+{
+    public class Item : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Matrix.Xml;
+
+namespace Matrix.Xmpp.XHtmlIM
+{
+    public class Title : XmppXElement
+    {
+    }
+}

@@ -1,0 +1,5 @@
+using Matrix.Xml;
+
+public class RpcNameElement : XmppXElement
+{
+}
