@@ -94,6 +94,16 @@ namespace Matrix.Tests
             Assert.Equal("example.com", server.Bare);
         }
 
+        [Theory]
+        [InlineData("\u1100\u1161", "\uAC00")]
+        [InlineData("\uAC00\u11C3", "\uAC00\u11C3")]
+        [InlineData("\u1100\u0301\u1161", "\u1100\u0301\u1161")]
+        [InlineData("e\u0301\uFB01", "\u00E9fi")]
+        public void ResourcesAreNormalisedAsNfkc(string resource, string prepared)
+        {
+            Assert.Equal(prepared, new Jid("user@example.com/" + resource).Resource);
+        }
+
         [Fact]
         public void JidWithAProhibitedCharacterIsRefused()
         {
