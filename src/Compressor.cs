@@ -10,7 +10,7 @@ internal sealed class Compressor
 
 	private long totalOutput;
 
-	private BitWriter pending;
+	private PendingBuffer pending;
 
 	private DeflaterEngine engine;
 
@@ -24,7 +24,7 @@ internal sealed class Compressor
 		{
 			throw new ArgumentOutOfRangeException(StringLookup.ResolveString(674357002));
 		}
-		pending = new BitWriter();
+		pending = new PendingBuffer(65536);
 		engine = new DeflaterEngine(pending);
 		noZlibHeaderOrFooter = noHeader;
 		SetStrategy(DeflateStrategy.Default);

@@ -57,12 +57,12 @@ internal sealed class DnsResolver
 
     public bool GetQueryFlag64()
     {
-        return this.HasOption(DnsQueryOptions.QueryNoLocal);
+        return this.HasOption(DnsQueryOptions.NoLocal);
     }
 
     public void SetQueryFlag64(bool value)
     {
-        this.SetOption(DnsQueryOptions.QueryNoLocal, value);
+        this.SetOption(DnsQueryOptions.NoLocal, value);
     }
 
     public bool GetQueryFlag128()
@@ -153,12 +153,12 @@ internal sealed class DnsResolver
 
     public bool GetQueryFlag4()
     {
-        return this.HasOption(DnsQueryOptions.Bypasscache);
+        return this.HasOption(DnsQueryOptions.BypassCache);
     }
 
     public void SetQueryFlag4(bool value)
     {
-        this.SetOption(DnsQueryOptions.Bypasscache, value);
+        this.SetOption(DnsQueryOptions.BypassCache, value);
     }
 
     public bool GetQueryFlag8()
@@ -223,7 +223,7 @@ internal sealed class DnsResolver
                     }
                     // Each record links to the next; a zero link ends the walk, so the loop only
                     // starts after a successful query has produced a first record.
-                    ptr = record.intptr_0;
+                    ptr = record.Handle;
                 }
                 while (ptr != IntPtr.Zero);
             }
@@ -253,9 +253,9 @@ internal sealed class DnsResolver
         // added to the record address before the SRV data is marshalled.
         long num = recordPtr.ToInt64() + Marshal.SizeOf(record);
         recordPtr = new IntPtr(num);
-        switch (record.enum8_0)
+        switch (record.Type)
         {
-            case DnsRecordType.DNS_TYPE_SRV:
+            case DnsRecordType.Srv:
                 return new SrvRecord((SrvRecordData) Marshal.PtrToStructure(recordPtr, typeof(SrvRecordData)));
         }
         return null;

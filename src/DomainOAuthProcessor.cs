@@ -23,9 +23,9 @@ internal sealed class DomainOAuthProcessor : SaslProcessor
 
     internal OAuthProperties GetOAuthProperties()
     {
-        if (GetProperties() is OAuthProperties)
+        if (GetSaslProperties() is OAuthProperties)
         {
-            return GetProperties() as OAuthProperties;
+            return GetSaslProperties() as OAuthProperties;
         }
         return null;
     }

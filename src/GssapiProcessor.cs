@@ -30,7 +30,7 @@ internal sealed class GssapiProcessor : SaslProcessor
             byte[] bytes = default(byte[]);
             // The first call passes null to produce the opening token that goes in the Auth
             // element.
-            securityContext.InitializeContext(null, out bytes);
+            securityContext.ProcessToken(null, out bytes);
             xmppClient.Send(new Auth
             {
                 SaslMechanism = SaslMechanism.Gssapi,
@@ -48,7 +48,7 @@ internal sealed class GssapiProcessor : SaslProcessor
     {
         byte[] bytes = ch.Bytes;
         byte[] responseBytes = default(byte[]);
-        securityContext.InitializeContext(bytes, out responseBytes);
+        securityContext.ProcessToken(bytes, out responseBytes);
         xmppClient.Send(new Response
         {
             Bytes = responseBytes

@@ -29,7 +29,7 @@ internal sealed class NtlmProcessor : SaslProcessor
         // handshake.
         byte[] challengeBytes = (bytes == null || bytes.Length == 0) ? null : bytes;
         byte[] responseBytes = default(byte[]);
-        securityContext.InitializeContext(challengeBytes, out responseBytes);
+        securityContext.ProcessToken(challengeBytes, out responseBytes);
         // Whatever token the context produced is sent back for each challenge.
         xmppClient.Send(new Response
         {

@@ -26,9 +26,9 @@ internal sealed class OAuthBearerProcessor : SaslProcessor
 
     internal OAuthProperties GetOAuthProperties()
     {
-        if (GetProperties() is OAuthProperties)
+        if (GetSaslProperties() is OAuthProperties)
         {
-            return GetProperties() as OAuthProperties;
+            return GetSaslProperties() as OAuthProperties;
         }
         return null;
     }

@@ -12,6 +12,7 @@ internal sealed class PendingAck
 	internal EventHandler<Matrix.Xmpp.Client.PresenceEventArgs> PresenceHandler;
 	internal EventHandler<Matrix.Xmpp.StreamManagement.Ack.AckEventArgs> AckHandler;
 	internal object State;
+	internal int Seq;
 	internal IComparer<Matrix.Jid> Comparer;
 	internal string Name;
 	internal bool OnceOnly;

@@ -117,7 +117,7 @@ internal sealed class RestTokenProcessor : SaslProcessor
             if (e.Response is HttpWebResponse &&                    
                 ((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.Forbidden)
             {
-                GetXmppClient().OnFailure(this, new SaslEventArgs(e));
+                GetXmppClient().RaiseAuthError(this, new SaslEventArgs(e));
             }
             GetXmppClient().Close();
         }
@@ -126,7 +126,7 @@ internal sealed class RestTokenProcessor : SaslProcessor
     /*
      * Parses the response factory -> returns some tokens
      */
-    private void Parse(Stream stream)
+    private void Parse(System.IO.Stream stream)
     {
         var reader = new StreamReader(stream);
 

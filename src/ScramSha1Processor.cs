@@ -21,7 +21,7 @@ internal sealed class ScramSha1Processor : SaslProcessor
         username = Username;
         // The password is prepared once up front so the same prepared form is used when the final
         // message is built.
-        preparedPassword = PasswordHelper.Prepare(Password);
+        preparedPassword = PasswordHelper.PrepareNormalizedKC(Password);
         // The same ScramHelper instance must survive until Parse, since the final message depends
         // on state from the first.
         string b64String = ToB64String(scramHelper.GenerateFirstClientMessage(username));

@@ -31,9 +31,9 @@ internal sealed class XOauth2Processor : SaslProcessor
     /// </summary>
     internal OAuthProperties GetOAuthProperties()
     {
-        if (GetProperties() is OAuthProperties)
+        if (GetSaslProperties() is OAuthProperties)
         {
-            return GetProperties() as OAuthProperties;
+            return GetSaslProperties() as OAuthProperties;
         }
         return null;
     }

@@ -18,8 +18,8 @@ namespace Matrix
         /// <param name="con">XmppClient object.</param>
         public IqFilter(XmppClient con)
         {
-            xmppClient = con;
-            xmppClient.OnIq += CheckStanza;
+            client = con;
+            client.OnIq += CheckStanza;
         }
 
         ///<summary>
@@ -51,15 +51,15 @@ namespace Matrix
 
             // grab the callback
             lock (syncRoot) {
-                if (dictionary.ContainsKey(id))
+                if (idCallbacks.ContainsKey(id))
                 {
-                    PendingAck tag = dictionary[id];
+                    PendingAck tag = idCallbacks[id];
                     // Removing the entry before the callback runs means a repeated reply with the
                     // same id is ignored.
-                    dictionary.Remove(id);
+                    idCallbacks.Remove(id);
 
                     // apply the state object to the event args
-                    e.State = tag.state;
+                    e.State = tag.State;
 
                     // set our event handled
                     e.Handled = true;
@@ -69,7 +69,7 @@ namespace Matrix
                     {
                         // The callback runs while the lock is held, so it must not wait on another
                         // thread that calls SendIq.
-                        tag.eventHandler(this, e);
+                        tag.IqHandler(this, e);
                     }
                     catch (Exception)
                     {
@@ -92,19 +92,19 @@ namespace Matrix
             if (callback != null)
             {
                 PendingAck cbTag = new PendingAck();
-                cbTag.eventHandler = callback;
-                cbTag.state = state;
+                cbTag.IqHandler = callback;
+                cbTag.State = state;
 
                 lock (syncRoot)
                 {
                     // Add throws if the id is already pending, so every outstanding IQ needs a
                     // distinct id. The entry is registered before sending so that a fast reply
                     // cannot be missed.
-                    dictionary.Add(iq.Id, cbTag);
+                    idCallbacks.Add(iq.Id, cbTag);
                 }
             }
 
-            xmppClient.Send(iq);
+            client.Send(iq);
         }
 
         /// <summary>
@@ -152,8 +152,8 @@ namespace Matrix
                 {
                     // remove the object, we are not interested in any
                     // upcoming nodes
-                    if (dictionary.ContainsKey(iq.Id))
-                        dictionary.Remove(iq.Id);
+                    if (idCallbacks.ContainsKey(iq.Id))
+                        idCallbacks.Remove(iq.Id);
                 }
                 return null;
             }

@@ -3,7 +3,7 @@ namespace Matrix
 	/// <summary>
 	/// Carries the Jid an event refers to; handlers may replace it.
 	/// </summary>
-	public class JidEventArgs : global::System.EventArgs
+	public class JidEventArgs : EventArgs
 	{
 		public JidEventArgs(Jid jid)
 		{

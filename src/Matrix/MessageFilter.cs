@@ -93,9 +93,8 @@ namespace Matrix
 						// state.
 						e.State = @class.State;
 						// Handlers run while the lock is held.
-						@class.MessageHandler(this, new MessageEventArgs()
+						@class.MessageHandler(this, new MessageEventArgs(e.Message)
 						{
-							Message = e.Message,
 							State = @class.State
 						});
 					}

@@ -22,9 +22,9 @@ namespace Matrix
     public PresenceFilter(XmppClient con)
       : base()
     {
-      this.xmppClient = con;
+      this.client = con;
 
-      this.xmppClient.OnPresence += new EventHandler<PresenceEventArgs>(OnPresenceEvent);
+      this.client.OnPresence += new EventHandler<PresenceEventArgs>(OnPresenceEvent);
     }
 
     void OnPresenceEvent(object sender, PresenceEventArgs e)
@@ -34,18 +34,18 @@ namespace Matrix
 
       lock (this.syncRoot)
       {
-        PendingAck[] entries = new PendingAck[this.subscriptions.Count];
-        Jid[] jids = new Jid[this.subscriptions.Count];
+        PendingAck[] entries = new PendingAck[this.jidCallbacks.Count];
+        Jid[] jids = new Jid[this.jidCallbacks.Count];
 
-        this.subscriptions.Values.CopyTo(entries, 0);
-        this.subscriptions.Keys.CopyTo(jids, 0);
+        this.jidCallbacks.Values.CopyTo(entries, 0);
+        this.jidCallbacks.Keys.CopyTo(jids, 0);
 
         for (int i = 0; i < entries.Length; i++)
         {
           if (entries[i].Comparer.Compare(jids[i], e.Presence.From) == 0)
           {
             // From comparison successfull
-            entries[i].Handler(this, new PresenceEventArgs() { Presence = e.Presence, State = entries[i].State });
+            entries[i].PresenceHandler(this, new PresenceEventArgs(e.Presence) { State = entries[i].State });
           }
         }
       }
@@ -75,15 +75,15 @@ namespace Matrix
     {
       lock (this.syncRoot)
       {
-        if (this.subscriptions.ContainsKey(jid))
+        if (this.jidCallbacks.ContainsKey(jid))
           return false;
 
         PendingAck pending = new PendingAck();
-        pending.Handler = eh;
+        pending.PresenceHandler = eh;
         pending.Comparer = comparer;
         pending.State = state;
 
-        this.subscriptions.Add(jid, pending);
+        this.jidCallbacks.Add(jid, pending);
 
         return true;
       } // lock

@@ -14,6 +14,10 @@ namespace Matrix
 	/// </summary>
 	public class XPathEventArgs : StanzaEventArgs
 	{
+		public XPathEventArgs() : base(null)
+		{
+		}
+
 		/// <summary>
 		/// The result of the XPath query.
 		/// </summary>
@@ -98,7 +102,7 @@ namespace Matrix
 					}
 					catch (Exception ex)
 					{						
-						client.OnError(client, ex);
+						client.RaiseErrorException(client, ex);
 					}
 					// Only an XmppXElement result fires the handler; any other result is ignored.
 					if ((result != null) && (result is Xml.XmppXElement))
@@ -143,7 +147,7 @@ namespace Matrix
 					}
 					catch (Exception ex)
 					{
-						client.OnError(client, ex);
+						client.RaiseErrorException(client, ex);
 					}
 					if ((result != null) && (result is Xml.XmppXElement))
 					{
@@ -186,7 +190,7 @@ namespace Matrix
 					}
 					catch (Exception ex)
 					{
-						client.OnError(client, ex);
+						client.RaiseErrorException(client, ex);
 					}
 					if ((result != null) && (result is Xml.XmppXElement))
 					{

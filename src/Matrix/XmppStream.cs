@@ -321,7 +321,7 @@ namespace Matrix
                             ackArgs.State = pending.State;
                             // The callback runs on the parser's thread while requestAckList is
                             // locked, not through the dispatcher.
-                            pending.AckEventHandler(this, ackArgs);
+                            pending.AckHandler(this, ackArgs);
                             requestAckList.Remove(pending);
                         }
                     }
@@ -609,7 +609,7 @@ namespace Matrix
         {
             // init compression
             decompressor = new Decompressor();
-            compressor = new Compressor();
+            compressor = new Compressor(-1, false);
             SetCompressed(true);
         }
 
@@ -617,9 +617,9 @@ namespace Matrix
         {
             // Compress the buffer
             compressor.SetInput(rawBytes);
-            // Finish is called for every buffer, so each send is flushed fully and the peer can
+            // Every buffer is flushed, so each send arrives whole and the peer can
             // inflate it at once.
-            compressor.Finish();
+            compressor.SetFlushRequested();
 
             // Write each output buffer
             byte[] readBuffer;
@@ -1066,8 +1066,8 @@ namespace Matrix
                 // kind.
                 SrvRecord s = PickSrvRecord(srvRecords);
 
-                transportSocket.Hostname = s.GetDomainName();
-                transportSocket.Port = s.GetPort();
+                transportSocket.Hostname = s.GetName();
+                transportSocket.Port = s.GetBuild();
                 transportSocket.Connect();
 
                 // The return skips both the OnError event and Close, so a failed attempt that
@@ -1356,7 +1356,7 @@ namespace Matrix
                         if (eventHandlerAck != null)
                         {
                             lock (requestAckList)
-                                requestAckList.Add(new PendingAck { Seq = outgoingStanzaCount, AckEventHandler = eventHandlerAck, State = state});
+                                requestAckList.Add(new PendingAck { Seq = outgoingStanzaCount, AckHandler = eventHandlerAck, State = state});
                         }
                     }
 
@@ -1430,10 +1430,8 @@ namespace Matrix
                     // With no open Windows Forms form, a WPF application with at least one window
                     // is required. Otherwise no dispatcher is chosen and events run on the calling
                     // thread.
-                    if (System.Windows.Application.Current == null)
+                    if (!HasWpfWindows())
                         return;
-                if (System.Windows.Application.Current.Windows.Count == 0)
-                    return;
                 }
 
                 // The dispatcher of the thread that calls Open is captured, so Open should be
@@ -1443,6 +1441,19 @@ namespace Matrix
             catch(Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Kept apart from SetAutoDispatcher so that a runtime without WPF fails inside its try.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool HasWpfWindows()
+        {
+            if (System.Windows.Application.Current == null)
+                return false;
+            if (System.Windows.Application.Current.Windows.Count == 0)
+                return false;
+            return true;
         }
 
         /// <summary>
@@ -1459,8 +1470,8 @@ namespace Matrix
                 if (srvRecords.Count > 0)
                 {
                     SrvRecord srv = PickSrvRecord(srvRecords);
-                    Hostname = srv.GetDomainName();
-                    Port = srv.GetPort();
+                    Hostname = srv.GetName();
+                    Port = srv.GetBuild();
                 }
             }
             catch (Exception)
@@ -1475,12 +1486,12 @@ namespace Matrix
             // Only SRV records take part; other record types in the list are ignored. Sorting
             // ascending puts the lowest priority value, the preferred one, first.
             List<SrvRecord> sortedSrvs = (from el in records.OfType<SrvRecord>()
-                                               orderby el.GetPriority() ascending
+                                               orderby el.GetMajor() ascending
                                                select el).ToList();
 
             // get only the SRV records with the minimum priority value (this finest) from sortedsrvs list
             IEnumerable<SrvRecord> tempSrvs = from s in sortedSrvs
-                                         where s.GetPriority() == sortedSrvs.Min(z => z.GetPriority())
+                                         where s.GetMajor() == sortedSrvs.Min(z => z.GetMajor())
                                          select s;
 
 
@@ -1492,7 +1503,7 @@ namespace Matrix
             if (n > 1)
             {
                 // The sum of all weights
-                int sum = tempSrvs.Sum(s => s.GetWeight());
+                int sum = tempSrvs.Sum(s => s.GetMinor());
 
                 // select a record if sum is = 0
                 if (sum == 0)
@@ -1517,8 +1528,8 @@ namespace Matrix
                     // with it.
                     retValue = tempSrvs.First(s =>
                     {
-                        currentWeightValue += s.GetWeight();
-                        return r > currentWeightValue - s.GetWeight() && r <= currentWeightValue;
+                        currentWeightValue += s.GetMinor();
+                        return r > currentWeightValue - s.GetMinor() && r <= currentWeightValue;
                     });
                 }
 

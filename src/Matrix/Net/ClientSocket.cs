@@ -251,13 +251,13 @@ namespace Matrix.Net
             }
             else
             {
-                this._synchronousConnect = true;
+                this._synchronousConnect = false;
                 this.BeginConnect(h.AddressList[0]);
             } 
         }
         else
         {
-          _synchronousConnect = true;
+          _synchronousConnect = false;
           BeginConnect(h.AddressList[0]);
         }
       }

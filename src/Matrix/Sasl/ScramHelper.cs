@@ -31,6 +31,7 @@ namespace Matrix.Sasl
 
             var sb = new StringBuilder("n,");
             sb.Append(",");
+            sb.Append("n=");
             sb.Append(Saslify(user));
             sb.Append(',');
             sb.Append("r=");
@@ -53,7 +54,7 @@ namespace Matrix.Sasl
             // Drops the leading "n,," header added in GenerateFirstClientMessage.
             var clientFinalMessageWithoutProof = firstClientMsg.Substring(3);
 
-            var sb = new StringBuilder("c=");
+            var sb = new StringBuilder("c=biws,");
             sb.Append("r=");
             sb.Append(this.clientNonce);
             sb.Append(combinedNonce);
@@ -232,8 +233,8 @@ namespace Matrix.Sasl
         /// </summary>
         private static string Saslify(string str)
         {
-            string s = str.Replace(",", "=2C");
-            s = s.Replace("=", "=3D");
+            string s = str.Replace("=", "=3D");
+            s = s.Replace(",", "=2C");
             return s;
         }
 

@@ -45,7 +45,7 @@ namespace Matrix.Xml
 			this.buffer = null;
 			this.buffer = new ByteChunkBuffer();
 
-			this.nsmgr.Reset();
+			this.nsmgr.ClearAndReset();
 		}
 					
 		
@@ -141,7 +141,7 @@ namespace Matrix.Xml
 						case XmlToken.DATA_CHARS:
 						case XmlToken.DATA_NEWLINE:
 							{
-								this.AddText(encoding.GetString(cBuffer, reparse, position.GetByteIndex() - reparse));
+								this.AddText(encoding.GetString(cBuffer, reparse, position.GetEndIndex() - reparse));
 							}
 							break;
 							
@@ -154,7 +154,7 @@ namespace Matrix.Xml
 								// <     &lt;
 								// >     &gt;
 								
-								char[] c = { position.GetReferenceValue() };
+								char[] c = { position.GetStartChar() };
 								this.AddText(new String(c));
 							}
 							break;
@@ -162,7 +162,7 @@ namespace Matrix.Xml
 						case XmlToken.CHAR_PAIR_REF:
 							{
 								// Char pairs are for reference desc only that don't fit in one 16-bit code unit.
-								char[] c = { position.GetReferenceValue(), position.GetSecondReferenceValue() };
+								char[] c = { position.GetStartChar(), position.GetEndChar() };
 								this.AddText(new String(c));
 							}
 							break;
@@ -175,9 +175,9 @@ namespace Matrix.Xml
 									// one byte per char, "<!--x-->" is 8 bytes: index is reparse +
 									// 4 and length is 8 - 7 = 1.
 									int index = reparse + 4 * this.parser.GetMinBytesPerChar();             // Move index past '<!--'.
-									int length = position.GetByteIndex() - reparse - 7 * this.parser.GetMinBytesPerChar();  // Minus 7 accounts for <!----> quotes.
+									int len = position.GetEndIndex() - reparse - 7 * this.parser.GetMinBytesPerChar();  // Minus 7 accounts for <!----> quotes.
 								
-									string comment = encoding.GetString(cBuffer, index, length);
+									string comment = encoding.GetString(cBuffer, index, len);
 
 									this.current.Add(comment);
 								}
@@ -205,7 +205,7 @@ namespace Matrix.Xml
 					
 					// Advancing only after a token is handled means an exception leaves reparse at
 					// the failing token, and only the bytes before it are discarded.
-					reparse = position.GetByteIndex();
+					reparse = position.GetEndIndex();
 				}
 	
 			}
@@ -242,21 +242,21 @@ namespace Matrix.Xml
 			// need to manually create namespace declarations
 			Dictionary<string, string> attribs = new Dictionary<string, string>();
 			
-			this.nsmgr.EnterNameSpaceScope();
+			this.nsmgr.PushScope();
 
 			if(state == XmlToken.START_TAG_WITH_ATTS || state == XmlToken.EMPTY_ELEMENT_WITH_ATTS)
 			{
 
                 int i;
-                for(i = 0; i < position.GetAttributeCount(); i++)
+                for(i = 0; i < position.GetCount(); i++)
 				{
-                    int base_0 = position.GetAttributeNameStart(i);
-                    int length = position.GetAttributeNameEnd(i) - base_0;
+                    int base_0 = position.GetStartOffset(i);                // Attribute name bounds.
+                    int length = position.GetEndOffset(i) - base_0;
                     
 					name = encoding.GetString(buf, base_0, length);
 
-                    base_0 = position.GetAttributeValueStart(i);
-                    length = position.GetAttributeValueEnd(i) - base_0;
+                    base_0 = position.GetLength(i);                         // Value bounds, without the quotes.
+                    length = position.GetRank(i) - base_0;
                     
                     // GetAttString returns null for an empty or incomplete value. LINQ to XML
                     // treats a null attribute value as removal, so such attributes end up absent.
@@ -267,12 +267,12 @@ namespace Matrix.Xml
 						int j = name.IndexOf(':');
 						prefix = name.Substring(j + 1);
 						
-						this.nsmgr.AddNamespace(prefix, newAttr);
+						this.nsmgr.AddToCurrentScope(prefix, newAttr);
 						
 						attribs.Add(name, newAttr);
 					}
 					else if(name == "xmlns") {
-						this.nsmgr.AddNamespace(String.Empty, newAttr);
+						this.nsmgr.AddToCurrentScope(String.Empty, newAttr);
 						
 						attribs.Add(name, newAttr);
 					}
@@ -282,8 +282,9 @@ namespace Matrix.Xml
 				}
 			}
 			
-			// Skips the leading '<', which is one character wide in the codec's encoding.
-			name = encoding.GetString(buf, pos + this.parser.GetMinBytesPerChar(), position.GetNameEnd() - pos - this.parser.GetMinBytesPerChar());
+			// Skips the leading '<', which is one character wide in the codec's encoding. The
+			// cursor's start index is where the name ends.
+			name = encoding.GetString(buf, pos + this.parser.GetMinBytesPerChar(), position.GetStartIndex() - pos - this.parser.GetMinBytesPerChar());
 			int indexOf = name.IndexOf(':');
 			prefix = null;
 			
@@ -291,11 +292,11 @@ namespace Matrix.Xml
 			{
 				prefix = name.Substring(0, indexOf);
 				name = name.Substring(indexOf + 1);			
-				newAttr = this.nsmgr.LookupNamespace(prefix);
+				newAttr = this.nsmgr.FindValue(prefix);
 			}
 			else
 			{
-				newAttr = this.nsmgr.GetCurrentNamespace();
+				newAttr = this.nsmgr.GetRootValue();
 			}
 			
             XmppXElement element = Factory.GetElement(prefix, name, newAttr);
@@ -308,7 +309,7 @@ namespace Matrix.Xml
                 if(indexOf > 0) {
 					prefix = key.Substring(0, indexOf);
 					name = key.Substring(indexOf + 1);			
-					newAttr = this.nsmgr.LookupNamespace(prefix);
+					newAttr = this.nsmgr.FindValue(prefix);
 					
 					if(key.StartsWith("xmlns:")) {
 						element.SetAttributeValue(XName.Get(name, newAttr), attribs[key]);
@@ -353,7 +354,7 @@ namespace Matrix.Xml
 		{
 			this.depth--;
 			
-			this.nsmgr.ExitNameSpaceScope();
+			this.nsmgr.PopScope();
 			
 			// If the current node is null, then we're at the root, and a stream end
 			// was just sent, because we've seen all the root elements
@@ -379,7 +380,7 @@ namespace Matrix.Xml
 		{
 			// Runs before subscribers are notified. If it throws, the exception surfaces through
 			// OnStreamError from Write.
-			this.license.Verify();
+			this.license.EnsureLicensed();
 				
 			if(this.OnStreamStart != null) {
 				this.OnStreamStart(this, new StanzaEventArgs(element));
@@ -458,14 +459,14 @@ namespace Matrix.Xml
 						case XmlToken.DATA_NEWLINE:
 						case XmlToken.ATTRIBUTE_VALUE_S:
 						{
-							att += encoding.GetString(b, reparse, position.GetByteIndex() - reparse);
+							att += encoding.GetString(b, reparse, position.GetEndIndex() - reparse);
 						}
 						break;
 	
 						case XmlToken.MAGIC_ENTITY_REF:
 						case XmlToken.CHAR_REF:
 						{
-							char[] r = { position.GetReferenceValue() };
+							char[] r = { position.GetStartChar() };
 							att += new String(r);
 						}
 						break;
@@ -474,7 +475,7 @@ namespace Matrix.Xml
 						case XmlToken.CHAR_PAIR_REF:
 						{
 							// Char pairs are for reference desc only that don't fit in one 16-bit code unit.
-							char[] c = { position.GetReferenceValue(), position.GetSecondReferenceValue() };
+							char[] c = { position.GetStartChar(), position.GetEndChar() };
 							att += new String(c);
 						}
 						break;
@@ -485,7 +486,7 @@ namespace Matrix.Xml
 						}
 					}
 					
-					reparse = position.GetByteIndex();
+					reparse = position.GetEndIndex();
 				}
 	
 			}

@@ -684,7 +684,7 @@ namespace Matrix.Xmpp.Client
             streamManagementSupported = streamFeatures.SupportsStreamManagement;
 
             // if we use a BOSH connection, we dont need t establish a TLS connection
-            if (Transport == TransportType.Socket)
+            if (Transport == Transport.Socket)
             {
                 // TLS is only started once per connection; once TlsStarted is set, later feature
                 // sets skip this block and move on to registration or authentication.
@@ -761,7 +761,7 @@ namespace Matrix.Xmpp.Client
                 Matrix.Xmpp.Roster.Roster roster = iq.Query as Matrix.Xmpp.Roster.Roster;                
                 
                 // notify for every roster entry
-                foreach (RosterItem ri in roster.GetRoster())
+                foreach (Matrix.Xmpp.Roster.RosterItem ri in roster.GetRoster())
                 {
                     if (OnRosterItem != null)
                     {

@@ -1,8 +1,9 @@
-using Matrix.Xml;
-
 namespace Matrix.Xmpp.Roster
 {
-    public class RosterItem : XmppXElement
+    /// <summary>
+    /// A contact of a roster.
+    /// </summary>
+    public class RosterItem : Matrix.Xmpp.Base.RosterItem
     {
     }
 }

@@ -16,6 +16,9 @@ namespace Matrix.Xmpp.Sasl{
 		private SaslMechanism saslMechanism;
 		private SaslProperties saslProperties;
 		private SaslProcessor customSaslProcessor;
+		public SaslEventArgs()
+		{
+		}
 		public SaslEventArgs(Failure failure)
 		{
 			this.Failure = failure;
