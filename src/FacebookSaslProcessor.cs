@@ -13,7 +13,7 @@ using Matrix.Crypt.Hash;
 /// </summary>
 internal sealed class FacebookSaslProcessor : SaslProcessor
 {
-    private readonly string callId;
+    private readonly string callId = DateTime.UtcNow.Ticks.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
     /// <summary>
     /// These getters return an empty string when the SASL properties are not FacebookProperties.

@@ -2,11 +2,16 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 
+/// <summary>
+/// Base of the proxy connectors (Matrix.Net.Proxy): connects a socket to the proxy, then runs the
+/// subclass's handshake on it, so that the socket ends up tunnelled to the target host.
+/// </summary>
 internal abstract class SocketTransportBase
 {
 	private System.Net.Sockets.Socket socket;
 
-	private string remoteHost;
+	// The proxy user name; the subclasses pass it as the second constructor argument.
+	private string user;
 
 	private Connection connection;
 
@@ -16,10 +21,10 @@ internal abstract class SocketTransportBase
 
 	protected ConnectionCallback callback;
 
-	public SocketTransportBase(System.Net.Sockets.Socket socket, string remoteHost)
+	public SocketTransportBase(System.Net.Sockets.Socket socket, string user)
 	{
 		SetSocket(socket);
-		SetRemoteHost(remoteHost);
+		SetUser(user);
 	}
 
 	protected byte[] EncodeLengthPrefix(int length)
@@ -56,6 +61,26 @@ internal abstract class SocketTransportBase
 		return array;
 	}
 
+	/// <summary>
+	/// Sends all of the parts, one after the other, as one buffer.
+	/// </summary>
+	protected void Send(params byte[][] parts)
+	{
+		int length = 0;
+		foreach (byte[] part in parts)
+		{
+			length += part.Length;
+		}
+		byte[] buffer = new byte[length];
+		int offset = 0;
+		foreach (byte[] part in parts)
+		{
+			Buffer.BlockCopy(part, 0, buffer, offset, part.Length);
+			offset += part.Length;
+		}
+		GetSocket().Send(buffer);
+	}
+
 	protected System.Net.Sockets.Socket GetSocket()
 	{
 		return socket;
@@ -71,14 +96,14 @@ internal abstract class SocketTransportBase
 		socket = value;
 	}
 
-	protected string GetRemoteHost()
+	protected string GetUser()
 	{
-		return remoteHost;
+		return user;
 	}
 
-	protected void SetRemoteHost(string value)
+	protected void SetUser(string value)
 	{
-		remoteHost = value;
+		user = value;
 	}
 
 	protected Connection GetConnection()
@@ -111,15 +136,73 @@ internal abstract class SocketTransportBase
 		pendingLength = value;
 	}
 
+	/// <summary>
+	/// Runs the handshake that asks the proxy for a tunnel to host and port, on a socket that is
+	/// already connected to the proxy. Blocks; throws a ProxyException when the proxy refuses.
+	/// </summary>
 	public abstract void ConnectHost(string host, int port);
 
+	/// <summary>
+	/// As ConnectHost, for a target given by its address.
+	/// </summary>
 	public abstract void ConnectEndPoint(IPEndPoint endPoint);
 
 	/// <summary>
-	/// Subclasses open a session through the intermediate server, optionally binding a local end
-	/// point, and report through the callback.
+	/// Connects the socket to the proxy at proxyEndPoint and asks it for a tunnel to endPoint, in
+	/// the background. The callback gets null once the tunnel stands, or the error.
 	/// </summary>
-	public abstract Connection OpenSession(IPEndPoint endPoint, ConnectionCallback connectionCallback, IPEndPoint localEndPoint);
+	public Connection Connect(IPEndPoint endPoint, ConnectionCallback connectionCallback, IPEndPoint proxyEndPoint)
+	{
+		return BeginConnect(connectionCallback, proxyEndPoint, delegate { ConnectEndPoint(endPoint); });
+	}
 
-	public abstract Connection OpenSessionToHost(string host, int port, ConnectionCallback connectionCallback, IPEndPoint localEndPoint);
+	/// <summary>
+	/// As the other Connect, for a target given by host name (or address text) and port.
+	/// </summary>
+	public Connection Connect(string host, int port, ConnectionCallback connectionCallback, IPEndPoint proxyEndPoint)
+	{
+		return BeginConnect(connectionCallback, proxyEndPoint, delegate { ConnectHost(host, port); });
+	}
+
+	private Connection BeginConnect(ConnectionCallback connectionCallback, IPEndPoint proxyEndPoint, Action handshake)
+	{
+		if (connectionCallback == null || proxyEndPoint == null)
+		{
+			throw new ArgumentNullException();
+		}
+		callback = connectionCallback;
+		SetConnection(new Connection());
+		try
+		{
+			GetSocket().BeginConnect(proxyEndPoint, EndConnect, handshake);
+		}
+		catch (Exception ex)
+		{
+			Complete(ex);
+		}
+		return GetConnection();
+	}
+
+	private void EndConnect(IAsyncResult asyncResult)
+	{
+		Exception error = null;
+		try
+		{
+			GetSocket().EndConnect(asyncResult);
+			// The handshake runs on this thread, and so does the callback after it.
+			((Action)asyncResult.AsyncState)();
+		}
+		catch (Exception ex)
+		{
+			error = ex;
+		}
+		// Outside the try, so that a failure in the callback is not reported as a second result.
+		Complete(error);
+	}
+
+	private void Complete(Exception error)
+	{
+		GetConnection().Complete(error);
+		callback(error);
+	}
 }

@@ -81,6 +81,22 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public void CompiledConstructorsBuildTheSameTypedElements()
+        {
+            Factory.TypeGeneration = TypeGeneration.CompiledLambda;
+            try
+            {
+                var message = (Message)XmppXElement.LoadXml(new Message { Body = "b" }.ToString());
+                Assert.Equal("b", message.Body);
+                Assert.IsType<Delay>(Factory.GetElement(null, new Delay().Name.LocalName, new Delay().Name.NamespaceName));
+            }
+            finally
+            {
+                Factory.TypeGeneration = TypeGeneration.Activator;
+            }
+        }
+
+        [Fact]
         public void ResetParsesANewStream()
         {
             var parser = new XmppStreamParser();

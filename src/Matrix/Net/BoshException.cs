@@ -15,6 +15,24 @@ namespace Matrix.Net
 		/// Initializes a new instance of the <see cref="BoshException"/> class.
 		/// </summary>
 		/// <param name="message">The message.</param>
+		public BoshException(string message)
+			: base(message)
+		{
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="BoshException"/> class.
+		/// </summary>
+		/// <param name="ex">The inner exception; its message becomes the message.</param>
+		public BoshException(Exception ex)
+			: base(ex == null ? null : ex.Message, ex)
+		{
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="BoshException"/> class.
+		/// </summary>
+		/// <param name="message">The message.</param>
 		/// <param name="canRecover">if set to <c>true</c> [can recover].</param>
 		public BoshException(string message, bool canRecover)
 			: this(message)

@@ -63,6 +63,37 @@ namespace Matrix.Net
         private int iConcurrentRequests;
         #endregion
 
+        /// <summary>
+        /// The stream end tag as XmppStream sends it (SendEndStream sends the EndTag of the
+        /// Client.Stream header), and the start of the header itself (SendStreamHeader sends its
+        /// StartTag): both taken from the element, so they match whatever names it has.
+        /// </summary>
+        private static readonly string streamEndTag = new Stream().EndTag();
+        private static readonly string streamStartTag = "<" + streamEndTag.Substring(2, streamEndTag.Length - 3) + " ";
+
+        public BoshSocket(XmppStream xmppStream)
+        {
+            this.xmppStream = xmppStream;
+            queue = new Queue<SocketEventArgs>();
+
+            oSender1 = CreateConnection();
+            oSender2 = CreateConnection();
+
+            InitDefaults();
+        }
+
+        private BoshConnection CreateConnection()
+        {
+            var connection = new BoshConnection(this);
+            connection.OnGetBody += Receiver_OnReceive;
+            connection.OnBodySent += OnReceive;
+            connection.OnWebRequest += OnWebrequest;
+            connection.OnFailure += Sender_OnFailure;
+            connection.OnResponse += Receiver_OnReceive2;
+            connection.OnException += Receiver_OnException;
+            return connection;
+        }
+
         #region Properties
 
         #region << MinCountKeys >>
@@ -197,12 +228,20 @@ namespace Matrix.Net
 
                 BoshConnection oSender = sender as BoshConnection;
 
-                SocketEventArgs se = GetNextSocketEventArgs();
-                e.SetKeys(se.GetStringList());
-
-                // A retrying connection gets an empty session-creation body instead. The stanzas
-                // taken from the queue above still have their ids passed on through the keys.
-                e.Body = oSender.GetRetrying() ? GetEmptyBody() : se.GetXmppElement() as Body;
+                // A retrying connection gets an empty session-creation body, with the start rid
+                // as it is. The queue stays for the next body, so no stanza is reported sent
+                // without being sent.
+                if (oSender.GetRetrying())
+                {
+                    e.SetKeys(new List<string>());
+                    e.Body = GetEmptyBody();
+                }
+                else
+                {
+                    SocketEventArgs se = GetNextSocketEventArgs();
+                    e.SetKeys(se.GetStringList());
+                    e.Body = se.GetXmppElement() as Body;
+                }
             }
             finally
             {
@@ -273,7 +312,7 @@ namespace Matrix.Net
                 // because the protocol over HTTP carries no real stream element. The same header
                 // is reused on a stream restart.
                 stream = new Stream { From = xmppStream.XmppDomain, Version = "1.0", Id = sSessionId };
-                xmppStream.GetParser().method_2(stream);
+                xmppStream.GetParser().RaiseStreamStart(stream);
             }
 
             foreach (XmppXElement data in body.Elements<XmppXElement>())
@@ -294,7 +333,7 @@ namespace Matrix.Net
                     }
                 }
 
-                xmppStream.GetParser().method_4(data);
+                xmppStream.GetParser().RaiseStreamElement(data);
             }
 
             // Wenn Bosh Terminate empfangen wird, dann schicken wir den Schlussstrom an XMPP
@@ -307,7 +346,7 @@ namespace Matrix.Net
                 if (!bTerminateThreads)
                 {
                     bTerminateThreads = true;
-                    xmppStream.GetParser().method_3();
+                    xmppStream.GetParser().RaiseStreamEnd();
                 }
             }
         }
@@ -329,12 +368,13 @@ namespace Matrix.Net
             }
 
             var bosh = e.Exception as BoshException;
-            FireOnError(bosh);
 
             // A recoverable error only causes a five-second wait while inactivity time is left.
             // After that, sending goes on in the loop.
-            if (bosh.CanRecover)
+            if (bosh != null && bosh.CanRecover)
             {
+                FireOnError(bosh);
+
                 // Auf Recoverable Errors einmalig reagieren
                 if (GetSecondsLeft() > 0)
                 {
@@ -406,6 +446,8 @@ namespace Matrix.Net
             KeepAlive = false;
             Hold = 1;
             MaxPause = 0;
+            // The send loop waits this long between its rounds; with 0 it would spin.
+            SenderThreadInterval = 100;
             bStreamBinded = false;
         }
 
@@ -566,6 +608,10 @@ namespace Matrix.Net
         /// </summary>
         private void Kill()
         {
+            // The aborted requests fail on purpose: their connections report nothing.
+            oSender1.SetTerminating(true);
+            oSender2.SetTerminating(true);
+
             if (oSender1.GetRequestPending() && oSender1.GetCurrentRequest() != null)
             {
                 oSender1.GetCurrentRequest().Abort();
@@ -584,6 +630,8 @@ namespace Matrix.Net
         {
             bConnected = false;
             bRestartSended = false;
+            // Ends the send loop, which then aborts the open requests.
+            bConnectionClosed = false;
 
             stream = null;
 
@@ -597,7 +645,7 @@ namespace Matrix.Net
               var se = new SocketEventArgs { Id = Guid.NewGuid().ToString() };
               // A stream header opens the session only the first time. After that it only flags a
               // restart for the next body and sends the stored header to the parser again.
-              if (sRequest.StartsWith("<stream:stream xml:"))
+              if (sRequest.StartsWith(streamStartTag))
               {
                     if (!bFirstRun)
                     {
@@ -608,20 +656,21 @@ namespace Matrix.Net
                     {
                         // sonst muss der Stream neu gestartet werden
                         bRestartSended = true;
-                        xmppStream.GetParser().method_2(stream);
+                        xmppStream.GetParser().RaiseStreamStart(stream);
                     }
                 }
                 else 
                 {
                     // Stream wird geschlossen
-                    if (sRequest.Trim().Equals("</stream:stream>"))
+                    if (sRequest.Trim().Equals(streamEndTag))
                     {
                         // A stream close before the first response is not sent at all, and null is
                         // returned instead of an id.
                         if (bFirstRun)
                         {
                             se.SetXmppElement(new TerminateMarker());
-                            queue.Enqueue(se);
+                            lock (queue)
+                                queue.Enqueue(se);
 
                             bRestartStream = true;
                         }
@@ -634,7 +683,8 @@ namespace Matrix.Net
                     else if (sRequest == @" ") // Keep Alive
                     {
                         se.SetXmppElement(new NoOpElement());
-                        queue.Enqueue(se);
+                        lock (queue)
+                            queue.Enqueue(se);
                     }
                 }
                 return se.Id;
@@ -797,7 +847,7 @@ namespace Matrix.Net
                 }
 
                 body.Sid = sSessionId;
-                body.To = xmppStream.XmppDomain;
+                body.To = new Jid(xmppStream.XmppDomain);
 
                 // The restart flag is cleared as soon as it has been written, so only the next
                 // body asks the server to restart the stream.
