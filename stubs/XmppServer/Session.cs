@@ -45,6 +45,12 @@ namespace Matrix.Stubs
         /// <summary>The full Jid once a resource is bound.</summary>
         public Jid Jid { get; private set; }
 
+        /// <summary>The user name once SASL has succeeded.</summary>
+        public string User
+        {
+            get { return user; }
+        }
+
         #region reading
         public void Run()
         {
@@ -205,6 +211,8 @@ namespace Matrix.Stubs
                     features.Add(new Matrix.Xmpp.Session.Session());
                 }
             }
+            foreach (ServerModule module in server.Modules)
+                module.AddFeatures(this, features);
             Send(features);
         }
 
@@ -226,6 +234,9 @@ namespace Matrix.Stubs
         #region elements
         private void OnElement(XmppXElement element)
         {
+            foreach (ServerModule module in server.Modules)
+                if (module.OnElement(this, element))
+                    return;
             if (user == null)
             {
                 OnSasl(element);
@@ -377,6 +388,15 @@ namespace Matrix.Stubs
         #endregion
 
         #region writing
+        /// <summary>Sends a routed stanza unless a module keeps it from this session.</summary>
+        public void Deliver(Stanza stanza)
+        {
+            foreach (ServerModule module in server.Modules)
+                if (!module.AllowDelivery(this, stanza))
+                    return;
+            Send(stanza);
+        }
+
         public void Send(XmppXElement element)
         {
             Send(element.ToString(false));

@@ -47,6 +47,9 @@ namespace Matrix.Stubs
         private Thread acceptThread;
         private int sessionCount;
 
+        /// <summary>The parts the features add, each created once for this server.</summary>
+        internal readonly List<ServerModule> Modules = new List<ServerModule>();
+
         /// <param name="domain">The server's domain, the host part of every Jid it serves.</param>
         /// <param name="accounts">User name to password.</param>
         /// <param name="token">The token the token mechanisms accept (none: they are not offered).</param>
@@ -61,6 +64,9 @@ namespace Matrix.Stubs
                 if (TokenUser == null)
                     TokenUser = account.User;
             }
+            foreach (Type type in typeof(ServerModule).Assembly.GetTypes())
+                if (type.IsSubclassOf(typeof(ServerModule)) && !type.IsAbstract)
+                    Modules.Add((ServerModule)Activator.CreateInstance(type, this));
             Mechanisms = new List<SaslMechanism>
             {
                 SaslMechanism.ScramSha1, SaslMechanism.DigestMd5, SaslMechanism.Plain,
@@ -241,6 +247,8 @@ namespace Matrix.Stubs
 
         internal void Remove(ClientSession session)
         {
+            foreach (ServerModule module in Modules)
+                module.OnSessionEnded(session);
             lock (sync)
             {
                 sessions.Remove(session);
@@ -297,7 +305,7 @@ namespace Matrix.Stubs
                 IEnumerable<ClientSession> targets = target != null ? new[] { target }
                     : to.Resource == null ? SessionsOf(to) : new List<ClientSession>();
                 foreach (ClientSession s in targets)
-                    s.Send(stanza);
+                    s.Deliver(stanza);
                 return;
             }
 
@@ -320,7 +328,7 @@ namespace Matrix.Stubs
                 if (targets.Count == 0)
                     ReplyError(sender, stanza, ErrorCondition.ServiceUnavailable, ErrorType.Cancel);
                 foreach (ClientSession s in targets)
-                    s.Send(stanza);
+                    s.Deliver(stanza);
                 return;
             }
 
@@ -336,7 +344,7 @@ namespace Matrix.Stubs
                 // server's, and the server answers what it does not handle (RFC 6120, 8.4).
                 ClientSession target = to != null && to.Resource != null && !string.IsNullOrEmpty(to.User) ? FindBound(to) : null;
                 if (target != null)
-                    target.Send(stanza);
+                    target.Deliver(stanza);
                 else
                     ReplyError(sender, stanza, ErrorCondition.ServiceUnavailable, ErrorType.Cancel);
             }

@@ -119,7 +119,7 @@ namespace Matrix.Xmpp.Base
         /// with state. Without one, it is sent with no response tracking. Throws
         /// PropertyNotSetException when no client is set.
         /// </summary>
-        internal void SendIq(Iq iq, EventHandler<IqEventArgs> handler, object state)
+        internal void SendIq(Client.Iq iq, EventHandler<IqEventArgs> handler, object state)
         {
             if (XmppClient != null)
             {
