@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("XmppServer")]
+[assembly: InternalsVisibleTo("Matrix.Tests")]

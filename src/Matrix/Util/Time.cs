@@ -23,8 +23,8 @@ namespace Matrix.Util
             Int32.Parse(stamp.Substring(12, 2)),
             Int32.Parse(stamp.Substring(15, 2)));
 
-        // The parsed value has Kind Unspecified, which ToLocalTime treats as UTC.
-        return dateTime.ToLocalTime();
+        // The stamp is local time, as FormatLocalDateTime writes it, so it is returned as read.
+        return dateTime;
       }
       catch
       {

@@ -127,7 +127,7 @@ namespace Matrix.Xml
 
         public void AddTag(string tagName, string value)
         {
-            Add(new XElement(TagName(tagName), value ?? string.Empty));
+            Add(new XmppXElement(Name.NamespaceName, tagName) { Value = value ?? string.Empty });
         }
 
         public void RemoveTag(string tagName)

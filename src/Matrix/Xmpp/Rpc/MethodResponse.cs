@@ -1,8 +1,9 @@
-using Matrix.Xml;
-
 namespace Matrix.Xmpp.Rpc
 {
-    public class MethodResponse : XmppXElement
+    /// <summary>
+    /// An XML-RPC method response: its parameters, or a fault.
+    /// </summary>
+    public class MethodResponse : XmlRpcBase
     {
     }
 }

@@ -108,7 +108,7 @@ namespace Matrix.Xmpp.Rpc{
 									{
 										if (localName == StringLookup.ResolveString(674338759))
 										{
-											result = Time.ParseLocalDateTime(firstXmppXElement.Value);
+											result = Matrix.Util.Time.ParseLocalDateTime(firstXmppXElement.Value);
 										}
 										else
 										{
