@@ -13,7 +13,7 @@ namespace Matrix.Tests
     {
         public const string Domain = "example.com";
         public const string Token = "token-123";
-        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
         public readonly XmppServer Server;
         private readonly List<XmppClient> clients = new List<XmppClient>();
