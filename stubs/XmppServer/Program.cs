@@ -1,6 +1,9 @@
 // The stand-in XMPP server for the library's tests and example: its command line.
-//   XmppServer <port> <domain> [user:password ...] [--users FILE] [--token T] [--token-user U] [--verbose]
+//   XmppServer <port> <domain> [user:password ...] [--users FILE] [--token T] [--token-user U] [--bosh PORT] [--component PORT SECRET] [--verbose]
 // FILE holds one user:password a line (blank lines and lines starting with # are skipped).
+// --bosh also starts the BOSH endpoint on http://127.0.0.1:PORT/ (its bound port is on standard error).
+// --component also starts the component port on 127.0.0.1:PORT for components whose handshake
+// proves SECRET (its bound port is on standard error).
 // Port 0 takes a free port. The bound port is printed alone on the first line of standard output;
 // the server runs until Enter is pressed or it is killed.
 using System;
@@ -14,7 +17,7 @@ namespace Matrix.Stubs
     internal static class Program
     {
         private const string Usage =
-            "usage: XmppServer <port> <domain> [user:password ...] [--users FILE] [--token T] [--token-user U] [--verbose]";
+            "usage: XmppServer <port> <domain> [user:password ...] [--users FILE] [--token T] [--token-user U] [--bosh PORT] [--component PORT SECRET] [--verbose]";
 
         private static int Main(string[] args)
         {
@@ -29,6 +32,8 @@ namespace Matrix.Stubs
             var order = new List<string>();
             string token = null, tokenUser = null;
             bool verbose = false;
+            int boshPort = -1, componentPort = -1;
+            string secret = null;
             try
             {
                 for (int i = 2; i < args.Length; i++)
@@ -38,6 +43,11 @@ namespace Matrix.Stubs
                         case "--token": token = args[++i]; break;
                         case "--token-user": tokenUser = args[++i]; break;
                         case "--verbose": verbose = true; break;
+                        case "--bosh": boshPort = int.Parse(args[++i], NumberStyles.None, CultureInfo.InvariantCulture); break;
+                        case "--component":
+                            componentPort = int.Parse(args[++i], NumberStyles.None, CultureInfo.InvariantCulture);
+                            secret = args[++i];
+                            break;
                         case "--users":
                             foreach (string line in File.ReadAllLines(args[++i]))
                                 if (line.Trim().Length > 0 && !line.TrimStart().StartsWith("#", StringComparison.Ordinal))
@@ -64,6 +74,10 @@ namespace Matrix.Stubs
             Console.WriteLine(server.Port.ToString(CultureInfo.InvariantCulture));
             Console.Error.WriteLine("XmppServer for " + server.Domain + " listening on 127.0.0.1:" + server.Port
                 + " (" + accounts.Count + " accounts); Enter stops it.");
+            if (boshPort >= 0)
+                Console.Error.WriteLine("BOSH on http://127.0.0.1:" + server.StartBosh(boshPort) + "/");
+            if (componentPort >= 0)
+                Console.Error.WriteLine("Components on 127.0.0.1:" + server.StartComponents(componentPort, secret));
             if (Console.In.ReadLine() == null)
                 Thread.Sleep(Timeout.Infinite); // no console: run until killed
             server.Stop();

@@ -142,7 +142,7 @@ namespace Matrix.Stubs
         }
 
         /// <summary>The element's name and attributes; namespace declarations are left to LINQ to XML.</summary>
-        private static XElement ReadStartTag(XmlReader reader)
+        internal static XElement ReadStartTag(XmlReader reader)
         {
             var element = new XElement(XName.Get(reader.LocalName, reader.NamespaceURI));
             if (reader.MoveToFirstAttribute())

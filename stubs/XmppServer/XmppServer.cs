@@ -107,9 +107,33 @@ namespace Matrix.Stubs
             acceptThread.Start();
         }
 
+        private BoshEndpoint bosh;
+
+        /// <summary>
+        /// Starts the BOSH connection manager on http://127.0.0.1:port/ (a free port when port is
+        /// 0); it reaches this server at <see cref="Port"/>. Returns the bound port.
+        /// </summary>
+        public int StartBosh(int port = 0)
+        {
+            bosh = new BoshEndpoint(this);
+            return bosh.Start(port);
+        }
+
+        /// <summary>
+        /// Starts the component port (XEP-0114) on 127.0.0.1:port (a free port when port is 0): a
+        /// component whose handshake proves secret serves the domain it names. Returns the bound port.
+        /// </summary>
+        public int StartComponents(int port, string secret)
+        {
+            return Modules.OfType<ComponentListener>().Single().Start(port, secret);
+        }
+
         /// <summary>Stops listening and closes every connection.</summary>
         public void Stop()
         {
+            Modules.OfType<ComponentListener>().Single().Stop();
+            if (bosh != null)
+                bosh.Stop();
             TcpListener l = listener;
             listener = null;
             if (l != null)
@@ -197,6 +221,26 @@ namespace Matrix.Stubs
             return accounts.TryGetValue(prepared, out account) ? account : null;
         }
 
+        /// <summary>In-band registration: creates the account of user (false when it exists), or
+        /// changes its password, or removes it when password is null (false when it is missing).</summary>
+        internal bool SetAccount(string user, string password, bool create)
+        {
+            lock (sync)
+            {
+                Account account = FindAccount(user);
+                if (create ? account != null : account == null)
+                    return false;
+                if (password == null)
+                    accounts.Remove(account.User);
+                else
+                {
+                    account = NewAccount(user, password);
+                    accounts[account.User] = account;
+                }
+                return true;
+            }
+        }
+
         internal string NewAnonymousUser()
         {
             lock (sync)
@@ -263,7 +307,7 @@ namespace Matrix.Stubs
             }
         }
 
-        private ClientSession FindBound(Jid jid)
+        internal ClientSession FindBound(Jid jid)
         {
             lock (sync)
             {
@@ -272,7 +316,7 @@ namespace Matrix.Stubs
             }
         }
 
-        private List<ClientSession> SessionsOf(Jid jid)
+        internal List<ClientSession> SessionsOf(Jid jid)
         {
             lock (sync)
                 return bound.Values.Where(s => s.Jid.Bare == jid.Bare).ToList();
@@ -297,8 +341,8 @@ namespace Matrix.Stubs
 
             if (stanza is Client.Presence)
             {
-                // Presence without a recipient goes to the contacts, and this server keeps no
-                // contacts yet; directed presence to nobody is dropped (RFC 6121, 4.6).
+                // Presence without a recipient goes to the contacts (RosterModule has taken it
+                // before this); directed presence to nobody is dropped (RFC 6121, 4.6).
                 if (to == null || to.Server != Domain || string.IsNullOrEmpty(to.User))
                     return;
                 ClientSession target = to.Resource != null ? FindBound(to) : null;

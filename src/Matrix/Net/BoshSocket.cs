@@ -632,6 +632,9 @@ namespace Matrix.Net
             bRestartSended = false;
             // Ends the send loop, which then aborts the open requests.
             bConnectionClosed = false;
+            // A prebind ends with its connection, so the next Open negotiates a session of its
+            // own and keeps sending after bind.
+            SetStreamNegotiated(false);
 
             stream = null;
 

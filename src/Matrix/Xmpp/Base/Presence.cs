@@ -47,5 +47,14 @@ namespace Matrix.Xmpp.Base
             get { return GetTagInt("priority"); }
             set { SetTag("priority", value); }
         }
+
+        /// <summary>
+        /// The entity capabilities (XEP-0115) the sender advertises, or null.
+        /// </summary>
+        public Capabilities.Caps Caps
+        {
+            get { return Element<Capabilities.Caps>(); }
+            set { Replace<Capabilities.Caps>(value); }
+        }
     }
 }

@@ -52,7 +52,12 @@ namespace Matrix.Xmpp.Capabilities
         /// </summary>
         public HashAlgorithms HashAlgorithm
         {
-            get { return EnumParser.ParseByName<HashAlgorithms>(Hash ?? string.Empty); }
+            get
+            {
+                // A name the enum does not list is Unknown (ParseByName gives -1 for it).
+                HashAlgorithms algorithm = EnumParser.ParseByName<HashAlgorithms>(Hash ?? string.Empty);
+                return Enum.IsDefined(typeof(HashAlgorithms), algorithm) ? algorithm : HashAlgorithms.Unknown;
+            }
             set { Hash = EnumNameConverter.GetHashName(value); }
         }
 

@@ -10,7 +10,7 @@ namespace Matrix.Xmpp.Client
     /// <summary>
     /// Provides data for individual file transfers.
     /// </summary>
-    public class FileTransferEventArgs : EventArgs
+    public class FileTransferEventArgs : Matrix.EventArgs
     {
         /// <summary>
         /// Internal stream for the file being sent or written; the public surface never exposes it,

@@ -121,7 +121,7 @@ namespace Matrix.Xmpp.Client
 			return send(to, filename, description);
 		}
 
-		internal override void OnIq(object sender, IqEventArgs e)
+		internal override void HandleIq(object sender, IqEventArgs e)
 		{
 			if (e.Iq.Query is Matrix.Xmpp.StreamInitiation.SI)
 			{
@@ -148,7 +148,7 @@ namespace Matrix.Xmpp.Client
 			}			
 		}
 	
-		internal override void OnMessage(object sender, MessageEventArgs e)
+		internal override void HandleMessage(object sender, MessageEventArgs e)
 		{
 			Matrix.Xmpp.IBB.Data d = e.Message.Element<Matrix.Xmpp.IBB.Data>();
 			// Blocks sent inside messages are taken only when both the sid and the sender match a
@@ -157,7 +157,7 @@ namespace Matrix.Xmpp.Client
 				HandleData(d);
 		}
 
-		internal override void OnConnectionClosed(object sender, EventArgs e)
+		internal override void HandleClose(object sender, Matrix.EventArgs e)
 		{
 			// Only this method locks syncRoot; other handlers change currentTransfers without it.
 			lock (syncRoot)
@@ -172,7 +172,7 @@ namespace Matrix.Xmpp.Client
 					{
 						FileTransferException fte = new FileTransferException(FileTransferErrorCode.StreamClosed);
 						fte.Sid = ftea.Sid;
-						XmppClient.RaiseEvent(OnError, this, new ExceptionEventArgs(fte));
+						XmppClient.InvokeWithEventArgs(OnError, this, new ExceptionEventArgs(fte));
 					}
 				}
 				
@@ -199,7 +199,7 @@ namespace Matrix.Xmpp.Client
 					if (OpenFile(ftea))
 					{
 						if (this.OnStart != null)
-							this.XmppClient.RaiseEvent(OnStart, this, ftea);
+							this.XmppClient.InvokeWithEventArgs(OnStart, this, ftea);
 
 						// everything is fine, send OK
 						Iq r = new Iq();
@@ -281,7 +281,7 @@ namespace Matrix.Xmpp.Client
 				ftea.SetBytesTransmitted(ftea.BytesTransmitted + buffer.Length);
 
 				if (this.OnProgress != null)
-					this.XmppClient.RaiseEvent(OnProgress, this, ftea);
+					this.XmppClient.InvokeWithEventArgs(OnProgress, this, ftea);
 
 				// Cancellation on the receiving side is only noticed when a block arrives, so
 				// Abort takes effect at the next Data stanza, not immediately.
@@ -307,12 +307,12 @@ namespace Matrix.Xmpp.Client
 				if (ftea.IsComplete())
 				{
 					if (this.OnEnd != null)
-						this.XmppClient.RaiseEvent(OnEnd, this, ftea);
+						this.XmppClient.InvokeWithEventArgs(OnEnd, this, ftea);
 				}
 				else
 				{
 					if (this.OnAbort != null)
-						this.XmppClient.RaiseEvent(OnAbort, this, ftea);
+						this.XmppClient.InvokeWithEventArgs(OnAbort, this, ftea);
 				}
 
 				// remove transfer
@@ -367,7 +367,7 @@ namespace Matrix.Xmpp.Client
 				FileTransferEventArgs ftea = e.State as FileTransferEventArgs;
 
 				if (OnStart != null)
-					this.XmppClient.RaiseEvent(OnStart, this, ftea);
+					this.XmppClient.InvokeWithEventArgs(OnStart, this, ftea);
 
 				// start sending data
 				ftea.SetBlockSize(-1);
@@ -408,12 +408,12 @@ namespace Matrix.Xmpp.Client
 				if (ftea.IsComplete())
 				{
 					if (OnEnd != null)
-						this.XmppClient.RaiseEvent(OnEnd, this, ftea);
+						this.XmppClient.InvokeWithEventArgs(OnEnd, this, ftea);
 				}
 				else
 				{
 					if (this.OnAbort != null)
-						this.XmppClient.RaiseEvent(OnAbort, this, ftea);
+						this.XmppClient.InvokeWithEventArgs(OnAbort, this, ftea);
 				}
 
 				// remove transfer
@@ -465,7 +465,7 @@ namespace Matrix.Xmpp.Client
 			if (e.Iq.Type == IqType.Result)
 			{
 				if (this.OnProgress != null)
-					this.XmppClient.RaiseEvent(OnProgress, this, ftea);
+					this.XmppClient.InvokeWithEventArgs(OnProgress, this, ftea);
 
 				// Completion is judged by comparing bytes sent with the size announced in the
 				// offer, so a file that changes on disk between offer and send either stops early
@@ -494,7 +494,7 @@ namespace Matrix.Xmpp.Client
 					FileTransferException fte = new FileTransferException(FileTransferErrorCode.SendFailed);
 					fte.Stanza = e.Iq;
 					fte.Sid = ftea.Sid;
-					this.XmppClient.RaiseEvent(OnError, this, new ExceptionEventArgs(fte));
+					this.XmppClient.InvokeWithEventArgs(OnError, this, new ExceptionEventArgs(fte));
 				}	
 				this.currentTransfers.Remove(ftea);
 			}
@@ -685,7 +685,7 @@ namespace Matrix.Xmpp.Client
 				{
 					FileTransferException fte = new FileTransferException(FileTransferErrorCode.FileOpenFailed, ex);
 					fte.Sid = fileTransferEventArgs.Sid;
-					this.XmppClient.RaiseEvent(OnError, this, new ExceptionEventArgs(fte));
+					this.XmppClient.InvokeWithEventArgs(OnError, this, new ExceptionEventArgs(fte));
 				}
 			}
 			return false;
@@ -794,7 +794,7 @@ namespace Matrix.Xmpp.Client
 			{
 				// Any error reply to the offer is reported as a denial, whatever its condition.
 				if (this.OnDeny != null)
-					this.XmppClient.RaiseEvent(OnDeny, this, state);
+					this.XmppClient.InvokeWithEventArgs(OnDeny, this, state);
 
 				// remove transfer
 				this.currentTransfers.Remove(state);

@@ -445,14 +445,14 @@ namespace Matrix.Xmpp.Client
         /// Per-connection state is reset so the next session records the server jid and stream caps
         /// afresh and may retry the one server discovery.
         /// </summary>
-        internal override void OnDisconnected(object sender, EventArgs e)
+        internal override void HandleClose(object sender, EventArgs e)
         {
             jid = null;
             caps = null;
             requestedCaps = false;
         }
 
-        internal override void OnStreamFeaturesReceived(object sender, StanzaEventArgs e)
+        internal override void HandleStreamFeatures(object sender, StanzaEventArgs e)
         {
             Matrix.Xmpp.Stream.StreamFeatures sf = e.Stanza as Matrix.Xmpp.Stream.StreamFeatures;
             if (sf == null)
@@ -464,7 +464,7 @@ namespace Matrix.Xmpp.Client
                 caps = sf.Caps;
         }
 
-        internal override void OnStreamStarted(object sender, StanzaEventArgs e)
+        internal override void HandleStreamHeader(object sender, StanzaEventArgs e)
         {
             Matrix.Xmpp.Base.Stream s = e.Stanza as Matrix.Xmpp.Base.Stream;
             if (s == null)
@@ -476,18 +476,18 @@ namespace Matrix.Xmpp.Client
                 jid = s.From;
         }
 
-        internal override void OnPresenceReceived(object sender, PresenceEventArgs e)
+        internal override void HandlePresence(object sender, PresenceEventArgs e)
         {
             if (!AutoDiscover)
                 return;
 
             Matrix.Xmpp.Capabilities.Caps c = e.Presence.Caps;
 
-            // A caps child without a hash attribute is skipped, so only hashed caps with an
+            // A caps child without a hash or a version is skipped, so only hashed caps with an
             // uncached version trigger a query.
             if (c != null)
             {
-                if ((c.Hash != null) && !CapsStorage.Contains(c.Version))
+                if ((c.Hash != null) && (c.Version != null) && !CapsStorage.Contains(c.Version))
                 {
                     // The caps element is passed as state so OnDiscoInfoIq can check the reply
                     // against this version; for node "n" and version "abc" the query node is
@@ -524,7 +524,7 @@ namespace Matrix.Xmpp.Client
                         Xmpp.Disco.Info info = e.Iq.Query as Xmpp.Disco.Info;
 
                         // Verify that the entity's supplied hash actually matches
-                        if (c.HashAlgorithm != Xmpp.Base.SupportedHash.Unknown)
+                        if (c.HashAlgorithm != Matrix.Crypt.Hash.HashAlgorithms.Unknown)
                         {
                             try
                             {
@@ -559,7 +559,7 @@ namespace Matrix.Xmpp.Client
         }
         #endregion
 
-        internal override void OnPresenceSending(object sender, PresenceEventArgs e)
+        internal override void HandleBeforeSendPresence(object sender, PresenceEventArgs e)
         {
             if (!AutoSendCaps)
                 return;
@@ -568,7 +568,7 @@ namespace Matrix.Xmpp.Client
         }
 
 
-        internal override void OnIqReceived(object sender, IqEventArgs e)
+        internal override void HandleIq(object sender, IqEventArgs e)
         {
             switch (e.Iq.Type)
             {

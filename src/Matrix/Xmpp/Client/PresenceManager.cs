@@ -184,7 +184,7 @@ namespace Matrix.Xmpp.Client
 		/// Routes each incoming presence by its type to exactly one event; types without a case are
 		/// ignored.
 		/// </summary>
-		internal override void OnPresenceReceived(object sender, PresenceEventArgs e)
+		internal override void HandlePresence(object sender, PresenceEventArgs e)
 		{
             Presence presence = e.Presence;
 

@@ -152,7 +152,7 @@ namespace Matrix.Xmpp.Client
 			Iq iq = BuildAddIq(jid, nickname, group);
             // The callback and state go with the request and are used when its reply arrives.
             // Either may be null.
-            Iq(iq, cb, state);
+            SendIq(iq, cb, state);
 		}
 
         /// <summary>
@@ -229,9 +229,7 @@ namespace Matrix.Xmpp.Client
 		/// <param name="group"></param>
 		public void Update(Jid jid, string nickname, string group)
 		{
-			// Unlike the matching Add overload, a null or empty group is not filtered here. It is
-			// passed on as a single group entry.
-			Add(jid, nickname, new string[] { group });
+			Add(jid, nickname, group);
 		}
 
 		/// <summary>
@@ -243,7 +241,7 @@ namespace Matrix.Xmpp.Client
 		/// <param name="cb"></param>
 		public void Update(Jid jid, string nickname, string group, EventHandler<IqEventArgs> cb)
 		{
-			Add(jid, nickname, new string[] { group }, cb);
+			Add(jid, nickname, group, cb);
 		}
 		
 		/// <summary>
@@ -255,7 +253,7 @@ namespace Matrix.Xmpp.Client
 		/// <param name="cb"></param>
 		public void Update(Jid jid, string nickname, string group, EventHandler<IqEventArgs> cb, object state)
 		{
-			Add(jid, nickname, new string[] { group }, cb, state);
+			Add(jid, nickname, group, cb, state);
 		}
 
 		/// <summary>
@@ -324,7 +322,7 @@ namespace Matrix.Xmpp.Client
 		{
 			RosterIq rosterIq = BuildRemoveRosterIq(jid);
 			
-			Iq(rosterIq, cb, state);
+			SendIq(rosterIq, cb, state);
 		}
 
 		private RosterIq BuildRemoveRosterIq(Jid jid)
@@ -332,7 +330,7 @@ namespace Matrix.Xmpp.Client
 			var rosterIq = new RosterIq { Type = IqType.Set };
 			// A roster set with Subscription Remove asks for the contact to be deleted rather than
 			// updated. Name and groups are not needed.
-			var ri = new Matrix.Xmpp.Roster.RosterItem { Jid = jid, Subscription = Subscription.Remove };
+			var ri = new Matrix.Xmpp.Roster.RosterItem { Jid = jid, Subscription = Roster.Subscription.Remove };
 
 			rosterIq.Roster.AddRosterItem(ri);
 
@@ -364,7 +362,7 @@ namespace Matrix.Xmpp.Client
 			}
 			msg.Add(rosterExchange);
 			// Fire and forget: no reply is tracked and no callback is raised for this message.
-			Send(msg);
+			SendElement(msg);
 		}
 
 		
@@ -372,7 +370,7 @@ namespace Matrix.Xmpp.Client
 		/// Raises OnRosterExchange only when the message carries an Exchange element and at least
 		/// one handler is attached. Otherwise the message is ignored here.
 		/// </summary>
-		internal override void HandleRosterExchange(object sender, MessageEventArgs e)
+		internal override void HandleMessage(object sender, MessageEventArgs e)
 		{
 			if (e.Message.Element<Exchange>() != null && OnRosterExchange != null)
 			{

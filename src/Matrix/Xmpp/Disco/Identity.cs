@@ -42,7 +42,7 @@ namespace Matrix.Xmpp.Disco
         }
 
 
-        public string Name
+        public new string Name
         {
             get { return GetAttribute(Uri.NAME); }
             set { SetAttribute(Uri.NAME, value); }

@@ -9,6 +9,22 @@ namespace Matrix.Xmpp.Disco
     /// </summary>
     public class Info : XmppXElement
     {
+        public string Node
+        {
+            get { return GetAttribute(Uri.NODE); }
+            set { SetAttribute(Uri.NODE, value); }
+        }
+
+        public void AddIdentity(Identity identity)
+        {
+            Add(identity);
+        }
+
+        public void AddFeature(Feature feature)
+        {
+            Add(feature);
+        }
+
         public Identity[] GetIdentities()
         {
             return Elements<Identity>().ToArray();

@@ -6,5 +6,7 @@ namespace Matrix.Xmpp.Disco
         internal const string TYPE = "type";
         internal const string NAME = "name";
         internal const string CATEGORY = "category";
+        internal const string NODE = "node";
+        internal const string JID = "jid";
     }
 }

@@ -2,7 +2,15 @@ using Matrix.Xml;
 
 namespace Matrix.Xmpp.PubSub
 {
-    public class Subscription : XmppXElement
+    /// <summary>
+    /// A subscription of the requesting entity.
+    /// </summary>
+    public class Subscription : Matrix.Xmpp.Base.Subscription
     {
+        public string Node
+        {
+            get { return GetAttribute("node"); }
+            set { SetAttribute("node", value); }
+        }
     }
 }

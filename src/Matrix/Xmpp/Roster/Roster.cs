@@ -13,6 +13,11 @@ namespace Matrix.Xmpp.Roster
             return Elements<RosterItem>();
         }
 
+        public void AddRosterItem(RosterItem item)
+        {
+            Add(item);
+        }
+
         /// <summary>
         /// The roster version; null when the roster carries none.
         /// </summary>

@@ -5,5 +5,13 @@ namespace Matrix.Xmpp.Roster
     /// </summary>
     public class RosterItem : Matrix.Xmpp.Base.RosterItem
     {
+        /// <summary>
+        /// None when the item carries no subscription attribute.
+        /// </summary>
+        public Subscription Subscription
+        {
+            get { return GetAttributeEnum<Subscription>("subscription"); }
+            set { SetAttribute("subscription", value.ToString().ToLower()); }
+        }
     }
 }

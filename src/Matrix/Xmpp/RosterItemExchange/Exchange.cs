@@ -4,5 +4,9 @@ namespace Matrix.Xmpp.RosterItemExchange
 {
     public class Exchange : XmppXElement
     {
+        public void AddRosterExchangeItem(RosterExchangeItem item)
+        {
+            Add(item);
+        }
     }
 }

@@ -1,8 +1,9 @@
-using Matrix.Xml;
-
 namespace Matrix.Xmpp.RosterItemExchange
 {
-    public class RosterExchangeItem : XmppXElement
+    /// <summary>
+    /// A contact offered to another entity (XEP-0144): its jid, name and groups.
+    /// </summary>
+    public class RosterExchangeItem : Matrix.Xmpp.Base.RosterItem
     {
     }
 }

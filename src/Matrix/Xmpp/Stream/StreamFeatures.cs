@@ -51,5 +51,13 @@ namespace Matrix.Xmpp.Stream
         {
             get { return Element<Features.StreamManagement>() != null; }
         }
+
+        /// <summary>
+        /// The server's entity capabilities (XEP-0115), or null.
+        /// </summary>
+        public Capabilities.Caps Caps
+        {
+            get { return Element<Capabilities.Caps>(); }
+        }
     }
 }

@@ -9,6 +9,33 @@ namespace Matrix.Xmpp.XData
     /// </summary>
     public class Field : XmppXElement
     {
+        public Field() { }
+
+        /// <summary>
+        /// A field named var that holds one value.
+        /// </summary>
+        public Field(string var, string value) : this()
+        {
+            Var = var;
+            Add(new Value(value));
+        }
+
+        public FieldType Type
+        {
+            get { return EnumParser.ParseByName<FieldType>(GetAttribute("type") ?? string.Empty); }
+            set { SetAttribute("type", EnumNameConverter.GetDisplayName(value)); }
+        }
+
+        public void AddOption(Option option)
+        {
+            Add(option);
+        }
+
+        public IEnumerable<Option> GetOptions()
+        {
+            return Elements<Option>();
+        }
+
         public string Var
         {
             get { return GetAttribute("var"); }

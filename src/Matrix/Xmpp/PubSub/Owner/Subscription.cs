@@ -2,7 +2,10 @@ using Matrix.Xml;
 
 namespace Matrix.Xmpp.PubSub.Owner
 {
-    public class Subscription : XmppXElement
+    /// <summary>
+    /// A subscription to the node, as its owner sees it.
+    /// </summary>
+    public class Subscription : Matrix.Xmpp.Base.Subscription
     {
     }
 }
