@@ -99,6 +99,56 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public void PayloadsGoFromAToBWithTheSameValues()
+        {
+            var alice = login.Open(login.Client("alice", "Secret1"));
+            XmppClient bob;
+            OpenBob(out bob);
+            var stamp = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            var photo = new Matrix.Xmpp.Vcard.Photo { Type = "image/png", Binval = new byte[] { 9, 8, 7 } };
+            var vcard = new Matrix.Xmpp.Vcard.Vcard();
+            vcard.Add(photo);
+            vcard.Add(new Matrix.Xmpp.Vcard.Email("alice@example.org", true) { IsWork = true });
+            var search = new Matrix.Xmpp.Search.Search { First = "Al", Nick = "al" };
+            search.Add(new Matrix.Xmpp.Search.SearchItem { Jid = "al@example.com", Last = "Ice" });
+            var form = new Matrix.Xmpp.XData.Data(Matrix.Xmpp.XData.FormType.Form) { Title = "t" };
+            var field = new Matrix.Xmpp.XData.Field("color", "red") { Type = Matrix.Xmpp.XData.FieldType.ListSingle };
+            field.AddOption(new Matrix.Xmpp.XData.Option("Red", "red"));
+            field.AddOption(new Matrix.Xmpp.XData.Option("Blue", "blue"));
+            form.AddField(field);
+            var html = new Matrix.Xmpp.XHtmlIM.Html { Body = new Matrix.Xmpp.XHtmlIM.Body() };
+            html.Body.InnerXHtml = "<p>I am <em>here</em></p>";
+            var message = new Message { To = "bob@example.com", Body = "payloads" };
+            message.Add(vcard, search, new Matrix.Xmpp.Version.Version { Name = "n", Ver = "1.2", Os = "os" }, form, new Matrix.Xmpp.Delay.Delay { Stamp = stamp }, html);
+
+            Message read = Login.Await<Message>(done =>
+            {
+                bob.OnMessage += (s, e) => done(e.Message);
+                alice.Send(message);
+            });
+
+            var readVcard = read.Element<Matrix.Xmpp.Vcard.Vcard>();
+            Assert.Equal(new byte[] { 9, 8, 7 }, readVcard.Element<Matrix.Xmpp.Vcard.Photo>().Binval);
+            Assert.Equal("image/png", readVcard.Element<Matrix.Xmpp.Vcard.Photo>().Type);
+            var email = readVcard.Element<Matrix.Xmpp.Vcard.Email>();
+            Assert.True(email.IsWork && email.IsPreferred && !email.IsHome);
+            Assert.Equal("alice@example.org", email.Address);
+            var readSearch = read.Element<Matrix.Xmpp.Search.Search>();
+            Assert.Equal("Al", readSearch.First);
+            Assert.Equal("Ice", readSearch.Element<Matrix.Xmpp.Search.SearchItem>().Last);
+            Assert.Equal("al@example.com", readSearch.Element<Matrix.Xmpp.Search.SearchItem>().Jid.ToString());
+            Assert.Equal("1.2", read.Element<Matrix.Xmpp.Version.Version>().Ver);
+            var readForm = read.Element<Matrix.Xmpp.XData.Data>();
+            Assert.Equal(Matrix.Xmpp.XData.FormType.Form, readForm.Type);
+            var readField = readForm.GetField("color");
+            Assert.Equal(Matrix.Xmpp.XData.FieldType.ListSingle, readField.Type);
+            Assert.Equal("red", readField.GetValue());
+            Assert.Equal(new[] { "Blue" }, readField.GetOptions().Where(o => o.Value == "blue").Select(o => o.Label));
+            Assert.Equal(stamp, read.Element<Matrix.Xmpp.Delay.Delay>().Stamp.ToUniversalTime());
+            Assert.Equal("<p>I am <em>here</em></p>", read.Element<Matrix.Xmpp.XHtmlIM.Html>().Body.InnerXHtml);
+        }
+
+        [Fact]
         public void LoginCompletesWhenTheSrvLookupFails()
         {
             var client = login.Client("alice", "Secret1");
