@@ -699,15 +699,16 @@ namespace Matrix
             }
 
 
-            SendText(outgoingStreamHeader.StartTag());
-
             startStreamSent = true;
 
-            // Over BOSH the stream is not marked active here.
+            // Over BOSH the stream is not marked active here. Over a socket it is marked active
+            // before the header goes out, or the server's answer can find it inactive.
             if (Transport == Transport.Socket)
             {
                 SetStreamActive(true);
             }
+
+            SendText(outgoingStreamHeader.StartTag());
         }
         #endregion
 

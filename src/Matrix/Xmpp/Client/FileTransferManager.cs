@@ -617,10 +617,11 @@ namespace Matrix.Xmpp.Client
 			
 			iq.Query = siResult;
 
-			XmppClient.Send(iq);
-
-			// finally add the file transfer to the current transfer
+			// add the file transfer to the current transfers before the answer goes out, or the
+			// peer's open can arrive before the transfer is known
 			this.currentTransfers.Add(ftea);
+
+			XmppClient.Send(iq);
 		}
 
 		#endregion
