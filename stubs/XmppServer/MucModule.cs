@@ -111,7 +111,9 @@ namespace Matrix.Stubs
         public override bool OnElement(ClientSession session, XmppXElement element)
         {
             var stanza = element as Stanza;
-            if (stanza == null || session.Jid == null || element is Client.Iq && (((Client.Iq)element).Query is Disco.Info || ((Client.Iq)element).Query is Disco.Items))
+            var iq = element as Client.Iq;
+            // Disco queries are the disco module's, which asks this one (AddDiscoInfo/AddDiscoItems).
+            if (stanza == null || session.Jid == null || iq != null && (iq.Query is Disco.Info || iq.Query is Disco.Items))
                 return false;
             Jid to;
             try { to = stanza.To; }
@@ -134,8 +136,8 @@ namespace Matrix.Stubs
                         throw new Refused(ErrorCondition.FeatureNotImplemented, ErrorType.Cancel);
                     else if (stanza is Client.Message)
                         OnMessage(session, (Client.Message)stanza, room);
-                    else if (stanza is Client.Iq)
-                        OnIq(session, (Client.Iq)stanza, room);
+                    else if (iq != null)
+                        OnIq(session, iq, room);
                 }
                 catch (Refused refused)
                 {
