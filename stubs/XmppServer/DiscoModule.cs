@@ -49,8 +49,11 @@ namespace Matrix.Stubs
                 var collected = new Items { Node = items.Node };
                 foreach (ServerModule module in Server.Modules)
                     module.AddDiscoItems(target, collected);
-                // The server's own item list may be empty; a node of it must be known to someone.
-                result = collected.HasElements || (self && items.Node == null) ? collected : null;
+                // An entity someone describes may have no items; a node must be known to someone.
+                var described = new Info();
+                foreach (ServerModule module in Server.Modules)
+                    module.AddDiscoInfo(target, described);
+                result = collected.HasElements || (items.Node == null && (self || described.HasElements)) ? collected : null;
             }
 
             if (result == null)
