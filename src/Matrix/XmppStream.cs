@@ -302,9 +302,10 @@ namespace Matrix
                 Answer ack = e.Stanza as Answer;
                 int ackNumber = ack.LastHandledStanza;
 
-                // Each ack answer consumes one queued sequence number. Dequeue throws if an answer
-                // arrives with nothing queued, for example one the server sends on its own.
-                seqQueue.Dequeue();
+                // Each ack answer consumes one queued sequence number; one the server sends on its
+                // own may find none queued.
+                if (seqQueue.Count > 0)
+                    seqQueue.Dequeue();
 
                 lock (requestAckList)
                 {
@@ -915,7 +916,6 @@ namespace Matrix
                 transportSocket.OnReceive += new EventHandler<SocketEventArgs>(OnSocketReceive);
                 transportSocket.OnError += new EventHandler<ExceptionEventArgs>(OnSocketError);
                 transportSocket.OnValidateCertificate += new RemoteCertificateValidationCallback(OnSocketValidateCertificate);
-                transportSocket.OnValidateCertificate += new RemoteCertificateValidationCallback(OnSocketValidateCertificate);
             }
             get { return transport; }
 		}
@@ -1232,7 +1232,8 @@ namespace Matrix
         // counts outgoing stanzas
         private bool OutgoingStanza(XmppXElement xmppXElement)
         {
-            if (!streamManagementEnabled)
+            // The count starts when enable is sent, as the server's does when it reads it.
+            if (!streamManagementEnabled && !streamManagementPending)
                 return false;
 
             if (xmppXElement is Xmpp.Base.Presence || xmppXElement is Xmpp.Base.Message || xmppXElement is Xmpp.Base.Iq)
@@ -1325,15 +1326,13 @@ namespace Matrix
                     }
                     else
                     {
-                        // Without an outgoing header, the keep-alive timer is pushed back after
-                        // each send, so no whitespace is sent while traffic flows.
                         retValue = XmppSend(xmppXElement.ToString(false));
-
-                        // reset the keep alive timer
-                        if (keepAliveInterval > 0 && keepAliveTimer != null)
-                            keepAliveTimer.Change(keepAliveInterval * 1000, keepAliveInterval * 1000);
                     }
                 }
+
+                // reset the keep alive timer: no whitespace is sent while traffic flows
+                if (keepAliveInterval > 0 && keepAliveTimer != null)
+                    keepAliveTimer.Change(keepAliveInterval * 1000, keepAliveInterval * 1000);
 
                 // Only presence, message and iq stanzas count, and only after Stream Management is
                 // enabled. Nonzas such as Request and Answer do not raise the count.

@@ -16,6 +16,7 @@ using Matrix.Xmpp.Sasl;
 using Client = Matrix.Xmpp.Client;
 using StreamError = Matrix.Xmpp.Stream.Error;
 using StreamErrorCondition = Matrix.Xmpp.Stream.ErrorCondition;
+using Stream = System.IO.Stream;
 
 namespace Matrix.Stubs
 {
@@ -25,7 +26,8 @@ namespace Matrix.Stubs
 
         private readonly XmppServer server;
         private readonly TcpClient client;
-        private readonly NetworkStream stream;
+        private Stream stream;        // the connection, or what Upgrade layered on it
+        private Func<Stream, Stream> upgrade;
         private readonly object writeLock = new object();
         private readonly int number;
         private volatile bool closed;
@@ -49,7 +51,21 @@ namespace Matrix.Stubs
         public string User
         {
             get { return user; }
+            internal set { user = value; }
         }
+
+        /// <summary>
+        /// Once the element being handled is done (before the first read, when set then), reading
+        /// and writing go on over the stream that next layers on the current one (TLS,
+        /// compression); a null from next ends the session.
+        /// </summary>
+        internal void Upgrade(Func<Stream, Stream> next)
+        {
+            upgrade = next;
+        }
+
+        /// <summary>The stanzas read on this connection so far.</summary>
+        internal int StanzasRead { get; private set; }
 
         #region reading
         public void Run()
@@ -65,8 +81,20 @@ namespace Matrix.Stubs
             };
             try
             {
-                using (XmlReader reader = XmlReader.Create(stream, settings))
-                    ReadStream(reader);
+                do
+                {
+                    if (upgrade != null)
+                    {
+                        Stream next = upgrade(stream);
+                        upgrade = null;
+                        if (next == null)
+                            break;
+                        lock (writeLock)
+                            stream = next;
+                    }
+                    using (XmlReader reader = XmlReader.Create(stream, settings))
+                        ReadStream(reader);
+                } while (upgrade != null && !closed);
             }
             catch (XmlException ex)
             {
@@ -92,7 +120,7 @@ namespace Matrix.Stubs
         private void ReadStream(XmlReader reader)
         {
             var open = new Stack<XElement>();
-            while (!closed && reader.Read())
+            while (!closed && upgrade == null && reader.Read())
             {
                 switch (reader.NodeType)
                 {
@@ -162,6 +190,8 @@ namespace Matrix.Stubs
             string xml = element.ToString(SaveOptions.DisableFormatting);
             server.WriteLog("S" + number + " <- " + xml);
             XmppXElement typed = XmppXElement.LoadXml(xml);
+            if (typed is Stanza)
+                StanzasRead++;
             try
             {
                 OnElement(typed);

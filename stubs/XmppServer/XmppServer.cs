@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Matrix.Xml;
@@ -128,9 +129,28 @@ namespace Matrix.Stubs
             return Modules.OfType<ComponentListener>().Single().Start(port, secret);
         }
 
+        /// <summary>
+        /// With a certificate (see <see cref="Certificates"/>), STARTTLS is offered, old-style SSL
+        /// can be started, and a client certificate that it issued logs in with SASL EXTERNAL.
+        /// </summary>
+        public X509Certificate2 Certificate { get; set; }
+
+        /// <summary>Whether zlib stream compression is offered after SASL (by default it is).</summary>
+        public bool Compression { get; set; } = true;
+
+        /// <summary>
+        /// Starts old-style SSL on 127.0.0.1:port (a free port when port is 0): TLS with
+        /// <see cref="Certificate"/> from the first byte, then the same streams. Returns the bound port.
+        /// </summary>
+        public int StartSsl(int port = 0)
+        {
+            return Modules.OfType<TransportModule>().Single().StartSsl(port);
+        }
+
         /// <summary>Stops listening and closes every connection.</summary>
         public void Stop()
         {
+            Modules.OfType<TransportModule>().Single().Stop();
             Modules.OfType<ComponentListener>().Single().Stop();
             if (bosh != null)
                 bosh.Stop();
@@ -165,17 +185,23 @@ namespace Matrix.Stubs
             try
             {
                 while (listener != null)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    var session = new ClientSession(this, client, Interlocked.Increment(ref sessionCount));
-                    lock (sync)
-                        sessions.Add(session);
-                    new Thread(session.Run) { IsBackground = true, Name = "XmppServer session " + sessionCount }.Start();
-                }
+                    Serve(listener.AcceptTcpClient(), null);
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
             catch (InvalidOperationException) { }
+        }
+
+        /// <summary>Runs a session on an accepted connection; prepare, when given, sees the
+        /// session before its thread starts.</summary>
+        internal void Serve(TcpClient client, Action<ClientSession> prepare)
+        {
+            var session = new ClientSession(this, client, Interlocked.Increment(ref sessionCount));
+            lock (sync)
+                sessions.Add(session);
+            if (prepare != null)
+                prepare(session);
+            new Thread(session.Run) { IsBackground = true, Name = "XmppServer session " + sessionCount }.Start();
         }
 
         internal void WriteLog(string line)

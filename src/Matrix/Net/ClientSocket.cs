@@ -6,6 +6,7 @@ namespace Matrix.Net
   using System.Security.Authentication;
   using System.Security.Cryptography.X509Certificates;
   using System.Threading;
+  using System.Threading.Tasks;
   using System.Net.Security;
   using System.Collections.Generic;
   using System.IO;
@@ -49,7 +50,7 @@ namespace Matrix.Net
     /// </summary>
     public override bool StartTls()
     {
-      SecurityResult result = DoStartSecurityLayer(SslProtocols.Tls);
+      SecurityResult result = DoStartSecurityLayer(SslProtocols.Tls12);
       if (!result.IsSuccess())
       {
         FireOnError(result.GetError());
@@ -63,7 +64,7 @@ namespace Matrix.Net
     /// </summary>
     private SecurityResult DoStartSsl()
     {
-      SecurityResult result = this.DoStartSecurityLayer(SslProtocols.Default);
+      SecurityResult result = this.DoStartSecurityLayer(SslProtocols.Tls12);
 
       return result;
     }
@@ -428,21 +429,23 @@ namespace Matrix.Net
 
     private void Receive()
     {
-      this.networkStream.BeginRead(this.readBuffer, 0, ClientSocket.BUFFERSIZE, this.EndReceive, null);
+      // ReadAsync, not BeginRead: Mono's SslStream queues a BeginWrite behind a pending BeginRead,
+      // so that nothing would be sent over TLS until the server sends something.
+      this.networkStream.ReadAsync(this.readBuffer, 0, ClientSocket.BUFFERSIZE).ContinueWith(this.EndReceive);
     }
 
-    private void EndReceive(IAsyncResult ar)
+    private void EndReceive(Task<int> read)
     {
       int length;
 
       try
       {
-        if (networkStream == null || ar == null)
+        if (networkStream == null || read == null)
         {
           return;
         }
 
-        length = networkStream.EndRead(ar);
+        length = read.GetAwaiter().GetResult();
 
         // still bytes to process?
         if (length > 0)

@@ -855,9 +855,6 @@ namespace Matrix.Xmpp.Client
 
         private void HandleTls()
         {
-            if (OnTls != null)
-                InvokeHandler(OnTls, new object[] { this, new EventArgs() });
-
             // The parser is reset before the socket is switched to TLS so that no half-parsed data
             // from the plain stream is fed into the new stream.
             GetParser().Reset();
@@ -865,6 +862,9 @@ namespace Matrix.Xmpp.Client
             // a new stream needs to be initiated after TLS negotiation has succeeded
             if (transportSocket.StartTls())
             {
+                sessionState.TlsStarted = true;
+                if (OnTls != null)
+                    InvokeHandler(OnTls, new object[] { this, new EventArgs() });
                 SendStreamHeader();
             }
             else
@@ -931,6 +931,7 @@ namespace Matrix.Xmpp.Client
                         // The outgoing counter restarts at zero when enable is sent. The Enable
                         // stanza itself is sent before the reset and is therefore not counted.
                         outgoingStanzaCount = 0;
+                        streamManagementPending = true;
                     }
 
                     // A prebind that needs a session waits for OnSessionResultCallback to hand out
@@ -1381,7 +1382,7 @@ namespace Matrix.Xmpp.Client
             streamManagementSupported = false;
             boundJid = null;
 
-            streamManagementEnabled = false;
+            streamManagementEnabled = streamManagementPending = false;
 
             SetSsoSecret(null);
             SetSsoToken(null);
