@@ -187,6 +187,19 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public void TheXmlSentAndReceivedIsReported()
+        {
+            var client = login.Client("alice", "Secret1");
+            var sent = new System.Text.StringBuilder();
+            var received = new System.Text.StringBuilder();
+            client.OnSendXml += (s, e) => { lock (sent) sent.Append(e.Text); };
+            client.OnReceiveXml += (s, e) => { lock (received) received.Append(e.Text); };
+            login.Open(client);
+            Assert.Contains(new Stream().Name.LocalName, sent.ToString());
+            Assert.Contains(new Matrix.Xmpp.Bind.Bind().Name.LocalName, received.ToString());
+        }
+
+        [Fact]
         public void CloseEndsWithOnClose()
         {
             var client = login.Open(login.Client("alice", "Secret1"));

@@ -312,7 +312,7 @@ namespace Matrix.Xml
 					newAttr = this.nsmgr.FindValue(prefix);
 					
 					if(key.StartsWith("xmlns:")) {
-						element.SetAttributeValue(XName.Get(name, newAttr), attribs[key]);
+						element.SetAttributeValue(XNamespace.Xmlns + name, attribs[key]);
 					}
 					else {
 						element.SetAttributeValue(XName.Get("{" + newAttr + "}" + name), attribs[key]);
