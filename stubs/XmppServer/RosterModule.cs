@@ -106,6 +106,13 @@ namespace Matrix.Stubs
             catch (Exception) { return false; }
         }
 
+        /// <summary>For the privacy lists: user's contacts, each as bare Jid, subscription and groups.</summary>
+        internal List<Tuple<string, Subscription, List<string>>> ContactsOf(string user)
+        {
+            lock (sync)
+                return AccountOf(user).Contacts.Select(c => Tuple.Create(c.Jid, c.Subscription, c.Groups.ToList())).ToList();
+        }
+
         private Account AccountOf(string bare)
         {
             Account account;

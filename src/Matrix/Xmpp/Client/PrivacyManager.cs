@@ -41,9 +41,9 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void GetLists(EventHandler<IqEventArgs> cb, object state)
 		{
-			// A null callback is passed on to IqGrabber unchanged, so the request is still sent
+			// A null callback is passed on to IqFilter unchanged, so the request is still sent
 			// and the reply goes unhandled here.
-			XmppClient.IqGrabber.SendIq(getListsRequestIQ(), cb, state);
+			XmppClient.IqFilter.SendIq(getListsRequestIQ(), cb, state);
 		}
 
 		private Iq getListsRequestIQ()
@@ -77,7 +77,7 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void GetList(string name, EventHandler<IqEventArgs> cb, object state)
 		{
-			XmppClient.IqGrabber.SendIq(getGetListRequestIQ(name), cb, state);
+			XmppClient.IqFilter.SendIq(getGetListRequestIQ(name), cb, state);
 		}
 
 		private Iq getGetListRequestIQ(string name)
@@ -111,7 +111,7 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void SetActiveList(string name, EventHandler<IqEventArgs> cb, object state)
 		{
-			XmppClient.IqGrabber.SendIq(getSetActiveListRequestIQ(name), cb, state);
+			XmppClient.IqFilter.SendIq(getSetActiveListRequestIQ(name), cb, state);
 		}
 
 		private Iq getSetActiveListRequestIQ(string name)
@@ -143,7 +143,7 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void SetDefaultList(string name, EventHandler<IqEventArgs> cb, object state)
 		{
-			XmppClient.IqGrabber.SendIq(getSetDefaultListRequestIQ(name), cb, state);
+			XmppClient.IqFilter.SendIq(getSetDefaultListRequestIQ(name), cb, state);
 		}
 
 		private Iq getSetDefaultListRequestIQ(string name)
@@ -175,7 +175,7 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void DeclineActiveList(string name, EventHandler<IqEventArgs> cb, object state)
 		{
-			XmppClient.IqGrabber.SendIq(getDeclineListRequestIQ(name), cb, state);
+			XmppClient.IqFilter.SendIq(getDeclineListRequestIQ(name), cb, state);
 		}
 
 		/// <summary>
@@ -212,7 +212,7 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void RemoveList(string name, EventHandler<IqEventArgs> cb, object state)
 		{
-			XmppClient.IqGrabber.SendIq(getRemoveListRequestIQ(name), cb, state);
+			XmppClient.IqFilter.SendIq(getRemoveListRequestIQ(name), cb, state);
 		}
 
 		/// <summary>
@@ -273,7 +273,7 @@ namespace Matrix.Xmpp.Client
 		/// </summary>
 		public void UpdateList(string name, Item[] rules, EventHandler<IqEventArgs> cb, object state)
 		{
-			XmppClient.IqGrabber.SendIq(getUpdateListRequestIQ(name, rules), cb, state);
+			XmppClient.IqFilter.SendIq(getUpdateListRequestIQ(name, rules), cb, state);
 		}
 
 		/// <summary>
@@ -370,9 +370,8 @@ namespace Matrix.Xmpp.Client
 		{
 			Item i = new Item();
 			i.Type = Matrix.Xmpp.Privacy.Type.Subscription;
-			// The enum name becomes the match value, so the Roster.Subscription names must match
-			// the subscription values the server expects.
-			i.Val = subscription.ToString();
+			// The enum name in lower case is the protocol's subscription value.
+			i.Val = subscription.ToString().ToLower();
 			i.Action = Matrix.Xmpp.Privacy.Action.Allow;
 			i.Order = order;
 			return i;
@@ -381,7 +380,7 @@ namespace Matrix.Xmpp.Client
 		{
 			Item i = new Item();
 			i.Type = Matrix.Xmpp.Privacy.Type.Subscription;
-			i.Val = subscription.ToString();
+			i.Val = subscription.ToString().ToLower();
 			i.Action = Matrix.Xmpp.Privacy.Action.Deny;
 			i.Order = order;
 			return i;
@@ -390,7 +389,7 @@ namespace Matrix.Xmpp.Client
 		{
 			Item i = new Item();
 			i.Type = Matrix.Xmpp.Privacy.Type.Subscription;
-			i.Val = subscription.ToString();
+			i.Val = subscription.ToString().ToLower();
 			i.Action = Matrix.Xmpp.Privacy.Action.Deny;
 			i.Stanza = stanza;
 			i.Order = order;

@@ -1,0 +1,14 @@
+namespace Matrix.Xmpp.Privacy
+{
+    /// <summary>
+    /// What a privacy rule matches; None (no type attribute) matches every sender. Written in
+    /// lower case.
+    /// </summary>
+    public enum Type
+    {
+        None,
+        Jid,
+        Group,
+        Subscription
+    }
+}
