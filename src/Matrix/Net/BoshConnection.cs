@@ -149,6 +149,11 @@ namespace Matrix.Net
             readPending = true;
 
             RequestState state = null;
+            // The request runs without the caller's SynchronizationContext: Mono's HttpWebRequest
+            // hands its completion to the context it finds, and a caller that then blocks (Open
+            // followed by a wait) never saw the response of a request that began on its thread.
+            SynchronizationContext caller = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 var request = (HttpWebRequest) WebRequest.Create(endpointUri);
@@ -193,6 +198,10 @@ namespace Matrix.Net
             catch (Exception ex)
             {
                 Fail(state, ex);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(caller);
             }
         }
 
