@@ -1334,8 +1334,8 @@ namespace Matrix
                 if (keepAliveInterval > 0 && keepAliveTimer != null)
                     keepAliveTimer.Change(keepAliveInterval * 1000, keepAliveInterval * 1000);
 
-                // Only presence, message and iq stanzas count, and only after Stream Management is
-                // enabled. Nonzas such as Request and Answer do not raise the count.
+                // Only presence, message and iq stanzas count, and only once Stream Management is
+                // requested. Nonzas such as Request and Answer do not raise the count.
                 bool addedToQueue = OutgoingStanza(xmppXElement);
 
                 if (addedToQueue)
