@@ -18,6 +18,13 @@ namespace Matrix.Tests
         public readonly XmppServer Server;
         private readonly List<XmppClient> clients = new List<XmppClient>();
 
+        static Login()
+        {
+            // Many clients and servers share this process; Mono's pool grows slowly under blocked
+            // workers, so it starts with enough threads for them.
+            ThreadPool.SetMinThreads(64, 64);
+        }
+
         public Login()
         {
             LicenseNotice.Pass();
