@@ -6,20 +6,8 @@ namespace Matrix.Xmpp.Muc.User
     /// A declined invitation: to the inviter when sent to the room, from the invitee when the room
     /// passes it on.
     /// </summary>
-    public class Decline : XmppXElement
+    public class Decline : Matrix.Xmpp.Base.XmppXElementWithAddress
     {
-        public Jid To
-        {
-            get { return GetAttributeJid("to"); }
-            set { SetAttribute("to", value); }
-        }
-
-        public Jid From
-        {
-            get { return GetAttributeJid("from"); }
-            set { SetAttribute("from", value); }
-        }
-
         public string Reason
         {
             get { return GetTag("reason"); }

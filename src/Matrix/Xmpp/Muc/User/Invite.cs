@@ -6,25 +6,13 @@ namespace Matrix.Xmpp.Muc.User
     /// A mediated invitation: to the invitee when sent to the room, from the inviter when the room
     /// passes it on.
     /// </summary>
-    public class Invite : XmppXElement
+    public class Invite : Matrix.Xmpp.Base.XmppXElementWithAddress
     {
         public Invite() { }
 
         public Invite(Jid to) : this()
         {
             To = to;
-        }
-
-        public Jid To
-        {
-            get { return GetAttributeJid("to"); }
-            set { SetAttribute("to", value); }
-        }
-
-        public Jid From
-        {
-            get { return GetAttributeJid("from"); }
-            set { SetAttribute("from", value); }
         }
 
         public string Reason
