@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using Matrix.Xml;
 using Matrix.Xmpp;
 using Matrix.Xmpp.Client;
@@ -68,6 +69,19 @@ namespace Matrix.Tests
                 Assert.Equal("out", readPresence.Status);
                 Assert.Equal("end", events[4]);
             }
+        }
+
+        [Fact]
+        public void XmlLangIsReadOnTheHeaderAndOnStanzas()
+        {
+            var header = new Stream();
+            header.SetAttributeValue(XNamespace.Xml + "lang", "en");
+            var message = new Message { Body = "b" };
+            message.SetAttributeValue(XNamespace.Xml + "lang", "de");
+            var events = Parse(Encoding.UTF8.GetBytes(header.StartTag() + message.ToString(false)));
+
+            Assert.Equal("en", ((XmppXElement)events[0]).XmlLanguage);
+            Assert.Equal("de", Assert.IsType<Message>(events[1]).XmlLanguage);
         }
 
         [Theory]

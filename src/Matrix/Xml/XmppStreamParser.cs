@@ -314,6 +314,9 @@ namespace Matrix.Xml
 					if(key.StartsWith("xmlns:")) {
 						element.SetAttributeValue(XNamespace.Xmlns + name, attribs[key]);
 					}
+					else if(prefix == "xml") {
+						element.SetAttributeValue(XNamespace.Xml + name, attribs[key]);
+					}
 					else {
 						element.SetAttributeValue(XName.Get("{" + newAttr + "}" + name), attribs[key]);
 					}
