@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text;
 using Matrix.Util;
 using Matrix.Xmpp.Sasl.Processor;
@@ -25,7 +26,9 @@ internal sealed class DigestResponseBuilder
 		string digestUri = "xmpp/" + processor.Server;
 		const string nc = "00000001";
 
-		byte[] secret = Hash.Md5HashBytes(Encoding.UTF8.GetBytes(processor.Username + ":" + realm + ":" + processor.Password));
+		// With charset=utf-8 the secret is ISO 8859-1 when all its characters fit in it, else UTF-8 (RFC 2831 2.1.2.1).
+		string text = processor.Username + ":" + realm + ":" + processor.Password;
+		byte[] secret = Hash.Md5HashBytes((text.All(c => c <= '\u00FF') ? Encoding.GetEncoding(28591) : Encoding.UTF8).GetBytes(text));
 		byte[] tail = Encoding.UTF8.GetBytes(":" + nonce + ":" + cnonce);
 		byte[] a1 = new byte[secret.Length + tail.Length];
 		secret.CopyTo(a1, 0);

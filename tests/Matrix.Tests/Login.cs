@@ -28,7 +28,7 @@ namespace Matrix.Tests
         public Login()
         {
             LicenseNotice.Pass();
-            Server = new XmppServer(Domain, new Dictionary<string, string> { { "alice", "Secret1" }, { "bob", "Secret2" }, { "carol", "Secret3" } }, Token);
+            Server = new XmppServer(Domain, new Dictionary<string, string> { { "alice", "Secret1" }, { "bob", "Secret2" }, { "carol", "Secret3" }, { "pia", "Gr\u00fc\u00dfe-42" } }, Token);
             Server.Start(0);
         }
 

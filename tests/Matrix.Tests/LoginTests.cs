@@ -30,7 +30,7 @@ namespace Matrix.Tests
         [InlineData(SaslMechanism.XFacebookPlatform)]
         public void LogsInBindsGetsTheRosterAndSendsPresence(SaslMechanism mechanism)
         {
-            var client = login.Client("alice", "Secret1");
+            var client = mechanism == SaslMechanism.DigestMd5 ? login.Client("pia", "Gr\u00fc\u00dfe-42") : login.Client("alice", "Secret1");
             if (mechanism == SaslMechanism.Anonymous)
                 client.AnonymousLogin = true;
             client.OnBeforeSasl += (s, e) =>
@@ -56,7 +56,7 @@ namespace Matrix.Tests
             if (mechanism == SaslMechanism.Anonymous)
                 Assert.NotEqual("alice", bound.User);
             else
-                Assert.Equal("alice", bound.User);
+                Assert.Equal(client.Username, bound.User);
         }
 
         [Fact]
