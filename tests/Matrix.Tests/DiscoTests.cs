@@ -179,6 +179,37 @@ namespace Matrix.Tests
             Assert.Equal(cached, aliceDisco.CapsStorage.Contains(ver));
         }
 
+        private static Xmpp.XData.Field Field(string var, params string[] values)
+        {
+            var field = new Xmpp.XData.Field { Var = var };
+            field.Add(values.Select(value => new Xmpp.XData.Value(value)));
+            return field;
+        }
+
+        private static Xmpp.XData.Data Form(params Xmpp.XData.Field[] fields)
+        {
+            var form = new Xmpp.XData.Data();
+            form.Add(fields);
+            return form;
+        }
+
+        [Fact]
+        public void CapsHashIsTheHashOfTheVerificationStringOrderedByteWise()
+        {
+            var info = new Info();
+            info.AddIdentity(new Identity("pc", "Test", "client"));
+            info.AddFeature(new Feature("urn:test:b"));
+            info.AddFeature(new Feature("urn:test:B-2"));
+            info.Add(Form(Field("loose", "x")),
+                Form(Field("FORM_TYPE", "urn:test:z"), Field("os", "b", "a", "C"), Field("lang", "en"), Field("Os", "x")),
+                Form(Field("FORM_TYPE", "urn:test:a"), Field("ip", "v6")));
+
+            // A form without FORM_TYPE is left out; each form type is followed by its own fields.
+            string verification = "client/pc//Test<urn:test:B-2<urn:test:b<urn:test:a<ip<v6<urn:test:z<Os<x<lang<en<os<C<a<b<";
+            using (var sha1 = System.Security.Cryptography.SHA1.Create())
+                Assert.Equal(Convert.ToBase64String(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(verification))), Caps.BuildHash(info));
+        }
+
         [Fact]
         public void CapsWithoutAVersionAreLeftAlone()
         {

@@ -87,18 +87,17 @@ namespace Matrix.Xmpp.Capabilities
         /// </summary>
         public static string BuildHash(Info di, HashAlgorithms hashAlgorithm)
         {
-            // Identities, features and form types are each sorted with the default string comparer
-            // before joining, so two parties listing the same items in a different order get the
-            // same hash.
+            // Identities, features and form types are each sorted by ordinal comparison before
+            // joining, so two parties listing the same items in a different order get the same
+            // hash, whatever their culture.
             var identities = di.GetIdentities().Select(identity => identity.Key).ToList();
             var features = di.GetFeatures().Select(feature => feature.Var).ToList();
-            // Every data form must carry a FORM_TYPE field; the lookup result is used directly
-            // with no null check.
-            var dataForms = di.GetDataForms().Select(data => data.GetField("FORM_TYPE").GetValue()).ToList();
+            // A data form without a FORM_TYPE field is left out of the hash.
+            var dataForms = di.GetDataForms().Where(data => data.GetField("FORM_TYPE") != null).Select(data => data.GetField("FORM_TYPE").GetValue()).ToList();
 
-            identities.Sort();
-            features.Sort();
-            dataForms.Sort();
+            identities.Sort(StringComparer.Ordinal);
+            features.Sort(StringComparer.Ordinal);
+            dataForms.Sort(StringComparer.Ordinal);
 
             var ss = new StringBuilder();
 
@@ -110,29 +109,27 @@ namespace Matrix.Xmpp.Capabilities
             foreach (var f in features)
                 ss.Append(f + Delimiter.Lt);
 
-            // append form types
-            foreach (var formType in dataForms)
-                ss.Append(formType + Delimiter.Lt);
-
-            // append extended identities, sorted by form type
+            // append extended identities, sorted by form type, each form type followed by its fields
             foreach (var formType in dataForms)
             {
+                ss.Append(formType + Delimiter.Lt);
+
                 // Forms are matched back by their FORM_TYPE value, so with two forms of the same
                 // type this picks the first both times and appends its fields twice.
-                var dataForm = di.GetDataForms().FirstOrDefault(data => data.GetField("FORM_TYPE").GetValue() == formType);
+                var dataForm = di.GetDataForms().FirstOrDefault(data => data.GetField("FORM_TYPE") != null && data.GetField("FORM_TYPE").GetValue() == formType);
 
                 // FORM_TYPE is left out here because its value was already appended above; the
                 // remaining field names are ordered so field order in the form does not change the
                 // hash.
-                var fi = dataForm.GetFields().Where(field => field.Var != "FORM_TYPE").OrderBy(field => field.Var).Select(field => field.Var).ToList();
+                var fi = dataForm.GetFields().Where(field => field.Var != "FORM_TYPE").OrderBy(field => field.Var, StringComparer.Ordinal).Select(field => field.Var).ToList();
 
                 // first append the name of the field
                 foreach (var field in fi)
                 {
                     ss.Append(field + Delimiter.Lt);
 
-                    // append values
-                    foreach (var val in dataForm.GetField(field).GetValues())
+                    // append values, sorted
+                    foreach (var val in dataForm.GetField(field).GetValues().OrderBy(val => val, StringComparer.Ordinal))
                         ss.Append(val + Delimiter.Lt);
 
                 }
