@@ -151,9 +151,9 @@ namespace Matrix.Tests
         }
 
         [Theory]
-        [InlineData("sha-1", false)]
-        [InlineData("md2", true)]
-        public void InfoIsCachedOnlyWhenItMatchesTheCapsOrTheirHashIsUnknown(string hash, bool cached)
+        [InlineData("sha-1")]
+        [InlineData("md2")]
+        public void InfoThatDoesNotMatchTheCapsOrCannotBeCheckedIsNotCached(string hash)
         {
             XmppClient alice = Client("alice");
             var aliceDisco = new DiscoManager(alice) { AutoDiscover = true };
@@ -176,7 +176,7 @@ namespace Matrix.Tests
 
             Assert.True(answered.WaitOne(Login.Wait));
             Assert.NotNull(alice.IqFilter.SendIqSynchronous(Get(jids[bob], new Xmpp.Ping.Ping())));
-            Assert.Equal(cached, aliceDisco.CapsStorage.Contains(ver));
+            Assert.False(aliceDisco.CapsStorage.Contains(ver));
         }
 
         private static Xmpp.XData.Field Field(string var, params string[] values)

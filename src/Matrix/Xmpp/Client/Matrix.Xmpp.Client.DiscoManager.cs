@@ -523,7 +523,9 @@ namespace Matrix.Xmpp.Client
                     {
                         Xmpp.Disco.Info info = e.Iq.Query as Xmpp.Disco.Info;
 
-                        // Verify that the entity's supplied hash actually matches
+                        // Verify that the entity's supplied hash actually matches. With an unknown
+                        // algorithm the info cannot be checked, so it is not cached under the
+                        // version that other entities may share.
                         if (c.HashAlgorithm != Matrix.Crypt.Hash.HashAlgorithms.Unknown)
                         {
                             try
@@ -540,16 +542,6 @@ namespace Matrix.Xmpp.Client
                             }
                             catch (Exception)
                             {
-                            }
-                        }
-                        else
-                        {
-                            // With an unknown algorithm the info cannot be checked and is cached
-                            // under the version as supplied.
-                            if (c.Version != null)
-                            {
-                                if (!CapsStorage.Contains(c.Version))
-                                    CapsStorage.Add(c.Version, info);
                             }
                         }
                     }
