@@ -117,7 +117,8 @@ namespace Matrix.Tests
             field.AddOption(new Matrix.Xmpp.XData.Option("Blue", "blue"));
             form.AddField(field);
             var html = new Matrix.Xmpp.XHtmlIM.Html { Body = new Matrix.Xmpp.XHtmlIM.Body() };
-            html.Body.InnerXHtml = "<p>I am <em>here</em></p>";
+            html.Body.InnerXHtml = "<p>draft</p>";
+            html.Body.InnerXHtml = "Hi, <p>I am <em>here</em></p>";
             var message = new Message { To = "bob@example.com", Body = "payloads" };
             message.Add(vcard, search, new Matrix.Xmpp.Version.Version { Name = "n", Ver = "1.2", Os = "os" }, form, new Matrix.Xmpp.Delay.Delay { Stamp = stamp }, html);
 
@@ -145,7 +146,7 @@ namespace Matrix.Tests
             Assert.Equal("red", readField.GetValue());
             Assert.Equal(new[] { "Blue" }, readField.GetOptions().Where(o => o.Value == "blue").Select(o => o.Label));
             Assert.Equal(stamp, read.Element<Matrix.Xmpp.Delay.Delay>().Stamp.ToUniversalTime());
-            Assert.Equal("<p>I am <em>here</em></p>", read.Element<Matrix.Xmpp.XHtmlIM.Html>().Body.InnerXHtml);
+            Assert.Equal("Hi, <p>I am <em>here</em></p>", read.Element<Matrix.Xmpp.XHtmlIM.Html>().Body.InnerXHtml);
         }
 
         [Fact]

@@ -41,10 +41,11 @@ namespace Matrix.Xmpp.XHtmlIM
                     // The value is wrapped in start and end tags so that a fragment with several
                     // top-level elements parses as a single element.
                     XmppXElement el = XmppXElement.LoadXml(StartTag() + value + EndTag());
-                    foreach (var child in el.Elements())
+                    // The new content, text and elements, replaces any existing content.
+                    RemoveNodes();
+                    foreach (var child in el.Nodes())
                     {
-                        // Child elements are appended after any existing content rather than
-                        // replacing it. LINQ to XML clones a child that still has a parent.
+                        // LINQ to XML clones a child that still has a parent.
                         Add(child);
                     }
                 }
