@@ -50,9 +50,14 @@ namespace Matrix.Xmpp.Vcard
                             return null;
 
                         WebRequest webreq = WebRequest.Create(externalUri);
-                        WebResponse webres = webreq.GetResponse();
-
-                        return new Bitmap(webres.GetResponseStream());
+                        // The image is copied out so the response and its connection can be
+                        // closed; a Bitmap needs its stream for as long as it lives.
+                        using (WebResponse webres = webreq.GetResponse())
+                        {
+                            MemoryStream ms = new MemoryStream();
+                            webres.GetResponseStream().CopyTo(ms);
+                            return new Bitmap(ms);
+                        }
                     }
                     return null;
                 }
