@@ -271,9 +271,18 @@ namespace Matrix.Xmpp.Client
 
 			if (HasTransfer(sid))
 			{
-				// A malformed base64 value throws FormatException here and is not caught in this
-				// method.
-				byte[] buffer = Convert.FromBase64String(data.Value);
+				// A malformed base64 value fails the block like an unknown sid, and the stream is
+				// closed so the transfer ends as aborted.
+				byte[] buffer;
+				try
+				{
+					buffer = Convert.FromBase64String(data.Value);
+				}
+				catch (FormatException)
+				{
+					SendClose(GetTransfer(sid));
+					return false;
+				}
 
 				FileTransferEventArgs ftea = GetTransfer(sid);
 
@@ -300,11 +309,9 @@ namespace Matrix.Xmpp.Client
 			FileTransferEventArgs ftea = GetTransfer(close.Sid, iq.From);
 			if (ftea != null)
 			{
-				cleanupStreams(ftea);
-
-				// Whether the close means success or abort depends only on IsComplete at that
-				// moment.
-				if (ftea.IsComplete())
+				// Whether the close means success or abort depends on IsComplete at that moment
+				// and on the file being closed without error.
+				if (cleanupStreams(ftea) && ftea.IsComplete())
 				{
 					if (this.OnEnd != null)
 						this.XmppClient.InvokeWithEventArgs(OnEnd, this, ftea);
@@ -433,6 +440,13 @@ namespace Matrix.Xmpp.Client
 			// so the last block of a 10000 byte file at 4096 per block carries 1808 bytes.
 			int bytes = ftea.TransferStream.Read(buffer, 0, IbbBlocksize);
 
+			// At the end of the file nothing is left to send, so the stream is closed instead.
+			if (bytes == 0)
+			{
+				SendClose(ftea);
+				return;
+			}
+
 			// The block counter starts at -1 after the open result, so the first Data stanza
 			// carries sequence 0 and each later one counts up by one; the read that produced fewer
 			// bytes than the buffer still counts as a block.
@@ -469,8 +483,7 @@ namespace Matrix.Xmpp.Client
 
 				// Completion is judged by comparing bytes sent with the size announced in the
 				// offer, so a file that changes on disk between offer and send either stops early
-				// or keeps reading; once a read returns 0 bytes an empty block is sent and the
-				// count no longer grows.
+				// or keeps reading; a file that became shorter is closed at its end by SendData.
 				if (ftea.BytesTransmitted < ftea.FileSize)
 				{
 					// continue transferring
@@ -578,6 +591,7 @@ namespace Matrix.Xmpp.Client
 		}
 		/// <summary>
 		/// Accepts a incoming file by sending the XEP-0095 Stream Initiation response and select ibb (In Band Bytestream) for transport.
+		/// An offer without ibb is denied.
 		/// </summary>
 		/// <param name="ftea">The offered file transfer.</param>
 		public void AcceptFile(FileTransferEventArgs ftea)
@@ -589,9 +603,14 @@ namespace Matrix.Xmpp.Client
 			string selectedFeature = string.Empty;
 
 
-			// we only support ibb for now
+			// we only support ibb for now; an offer without it is denied
 			if (IsFTVarInDataForm(data, StringLookup.GetString(674364067)))
 				selectedFeature = StringLookup.GetString(674364067);
+			else
+			{
+				DenyFile(ftea);
+				return;
+			}
 
 			Iq iq = new Iq
 			{
@@ -692,22 +711,27 @@ namespace Matrix.Xmpp.Client
 			return false;
 		}
 
-		private static void cleanupStreams(FileTransferEventArgs fileTransferEventArgs)
+		/// <summary>
+		/// Returns false when closing the stream failed, e.g. in its final flush.
+		/// </summary>
+		private static bool cleanupStreams(FileTransferEventArgs fileTransferEventArgs)
 		{
 			try
 			{
 				var fs = fileTransferEventArgs.TransferStream;
 
 				if (fs == null)
-					return;
+					return true;
 
-				// Errors while closing are swallowed so cleanup can run for every transfer even if
+				// Errors while closing are caught so cleanup can run for every transfer even if
 				// one stream is already broken.
 				fs.Close();
 				fs.Dispose();
+				return true;
 			}
 			catch (Exception)
 			{
+				return false;
 			}
 		}
 
@@ -778,15 +802,21 @@ namespace Matrix.Xmpp.Client
 						if (d != null)
 						{
 							Field field = d.GetField(StringLookup.GetString(674337119));
-							// GetField may return null if the reply lacks the stream method field,
-							// in which case this line throws.
-							string streamMethod = field.GetValue();
+							// A reply without the stream method field selects no method.
+							string streamMethod = field == null ? null : field.GetValue();
 
 							// decide what to do depending on the stream method
 							if (streamMethod == StringLookup.GetString(674364067))
 								SendOpen(state);
 							else if (streamMethod == StringLookup.GetString(674364337))
 								return;
+							else
+							{
+								// No method that was offered is selected, so the transfer cannot start.
+								if (this.OnDeny != null)
+									this.XmppClient.InvokeWithEventArgs(OnDeny, this, state);
+								this.currentTransfers.Remove(state);
+							}
 						}
 					}
 				}
