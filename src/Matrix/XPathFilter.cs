@@ -75,50 +75,56 @@ namespace Matrix
 		
 		void ProcessIq(Xml.XmppXElement xmppXElement)
 		{			
-			lock (idCallbacks)
+			lock (syncRoot)
 			{
 				// add the element to our virtual document so we can use our document
 				// as a XPathNavigator and query the element with XPath via the extension methods
 				virtualDoc.Add(xmppXElement);
-				
-				// Keys and values are copied first so once-only entries can be removed from
-				// idCallbacks inside the loop. Keys and Values of one dictionary copy in the same
-				// order, so helpers[i] belongs to expressions[i].
-				PendingAck[] helpers = new PendingAck[idCallbacks.Count];
-				string[] expressions = new string[idCallbacks.Count];
-
-				idCallbacks.Values.CopyTo(helpers, 0);
-				idCallbacks.Keys.CopyTo(expressions, 0);
-
-				for (int i = 0; i < helpers.Length; i++)
+				try
 				{
-					string expression = expressions[i];
-					object result = null;
-					try
-					{
-						// A query that throws is reported through the client's OnError and counts
-						// as no match; the remaining expressions still run.
-						result = virtualDoc.XPathSelectElement(expression, xnm);
-					}
-					catch (Exception ex)
-					{						
-						client.RaiseErrorException(client, ex);
-					}
-					// Only an XmppXElement result fires the handler; any other result is ignored.
-					if ((result != null) && (result is Xml.XmppXElement))
-					{
-						PendingAck helper = helpers[i];
-						helper.XPathHandler(this, new XPathEventArgs { Stanza = xmppXElement, Result = result as Xml.XmppXElement });
+				
+					// Keys and values are copied first so once-only entries can be removed from
+					// idCallbacks inside the loop. Keys and Values of one dictionary copy in the same
+					// order, so helpers[i] belongs to expressions[i].
+					PendingAck[] helpers = new PendingAck[idCallbacks.Count];
+					string[] expressions = new string[idCallbacks.Count];
 
-						if (helper.OnceOnly)
+					idCallbacks.Values.CopyTo(helpers, 0);
+					idCallbacks.Keys.CopyTo(expressions, 0);
+
+					for (int i = 0; i < helpers.Length; i++)
+					{
+						string expression = expressions[i];
+						object result = null;
+						try
 						{
-							idCallbacks.Remove(expression);
+							// A query that throws is reported through the client's OnError and counts
+							// as no match; the remaining expressions still run.
+							result = virtualDoc.XPathSelectElement(expression, xnm);
+						}
+						catch (Exception ex)
+						{						
+							client.RaiseErrorException(client, ex);
+						}
+						// Only an XmppXElement result fires the handler; any other result is ignored.
+						if ((result != null) && (result is Xml.XmppXElement))
+						{
+							PendingAck helper = helpers[i];
+							helper.XPathHandler(this, new XPathEventArgs { Stanza = xmppXElement, Result = result as Xml.XmppXElement, State = helper.State });
+
+							if (helper.OnceOnly)
+							{
+								idCallbacks.Remove(expression);
+							}
 						}
 					}
 				}
-				// An XDocument holds only one root element, so the stanza must be removed here or
-				// the next Add throws.
-				virtualDoc.Nodes().Remove();
+				finally
+				{
+					// An XDocument holds only one root element, so the stanza is removed here, even when
+					// a handler throws, or the next Add throws.
+					virtualDoc.Nodes().Remove();
+				}
 			}
 		}
 
@@ -127,40 +133,46 @@ namespace Matrix
 		/// </summary>
 		void ProcessMessage(Xml.XmppXElement xmppXElement)
 		{
-			lock (idCallbacks)
+			lock (syncRoot)
 			{
 				virtualDoc.Add(xmppXElement);
-
-				PendingAck[] helpers = new PendingAck[idCallbacks.Count];
-				string[] expressions = new string[idCallbacks.Count];
-
-				idCallbacks.Values.CopyTo(helpers, 0);
-				idCallbacks.Keys.CopyTo(expressions, 0);
-
-				for (int i = 0; i < helpers.Length; i++)
+				try
 				{
-					string expression = expressions[i];
-					object result = null;
-					try
-					{
-						result = virtualDoc.XPathSelectElement(expression, xnm);
-					}
-					catch (Exception ex)
-					{
-						client.RaiseErrorException(client, ex);
-					}
-					if ((result != null) && (result is Xml.XmppXElement))
-					{
-						PendingAck helper = helpers[i];
-						helper.XPathHandler(this, new XPathEventArgs { Stanza = xmppXElement, Result = result as Xml.XmppXElement });
 
-						if (helper.OnceOnly)
+					PendingAck[] helpers = new PendingAck[idCallbacks.Count];
+					string[] expressions = new string[idCallbacks.Count];
+
+					idCallbacks.Values.CopyTo(helpers, 0);
+					idCallbacks.Keys.CopyTo(expressions, 0);
+
+					for (int i = 0; i < helpers.Length; i++)
+					{
+						string expression = expressions[i];
+						object result = null;
+						try
 						{
-							idCallbacks.Remove(expression);
+							result = virtualDoc.XPathSelectElement(expression, xnm);
+						}
+						catch (Exception ex)
+						{
+							client.RaiseErrorException(client, ex);
+						}
+						if ((result != null) && (result is Xml.XmppXElement))
+						{
+							PendingAck helper = helpers[i];
+							helper.XPathHandler(this, new XPathEventArgs { Stanza = xmppXElement, Result = result as Xml.XmppXElement, State = helper.State });
+
+							if (helper.OnceOnly)
+							{
+								idCallbacks.Remove(expression);
+							}
 						}
 					}
 				}
-				virtualDoc.Nodes().Remove();
+				finally
+				{
+					virtualDoc.Nodes().Remove();
+				}
 			}
 		}
 
@@ -170,40 +182,46 @@ namespace Matrix
 		void ProcessPresence(Xml.XmppXElement xmppXElement)
 		{
 			
-			lock (idCallbacks)
+			lock (syncRoot)
 			{
 				virtualDoc.Add(xmppXElement);
-
-				PendingAck[] helpers = new PendingAck[idCallbacks.Count];
-				string[] expressions = new string[idCallbacks.Count];
-
-				idCallbacks.Values.CopyTo(helpers, 0);
-				idCallbacks.Keys.CopyTo(expressions, 0);
-
-				for (int i = 0; i < helpers.Length; i++)
+				try
 				{
-					string expression = expressions[i];
-					object result = null;
-					try
-					{
-						result = virtualDoc.XPathSelectElement(expression, xnm);
-					}
-					catch (Exception ex)
-					{
-						client.RaiseErrorException(client, ex);
-					}
-					if ((result != null) && (result is Xml.XmppXElement))
-					{
-						PendingAck helper = helpers[i];
-						helper.XPathHandler(this, new XPathEventArgs { Stanza = xmppXElement, Result = result as Xml.XmppXElement });
 
-						if (helper.OnceOnly)
+					PendingAck[] helpers = new PendingAck[idCallbacks.Count];
+					string[] expressions = new string[idCallbacks.Count];
+
+					idCallbacks.Values.CopyTo(helpers, 0);
+					idCallbacks.Keys.CopyTo(expressions, 0);
+
+					for (int i = 0; i < helpers.Length; i++)
+					{
+						string expression = expressions[i];
+						object result = null;
+						try
 						{
-							idCallbacks.Remove(expression);
+							result = virtualDoc.XPathSelectElement(expression, xnm);
+						}
+						catch (Exception ex)
+						{
+							client.RaiseErrorException(client, ex);
+						}
+						if ((result != null) && (result is Xml.XmppXElement))
+						{
+							PendingAck helper = helpers[i];
+							helper.XPathHandler(this, new XPathEventArgs { Stanza = xmppXElement, Result = result as Xml.XmppXElement, State = helper.State });
+
+							if (helper.OnceOnly)
+							{
+								idCallbacks.Remove(expression);
+							}
 						}
 					}
 				}
-				virtualDoc.Nodes().Remove();
+				finally
+				{
+					virtualDoc.Nodes().Remove();
+				}
 			}
 		}
 
@@ -246,7 +264,7 @@ namespace Matrix
 		/// <param name="onceAndForget">If set to <c>true</c> once the callback gets called the expression will be removed.</param>
 		public bool Add(string expression, EventHandler<XPathEventArgs> callback, object state, bool onceAndForget)
 		{
-			lock (jidCallbacks)
+			lock (syncRoot)
 			{
 				// Returns false and keeps the existing entry when callback is null or the
 				// expression is already registered. The expression text is the key, so two

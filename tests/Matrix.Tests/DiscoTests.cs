@@ -257,9 +257,9 @@ namespace Matrix.Tests
         public void XPathFilterGetsTheStanzasItsExpressionSelects(bool once, int expected)
         {
             XmppClient alice = Open("alice"), bob = Open("bob");
-            var hits = new List<XmppXElement>();
+            var hits = new List<XPathEventArgs>();
             int seen = 0;
-            alice.XPathFilter.Add("//*[text()='match']", (s, e) => hits.Add(e.Result), null, once);
+            alice.XPathFilter.Add("//*[text()='match']", (s, e) => hits.Add(e), "state", once);
             alice.OnMessage += (s, e) => Interlocked.Increment(ref seen);
 
             foreach (string body in new[] { "match", "other", "match" })
@@ -267,7 +267,25 @@ namespace Matrix.Tests
             Until(() => seen == 3);
 
             Assert.Equal(expected, hits.Count);
-            Assert.All(hits, hit => Assert.Equal("match", hit.Value));
+            Assert.All(hits, hit => Assert.Equal("match", hit.Result.Value));
+            Assert.All(hits, hit => Assert.Equal("state", hit.State));
+        }
+
+        [Fact]
+        public void AnXPathHandlerThatThrowsLeavesTheFilterWorking()
+        {
+            XmppClient alice = Open("alice"), bob = Open("bob");
+            int hits = 0, seen = 0;
+            alice.XPathFilter.Add("//*[text()='match']", (s, e) =>
+            {
+                if (Interlocked.Increment(ref hits) == 1)
+                    throw new InvalidOperationException("handler fails");
+            });
+            alice.OnMessage += (s, e) => Interlocked.Increment(ref seen);
+
+            foreach (string body in new[] { "match", "match" })
+                bob.Send(new Message { To = jids[alice], Body = body });
+            Until(() => hits == 2 && seen > 0);
         }
     }
 }
