@@ -11,7 +11,6 @@ namespace Matrix
     /// </summary>
     public class IqFilter : StanzaFilter
     {
-        private Iq iq = null;
         /// <summary>
         /// Creates a new IqFilter
         /// </summary>
@@ -138,12 +137,12 @@ namespace Matrix
         /// <returns></returns>
         public Iq SendIqSynchronous(Iq iq, int timeout)
         {
-            // The result is held in an instance field, so concurrent synchronous calls on one
-            // filter can overwrite each other's result.
-            this.iq = null;
-            AutoResetEvent waitResultArrived = new AutoResetEvent(false);
+            // The result is held by this call alone, so concurrent synchronous calls on one
+            // filter each get their own reply.
+            Iq result = null;
+            using AutoResetEvent waitResultArrived = new AutoResetEvent(false);
 
-            SendIq(iq, OnSynchroneIqResult, waitResultArrived);
+            SendIq(iq, (sender, e) => { result = e.Iq; OnSynchroneIqResult(sender, e); }, waitResultArrived);
 
             // On timeout the pending entry is dropped, so a late reply is not handed to this call.
             if (!waitResultArrived.WaitOne(timeout))
@@ -157,7 +156,7 @@ namespace Matrix
                 }
                 return null;
             }
-            return this.iq;
+            return result;
                 
         }
 
@@ -167,10 +166,8 @@ namespace Matrix
         /// </summary>        
         private void OnSynchroneIqResult(object sender, IqEventArgs e)
         {
-            // The result is stored before the event is set so that the waiting thread reads it
-            // after waking.
-            iq = e.Iq;
-
+            // The caller stores the result before this sets the event, so that the waiting thread
+            // reads it after waking.
             AutoResetEvent are = e.State as AutoResetEvent;
             if (are != null)
                 are.Set();       
