@@ -303,9 +303,10 @@ namespace Matrix
                 int ackNumber = ack.LastHandledStanza;
 
                 // Each ack answer consumes one queued sequence number; one the server sends on its
-                // own may find none queued.
-                if (seqQueue.Count > 0)
-                    seqQueue.Dequeue();
+                // own may find none queued. Senders enqueue under seqLock, so this takes it too.
+                lock (seqLock)
+                    if (seqQueue.Count > 0)
+                        seqQueue.Dequeue();
 
                 lock (requestAckList)
                 {
@@ -1185,14 +1186,14 @@ namespace Matrix
             if (Transport == Transport.Bosh)
                 startStreamSent = false;
 
-            // Port is copied before the SRV lookup, so a port found by SRV takes effect only on
-            // the next Open. The host, however, is taken right after the lookup.
-            transportSocket.Port = Port;
-
             // An SRV lookup happens only for client streams over a socket. On success it
             // overwrites the Hostname and Port properties.
             if (streamType == StreamType.Client && Transport == Transport.Socket && ResolveSrvRecords)
                 DoSrvLookup();
+
+            // Host and port are both taken after the SRV lookup, so a record found there is used
+            // on this Open.
+            transportSocket.Port = Port;
 
             // An empty hostname falls back to the XMPP domain.
             transportSocket.Hostname = !string.IsNullOrEmpty(Hostname) ? Hostname : XmppDomain;
@@ -1226,7 +1227,10 @@ namespace Matrix
                 InvokeWithEventArgs(OnSendXml, this, new TextEventArgs(text));
             }
 
-            XmppSend(text);
+            // Under seqLock as in SendElement, so keep-alives from the timer's thread do not
+            // interleave with other sends in the shared compressor or socket.
+            lock (seqLock)
+                XmppSend(text);
         }
 
         // counts outgoing stanzas
