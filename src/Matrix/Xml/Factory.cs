@@ -123,8 +123,9 @@ namespace Matrix.Xml
 			// Lookup is an exact key match. No namespace-only or local-name-only fallback is
 			// tried, so an element with a registered local name in an unregistered namespace gets
 			// the generic class.
-			if (elementTypes.ContainsKey(name))
-				type = elementTypes[name];
+			lock (elementTypes)
+				if (elementTypes.ContainsKey(name))
+					type = elementTypes[name];
 
 			// The type is null only when no entry was found. RegisterElement always stores
 			// typeof(T), which is never null.

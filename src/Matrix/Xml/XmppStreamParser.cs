@@ -179,7 +179,7 @@ namespace Matrix.Xml
 								
 									string comment = encoding.GetString(cBuffer, index, len);
 
-									this.current.Add(comment);
+									this.current.Add(new XComment(comment));
 								}
 							}
 							break;

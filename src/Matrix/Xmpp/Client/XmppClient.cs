@@ -1296,7 +1296,7 @@ namespace Matrix.Xmpp.Client
         {
             this.show = show;
             this.status = status;
-            this.priority = priority;
+            this.Priority = priority;
             SendPresence();
         }
         #endregion
