@@ -87,6 +87,19 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public void ScramServerSideAcceptsTheRightPasswordAndRejectsAWrongOne()
+        {
+            foreach (var password in new[] { "Secret1", "wrong" })
+            {
+                var client = new Matrix.Sasl.ScramHelper();
+                var server = new Matrix.Sasl.ScramHelper();
+                string serverFirst = server.GenerateFirstServerMessage(client.GenerateFirstClientMessage("alice"), "Secret1");
+                string verdict = server.GenerateFinalServerMessage(client.GenerateFinalClientMessage(serverFirst, password));
+                Assert.Equal(password == "Secret1", verdict != null);
+            }
+        }
+
+        [Fact]
         public void BearerTokenLogsInWithoutAUserName()
         {
             var client = login.Client(null, null);

@@ -249,7 +249,9 @@ namespace Matrix.Sasl
 
         private string GetClientFinalMsgWithoutChannelBinding(string client)
         {
-            int index = client.IndexOf("r=");
+            // The client-first message without its gs2 header ("n,," or "n,a=authzid,"): the
+            // bare message that starts with n=user and that the client puts in its auth message.
+            int index = client.IndexOf(',', client.IndexOf(',') + 1) + 1;
             return client.Substring(index);
         }
     }
