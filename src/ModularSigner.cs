@@ -55,6 +55,10 @@ internal sealed class ModularSigner
 		Array.Copy(signature, half, secondBytes, 0, secondBytes.Length);
 		BigNumber first = new BigNumber(firstBytes);
 		BigNumber second = new BigNumber(secondBytes);
+		if (first < (BigNumber)1 || first > key.First - (BigNumber)1)
+		{
+			return false;
+		}
 		BigNumber left = PositiveModulo(key.Third.ModPow(first, key.First) * first.ModPow(second, key.First), key.First);
 		BigNumber right = key.Second.ModPow(new BigNumber(data), key.First);
 		return left == right;

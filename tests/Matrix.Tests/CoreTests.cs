@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Matrix.Xml;
 using Matrix.Xmpp;
 using Matrix.Xmpp.Client;
@@ -102,6 +103,17 @@ namespace Matrix.Tests
         public void ResourcesAreNormalisedAsNfkc(string resource, string prepared)
         {
             Assert.Equal(prepared, new Jid("user@example.com/" + resource).Resource);
+        }
+
+        [Fact]
+        public void SignerVerifiesItsOwnSignatureAndRefusesAnAllZeroOne()
+        {
+            Func<long, BigNumber> number = v => new BigNumber(BitConverter.GetBytes(v).Reverse().ToArray());
+            long p = 2147483647, g = 7, x = 12345;
+            var key = new EntryQuad { First = number(p), Second = number(g), Third = number((long)System.Numerics.BigInteger.ModPow(g, x, p)), Fourth = number(x) };
+            byte[] data = { 1, 2, 3 };
+            Assert.True(ModularSigner.VerifySignature(data, ModularSigner.Sign(data, key), key));
+            Assert.False(ModularSigner.VerifySignature(new byte[] { 0 }, new byte[8], key));
         }
 
         [Fact]
