@@ -63,15 +63,25 @@ internal sealed class RestTokenProcessor : SaslProcessor
     private void Requested(IAsyncResult r)
     {
         var request = (WebRequest)r.AsyncState;
-        var response = request.EndGetRequestStream(r);
+        System.IO.Stream response;
+        try
+        {
+            response = request.EndGetRequestStream(r);
+        }
+        catch (WebException)
+        {
+            // The token server cannot be reached: the login ends as a failed token request does.
+            GetXmppClient().Close();
+            return;
+        }
 
         // Starts null; += on null yields just the appended text.
         string content = null;
 
         content += StringLookup.ResolveString(674338952) + this.GetLiveUsername();
-        content += StringLookup.ResolveString(674339003) + Password;
+        content += StringLookup.ResolveString(674339003) + System.Security.SecurityElement.Escape(Password);
         content += StringLookup.ResolveString(674338996);
-        content += StringLookup.ResolveString(674338902) + GetXmppClient().Resource;
+        content += StringLookup.ResolveString(674338902) + System.Security.SecurityElement.Escape(GetXmppClient().Resource);
         content += StringLookup.ResolveString(674338887);
 
         var data = System.Text.Encoding.UTF8.GetBytes(content);

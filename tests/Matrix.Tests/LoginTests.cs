@@ -121,6 +121,66 @@ namespace Matrix.Tests
             Assert.True(failed.WaitOne(Login.Wait));
         }
 
+        /// <summary>Sends the token request of X-WINDOWS-LIVE to a token server on loopback.</summary>
+        private sealed class TokenServerAddress : System.Net.IWebRequestCreate
+        {
+            public static string Target;
+            public System.Net.WebRequest Create(Uri uri) { return System.Net.WebRequest.CreateHttp(Target); }
+        }
+
+        [Fact]
+        public void TokenLoginEndsWhenTheTokenServerIsDownOrRefusesAndSendsThePasswordAsXmlText()
+        {
+            System.Net.WebRequest.RegisterPrefix("https://talk.live.com/Generate.aspx", new TokenServerAddress());
+            Func<XmppClient> start = () =>
+            {
+                var client = login.Client("alice", "a&<b");
+                client.OnBeforeSasl += (s, e) => { e.Auto = false; e.SaslMechanism = SaslMechanism.XWindowsLive; };
+                return client;
+            };
+            Func<System.Net.Sockets.TcpListener> listen = () =>
+            {
+                var tokenServer = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                tokenServer.Start();
+                TokenServerAddress.Target = "http://127.0.0.1:" + ((System.Net.IPEndPoint)tokenServer.LocalEndpoint).Port + "/";
+                return tokenServer;
+            };
+            listen().Stop();
+            var down = start();
+            var closed = new ManualResetEvent(false);
+            down.OnClose += (s, e) => closed.Set();
+            down.Open();
+            Assert.True(closed.WaitOne(Login.Wait));
+
+            var listener = listen();
+            string body = null;
+            listener.AcceptTcpClientAsync().ContinueWith(t =>
+            {
+                using (var tcp = t.Result)
+                {
+                    var reader = new System.IO.StreamReader(tcp.GetStream());
+                    int length = 0;
+                    for (string line; (line = reader.ReadLine()) != "";)
+                        if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                            length = int.Parse(line.Substring(15));
+                    var chars = new char[length];
+                    for (int read = 0; read < length;)
+                        read += reader.Read(chars, read, length - read);
+                    body = new string(chars);
+                    byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                    tcp.GetStream().Write(reply, 0, reply.Length);
+                }
+            });
+            var refused = start();
+            var failed = new ManualResetEvent(false);
+            refused.OnAuthError += (s, e) => failed.Set();
+            refused.Open();
+            Assert.True(failed.WaitOne(Login.Wait));
+            listener.Stop();
+            // The body was read before the refusal went out.
+            Assert.Contains("a&<b", System.Xml.Linq.XElement.Parse("<body>" + body + "</body>").Value);
+        }
+
         [Fact]
         public void EmptyDomainEndsInErrorWithoutConnecting()
         {
