@@ -95,13 +95,14 @@ internal sealed class RestTokenProcessor : SaslProcessor
 
     private void ResponseRecieved(IAsyncResult r)
     {
+        HttpWebResponse webResponse = null;
         try
         {
             var request = (WebRequest)r.AsyncState;
 
             // EndGetResponse throws WebException for error statuses; other non-OK codes close the
             // client below.
-            var webResponse = (HttpWebResponse)request.EndGetResponse(r); 
+            webResponse = (HttpWebResponse)request.EndGetResponse(r); 
 
             if (webResponse.StatusCode == HttpStatusCode.OK)
             {
@@ -130,6 +131,16 @@ internal sealed class RestTokenProcessor : SaslProcessor
                 GetXmppClient().RaiseAuthError(this, new SaslEventArgs(e));
             }
             GetXmppClient().Close();
+        }
+        catch (IOException)
+        {
+            // The reply broke off while it was read.
+            GetXmppClient().Close();
+        }
+        finally
+        {
+            if (webResponse != null)
+                webResponse.Close();
         }
     }
 
