@@ -8,8 +8,10 @@ internal sealed class RandomHelper
 	public static byte[] GenerateRandomBytes(int length)
 	{
 		byte[] array = new byte[length];
-		RNGCryptoServiceProvider rNGCryptoServiceProvider = new RNGCryptoServiceProvider();
-		rNGCryptoServiceProvider.GetBytes(array);
+		using (RNGCryptoServiceProvider rNGCryptoServiceProvider = new RNGCryptoServiceProvider())
+		{
+			rNGCryptoServiceProvider.GetBytes(array);
+		}
 		return array;
 	}
 
