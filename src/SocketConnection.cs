@@ -375,5 +375,9 @@ internal sealed class SocketConnection : BaseSocket
         {
             Disconnect();
         }
+        catch (SocketException)
+        {
+            Disconnect();
+        }
     }
 }
