@@ -105,23 +105,31 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnGreetingReceived(IAsyncResult result)
     {
-        this.socket.EndReceive(result);
-        if (this.buffer[0] != 5)
-            throw new Exception(StringLookup.smethod_1(674360290));
+        try
+        {
+            this.socket.EndReceive(result);
+            if (this.buffer[0] != 5)
+                throw new Exception(StringLookup.smethod_1(674360290));
 
-        int num = (int)this.buffer[1];
-        Dictionary<int, int> dictionary = new Dictionary<int, int>();
-        for (int i = 2; i < num + 2; i++)
-            dictionary.Add((int)this.buffer[i], (int)this.buffer[i]);
+            int num = (int)this.buffer[1];
+            Dictionary<int, int> dictionary = new Dictionary<int, int>();
+            for (int i = 2; i < num + 2; i++)
+                dictionary.Add((int)this.buffer[i], (int)this.buffer[i]);
 
-        byte[] array = new byte[2];
-        array[0] = 5;
-        if (dictionary.ContainsKey(0))
-            array[1] = 0;
-        else
-            array[1] = byte.MaxValue;
+            byte[] array = new byte[2];
+            array[0] = 5;
+            if (dictionary.ContainsKey(0))
+                array[1] = 0;
+            else
+                array[1] = byte.MaxValue;
 
-        this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnGreetingReplySent), null);
+            this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnGreetingReplySent), null);
+        }
+        catch (Exception)
+        {
+            // A peer that speaks no bytestream, or another session, is dropped.
+            Disconnect();
+        }
     }
 
     private void OnGreetingReplySent(IAsyncResult result)
@@ -136,35 +144,43 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnConnectRequestReceived(IAsyncResult result)
     {
-        this.socket.EndReceive(result);
-        if (this.buffer[0] != 5)
-            throw new Exception(StringLookup.smethod_1(674360290));
+        try
+        {
+            this.socket.EndReceive(result);
+            if (this.buffer[0] != 5)
+                throw new Exception(StringLookup.smethod_1(674360290));
 
-        if (this.buffer[1] != 1)
-            throw new Exception(string.Empty);
+            if (this.buffer[1] != 1)
+                throw new Exception(string.Empty);
 
-        if (this.buffer[2] != 0)
-            throw new Exception(string.Empty);
+            if (this.buffer[2] != 0)
+                throw new Exception(string.Empty);
 
-        if (this.buffer[3] != 3)
-            throw new Exception(string.Empty);
+            if (this.buffer[3] != 3)
+                throw new Exception(string.Empty);
 
-        int num = (int)this.buffer[4];
-        string @string = Encoding.ASCII.GetString(this.buffer, 5, num);
-        string str = this.GetDestinationHash();
-        if (string.Compare(@string, str, true) != 0)
-            throw new Exception(StringLookup.smethod_1(674360200));
+            int num = (int)this.buffer[4];
+            string @string = Encoding.ASCII.GetString(this.buffer, 5, num);
+            string str = this.GetDestinationHash();
+            if (string.Compare(@string, str, true) != 0)
+                throw new Exception(StringLookup.smethod_1(674360200));
 
-        byte[] array = new byte[7 + num];
-        array[0] = 5;
-        array[1] = 0;
-        array[2] = 0;
-        array[3] = 3;
-        array[4] = (byte)num;
-        Encoding.ASCII.GetBytes(@string, 0, num, array, 5);
-        array[5 + num] = 0;
-        array[6 + num] = 0;
-        this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnConnectReplySent), null);
+            byte[] array = new byte[7 + num];
+            array[0] = 5;
+            array[1] = 0;
+            array[2] = 0;
+            array[3] = 3;
+            array[4] = (byte)num;
+            Encoding.ASCII.GetBytes(@string, 0, num, array, 5);
+            array[5 + num] = 0;
+            array[6 + num] = 0;
+            this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnConnectReplySent), null);
+        }
+        catch (Exception)
+        {
+            // A peer that speaks no bytestream, or another session, is dropped.
+            Disconnect();
+        }
     }
 
     private void OnConnectReplySent(IAsyncResult result)
