@@ -252,18 +252,27 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnGreetingReplyReceived(IAsyncResult result)
     {
-        int num = this.socket.EndReceive(result);
-        if (num != 2)
-            throw new Exception(StringLookup.smethod_1(674360246));
+        try
+        {
+            int num = this.socket.EndReceive(result);
+            if (num != 2)
+                throw new Exception(StringLookup.smethod_1(674360246));
 
-        if (this.buffer[1] == byte.MaxValue)
-        {
-            this.socket.Close();
-            throw new Exception(StringLookup.smethod_1(674360135));
+            if (this.buffer[1] == byte.MaxValue)
+            {
+                this.socket.Close();
+                throw new Exception(StringLookup.smethod_1(674360135));
+            }
+            else
+            {
+                this.SendConnectRequest();
+            }
         }
-        else
+        catch (Exception)
         {
-            this.SendConnectRequest();
+            // The connect failed: TryConnect returns false at once.
+            this.socket.Close();
+            connectDone.Set();
         }
     }
 
@@ -297,9 +306,14 @@ internal sealed class SocketConnection : BaseSocket
     {
         lock (this.syncRoot)
         {
-            this.socket.EndReceive(result);
-            isConnected = true;
+            // The reply's second byte is its status, 0 for success.
+            isConnected = this.socket.EndReceive(result) > 1 && this.buffer[1] == 0;
             connectDone.Set();
+            if (!isConnected)
+            {
+                this.socket.Close();
+                return;
+            }
             this.FireOnConnect();
             this.BeginRead();
         }
