@@ -202,7 +202,14 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnSendFileCompleted(IAsyncResult result)
     {
-        this.socket.EndSendFile(result);
+        try
+        {
+            this.socket.EndSendFile(result);
+        }
+        catch (Exception ex)
+        {
+            this.FireOnError(ex);
+        }
     }
 
     public bool TryConnect()
