@@ -13,7 +13,7 @@ internal sealed class SocketConnection : BaseSocket
 {
     private Socket socket;
     private byte[] buffer;
-    private static bool isConnected;
+    private bool isConnected;
 
     public SocketConnection()
     {
@@ -53,7 +53,7 @@ internal sealed class SocketConnection : BaseSocket
     }
 
     private object syncRoot = new object();
-    private static ManualResetEvent connectDone = new ManualResetEvent(false);
+    private ManualResetEvent connectDone = new ManualResetEvent(false);
 
     public Socket GetSocket()
     {
