@@ -90,7 +90,12 @@ internal sealed class SocketConnection : BaseSocket
             listener.Listen(0);
             listener.BeginAccept(new AsyncCallback(OnAccept), listener);
         }
-        catch (Exception) { }
+        catch (Exception)
+        {
+            // The caller learns that nothing listens, and the port is not held.
+            listener.Close();
+            throw;
+        }
     }
 
     protected void OnAccept(IAsyncResult result)
