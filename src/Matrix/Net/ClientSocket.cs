@@ -474,6 +474,9 @@ namespace Matrix.Net
       catch (Exception ex)
       {
         System.Console.WriteLine(ex.Message);
+        // Reading has stopped: the connection ends with the error.
+        FireOnError(ex);
+        Disconnect();
       }
     }
 
