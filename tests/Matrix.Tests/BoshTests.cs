@@ -111,6 +111,24 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public void AnOpenFromOnCloseEndsTheEarlierSendLoop()
+        {
+            XmppClient client = BoshClient("alice", "Secret1");
+            login.Open(client);
+            var loop = typeof(BoshSocket).GetField("thSending", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var first = (Thread)loop.GetValue(client.transportSocket);
+            var again = new ManualResetEvent(false);
+            client.OnRosterEnd += (s, e) => again.Set();
+            EventHandler<EventArgs> reopen = null;
+            reopen = (s, e) => { client.OnClose -= reopen; client.Open(); };
+            client.OnClose += reopen;
+            client.Close();
+            Assert.True(again.WaitOne(Login.Wait));
+            Assert.NotSame(first, loop.GetValue(client.transportSocket));
+            Assert.True(first.Join(TimeSpan.FromSeconds(2)));
+        }
+
+        [Fact]
         public void UnreachableUriEndsInAnError()
         {
             XmppClient client = BoshClient("alice", "Secret1");

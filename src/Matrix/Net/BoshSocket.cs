@@ -456,6 +456,14 @@ namespace Matrix.Net
         /// </summary>
         public override void Connect()
         {
+            // The send loop of an earlier connection ends, and aborts that connection's open
+            // requests, before this connection starts its own.
+            if (thSending != null && thSending != System.Threading.Thread.CurrentThread)
+            {
+                bConnectionClosed = false;
+                thSending.Join();
+            }
+
             bConnected = true;
             bConnectionClosed = true;
             bFirstRun = false;
