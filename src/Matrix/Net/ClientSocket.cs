@@ -50,7 +50,8 @@ namespace Matrix.Net
     /// </summary>
     public override bool StartTls()
     {
-      SecurityResult result = DoStartSecurityLayer(SslProtocols.Tls12);
+      // None lets the system pick the newest protocol it holds secure, not one fixed version.
+      SecurityResult result = DoStartSecurityLayer(SslProtocols.None);
       if (!result.IsSuccess())
       {
         FireOnError(result.GetError());
@@ -64,7 +65,7 @@ namespace Matrix.Net
     /// </summary>
     private SecurityResult DoStartSsl()
     {
-      SecurityResult result = this.DoStartSecurityLayer(SslProtocols.Tls12);
+      SecurityResult result = this.DoStartSecurityLayer(SslProtocols.None);
 
       return result;
     }
