@@ -13,7 +13,7 @@ internal sealed class SocketConnection : BaseSocket
 {
     private Socket socket;
     private byte[] buffer;
-    private static bool isConnected;
+    private bool isConnected;
 
     public SocketConnection()
     {
@@ -53,7 +53,7 @@ internal sealed class SocketConnection : BaseSocket
     }
 
     private object syncRoot = new object();
-    private static ManualResetEvent connectDone = new ManualResetEvent(false);
+    private ManualResetEvent connectDone = new ManualResetEvent(false);
 
     public Socket GetSocket()
     {
@@ -90,7 +90,12 @@ internal sealed class SocketConnection : BaseSocket
             listener.Listen(0);
             listener.BeginAccept(new AsyncCallback(OnAccept), listener);
         }
-        catch (Exception) { }
+        catch (Exception)
+        {
+            // The caller learns that nothing listens, and the port is not held.
+            listener.Close();
+            throw;
+        }
     }
 
     protected void OnAccept(IAsyncResult result)
@@ -105,23 +110,31 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnGreetingReceived(IAsyncResult result)
     {
-        this.socket.EndReceive(result);
-        if (this.buffer[0] != 5)
-            throw new Exception(StringLookup.smethod_1(674360290));
+        try
+        {
+            this.socket.EndReceive(result);
+            if (this.buffer[0] != 5)
+                throw new Exception(StringLookup.smethod_1(674360290));
 
-        int num = (int)this.buffer[1];
-        Dictionary<int, int> dictionary = new Dictionary<int, int>();
-        for (int i = 2; i < num + 2; i++)
-            dictionary.Add((int)this.buffer[i], (int)this.buffer[i]);
+            int num = (int)this.buffer[1];
+            Dictionary<int, int> dictionary = new Dictionary<int, int>();
+            for (int i = 2; i < num + 2; i++)
+                dictionary.Add((int)this.buffer[i], (int)this.buffer[i]);
 
-        byte[] array = new byte[2];
-        array[0] = 5;
-        if (dictionary.ContainsKey(0))
-            array[1] = 0;
-        else
-            array[1] = byte.MaxValue;
+            byte[] array = new byte[2];
+            array[0] = 5;
+            if (dictionary.ContainsKey(0))
+                array[1] = 0;
+            else
+                array[1] = byte.MaxValue;
 
-        this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnGreetingReplySent), null);
+            this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnGreetingReplySent), null);
+        }
+        catch (Exception)
+        {
+            // A peer that speaks no bytestream, or another session, is dropped.
+            Disconnect();
+        }
     }
 
     private void OnGreetingReplySent(IAsyncResult result)
@@ -136,35 +149,43 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnConnectRequestReceived(IAsyncResult result)
     {
-        this.socket.EndReceive(result);
-        if (this.buffer[0] != 5)
-            throw new Exception(StringLookup.smethod_1(674360290));
+        try
+        {
+            this.socket.EndReceive(result);
+            if (this.buffer[0] != 5)
+                throw new Exception(StringLookup.smethod_1(674360290));
 
-        if (this.buffer[1] != 1)
-            throw new Exception(string.Empty);
+            if (this.buffer[1] != 1)
+                throw new Exception(string.Empty);
 
-        if (this.buffer[2] != 0)
-            throw new Exception(string.Empty);
+            if (this.buffer[2] != 0)
+                throw new Exception(string.Empty);
 
-        if (this.buffer[3] != 3)
-            throw new Exception(string.Empty);
+            if (this.buffer[3] != 3)
+                throw new Exception(string.Empty);
 
-        int num = (int)this.buffer[4];
-        string @string = Encoding.ASCII.GetString(this.buffer, 5, num);
-        string str = this.GetDestinationHash();
-        if (string.Compare(@string, str, true) != 0)
-            throw new Exception(StringLookup.smethod_1(674360200));
+            int num = (int)this.buffer[4];
+            string @string = Encoding.ASCII.GetString(this.buffer, 5, num);
+            string str = this.GetDestinationHash();
+            if (string.Compare(@string, str, true) != 0)
+                throw new Exception(StringLookup.smethod_1(674360200));
 
-        byte[] array = new byte[7 + num];
-        array[0] = 5;
-        array[1] = 0;
-        array[2] = 0;
-        array[3] = 3;
-        array[4] = (byte)num;
-        Encoding.ASCII.GetBytes(@string, 0, num, array, 5);
-        array[5 + num] = 0;
-        array[6 + num] = 0;
-        this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnConnectReplySent), null);
+            byte[] array = new byte[7 + num];
+            array[0] = 5;
+            array[1] = 0;
+            array[2] = 0;
+            array[3] = 3;
+            array[4] = (byte)num;
+            Encoding.ASCII.GetBytes(@string, 0, num, array, 5);
+            array[5 + num] = 0;
+            array[6 + num] = 0;
+            this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnConnectReplySent), null);
+        }
+        catch (Exception)
+        {
+            // A peer that speaks no bytestream, or another session, is dropped.
+            Disconnect();
+        }
     }
 
     private void OnConnectReplySent(IAsyncResult result)
@@ -186,7 +207,14 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnSendFileCompleted(IAsyncResult result)
     {
-        this.socket.EndSendFile(result);
+        try
+        {
+            this.socket.EndSendFile(result);
+        }
+        catch (Exception ex)
+        {
+            this.FireOnError(ex);
+        }
     }
 
     public bool TryConnect()
@@ -236,18 +264,27 @@ internal sealed class SocketConnection : BaseSocket
 
     private void OnGreetingReplyReceived(IAsyncResult result)
     {
-        int num = this.socket.EndReceive(result);
-        if (num != 2)
-            throw new Exception(StringLookup.smethod_1(674360246));
+        try
+        {
+            int num = this.socket.EndReceive(result);
+            if (num != 2)
+                throw new Exception(StringLookup.smethod_1(674360246));
 
-        if (this.buffer[1] == byte.MaxValue)
-        {
-            this.socket.Close();
-            throw new Exception(StringLookup.smethod_1(674360135));
+            if (this.buffer[1] == byte.MaxValue)
+            {
+                this.socket.Close();
+                throw new Exception(StringLookup.smethod_1(674360135));
+            }
+            else
+            {
+                this.SendConnectRequest();
+            }
         }
-        else
+        catch (Exception)
         {
-            this.SendConnectRequest();
+            // The connect failed: TryConnect returns false at once.
+            this.socket.Close();
+            connectDone.Set();
         }
     }
 
@@ -281,9 +318,14 @@ internal sealed class SocketConnection : BaseSocket
     {
         lock (this.syncRoot)
         {
-            this.socket.EndReceive(result);
-            isConnected = true;
+            // The reply's second byte is its status, 0 for success.
+            isConnected = this.socket.EndReceive(result) > 1 && this.buffer[1] == 0;
             connectDone.Set();
+            if (!isConnected)
+            {
+                this.socket.Close();
+                return;
+            }
             this.FireOnConnect();
             this.BeginRead();
         }
@@ -372,6 +414,10 @@ internal sealed class SocketConnection : BaseSocket
         }
         catch (ObjectDisposedException) { }
         catch (System.IO.IOException)
+        {
+            Disconnect();
+        }
+        catch (SocketException)
         {
             Disconnect();
         }
