@@ -93,7 +93,7 @@ namespace Matrix.Xmpp.Capabilities
             var identities = di.GetIdentities().Select(identity => identity.Key).ToList();
             var features = di.GetFeatures().Select(feature => feature.Var).ToList();
             // A data form without a FORM_TYPE field is left out of the hash.
-            var dataForms = di.GetDataForms().Where(data => data.GetField("FORM_TYPE") != null).Select(data => data.GetField("FORM_TYPE").GetValue()).ToList();
+            var dataForms = di.GetDataForms().Select(data => data.GetField("FORM_TYPE")).Where(field => field != null).Select(field => field.GetValue()).ToList();
 
             identities.Sort(StringComparer.Ordinal);
             features.Sort(StringComparer.Ordinal);
