@@ -141,7 +141,7 @@ namespace Matrix.Tests
             Assert.NotNull(error);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             probe.Start();
