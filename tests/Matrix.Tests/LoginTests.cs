@@ -268,8 +268,8 @@ namespace Matrix.Tests
             client.OnSendXml += (s, e) => { lock (sent) sent.Append(e.Text); };
             client.OnReceiveXml += (s, e) => { lock (received) received.Append(e.Text); };
             login.Open(client);
-            Assert.Contains(new Stream().Name.LocalName, sent.ToString());
-            Assert.Contains(new Matrix.Xmpp.Bind.Bind().Name.LocalName, received.ToString());
+            lock (sent) Assert.Contains(new Stream().Name.LocalName, sent.ToString());
+            lock (received) Assert.Contains(new Matrix.Xmpp.Bind.Bind().Name.LocalName, received.ToString());
         }
 
         [Fact]
