@@ -1371,8 +1371,6 @@ namespace Matrix.Xmpp.Client
         /// </summary>
         protected override void CleanupSession()
         {
-            base.CleanupSession();
-
             // Resetting these flags lets the next connection negotiate again from scratch: initial
             // presence, session request, stream management and bound jid.
             presenceSendOnInit = false;
@@ -1387,7 +1385,6 @@ namespace Matrix.Xmpp.Client
             SetSsoSecret(null);
             SetSsoToken(null);
 
-            prebind = false;
             sessionState.Reset();
 
             #region << Clean up iqFilter >>
@@ -1395,6 +1392,11 @@ namespace Matrix.Xmpp.Client
             // reach callers such as bind or register.
             IqFilter.Clear();
             #endregion
+
+            // The base raises OnClose last, so an Open from its handler starts on the state reset
+            // above. It reads prebind first.
+            base.CleanupSession();
+            prebind = false;
         }
 
         internal void RaiseReceiveBody(object sender, BodyEventArgs e)
