@@ -556,9 +556,10 @@ namespace Matrix.Net
         /// </summary>
         private void CheckForSending()
         {
-            // The loop runs until the stream is bound, a terminate arrives, or an error clears
-            // bConnectionClosed. Kill is then called to abort any request still open.
-            while (!bStreamBinded && !bTerminateThreads && bConnectionClosed)
+            // The loop runs until the stream is bound, a terminate arrives, an error clears
+            // bConnectionClosed, or a new connection replaces it. Kill is then called to abort any
+            // request still open.
+            while (!bStreamBinded && !bTerminateThreads && bConnectionClosed && thSending == System.Threading.Thread.CurrentThread)
             {
                 bool bWasSent = false;
 
@@ -599,8 +600,11 @@ namespace Matrix.Net
             }
 
 
-            // nachdem der Thread gestoppt wurde müssen die laufenden Requests abgebrochen werden
-            Kill();
+            // nachdem der Thread gestoppt wurde müssen die laufenden Requests abgebrochen werden.
+            // A loop that a Connect from one of its own callbacks replaced leaves the new
+            // connection's requests alone.
+            if (thSending == System.Threading.Thread.CurrentThread)
+                Kill();
         }
 
         /// <summary>
