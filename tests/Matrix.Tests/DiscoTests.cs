@@ -131,7 +131,8 @@ namespace Matrix.Tests
                 XmppClient bob = Client("bob"), carol = Client("carol");
                 string ver = Described(bob, alice).GetCapsHash();
                 login.Open(bob);
-                Until(() => aliceDisco.CapsStorage.Contains(ver));
+                // Under the lock that the manager holds while it adds to the storage.
+                Until(() => { lock (aliceDisco.CapsStorage) return aliceDisco.CapsStorage.Contains(ver); });
 
                 int asked = 0;
                 Described(carol, alice).OnDiscoInfoRequest += (s, e) => Interlocked.Increment(ref asked);
