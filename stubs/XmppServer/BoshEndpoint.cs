@@ -321,12 +321,12 @@ namespace Matrix.Stubs
             HttpListenerContext context = held[0].Context;
             held.RemoveAt(0);
             var body = new Body();
-            body.method_16();
+            body.DeclareStreamPrefix();
             if (!created)
             {
                 // The first answer is the session creation response with the session's limits.
                 created = true;
-                body.method_15();
+                body.DeclareXmppPrefix();
                 body.Sid = Sid;
                 body.Wait = wait;
                 body.Hold = hold;

@@ -800,8 +800,8 @@ namespace Matrix.Net
         private Body GetEmptyBody()
         {
             var body = new Body();
-            body.method_15();
-            body.method_16();
+            body.DeclareXmppPrefix();
+            body.DeclareStreamPrefix();
 
             body.Version = "1.6";
             body.XmppVersion = "1.0";
@@ -837,8 +837,8 @@ namespace Matrix.Net
                 nRid++;
 
                 var body = new Body();
-                body.method_15();
-                body.method_16();
+                body.DeclareXmppPrefix();
+                body.DeclareStreamPrefix();
 
                 body.Rid = nRid;
 

@@ -19,7 +19,7 @@ namespace Matrix.Xmpp.Bosh
         /// <summary>
         /// Declares the xmpp prefix on the body, so XmppVersion and XmppRestart are written with it.
         /// </summary>
-        public void method_15()
+        public void DeclareXmppPrefix()
         {
             AddNamespaceDeclaration(XmppPrefix, XmppNamespace);
         }
@@ -28,7 +28,7 @@ namespace Matrix.Xmpp.Bosh
         /// Declares the stream prefix on the body, the same prefix and namespace the stream header
         /// declares (Client.Stream), for stream elements such as features and errors it carries.
         /// </summary>
-        public void method_16()
+        public void DeclareStreamPrefix()
         {
             XName stream = Factory.GetRegisteredName(typeof(Matrix.Xmpp.Base.Stream));
             AddNamespaceDeclaration(stream.LocalName, stream.NamespaceName);
