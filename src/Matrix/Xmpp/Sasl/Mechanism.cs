@@ -14,8 +14,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				SaslMechanism result = Mechanism.ParseMechanism(this.Value);
-				return result;
+				return Mechanism.ParseMechanism(this.Value);
 			}
 			set
 			{
@@ -43,16 +42,14 @@ namespace Matrix.Xmpp.Sasl{
 		/// </summary>
 		internal static string FormatMechanism(SaslMechanism mechanism)
 		{
-			string result = EnumNameConverter.GetDisplayName(mechanism);
-			return result;
+			return EnumNameConverter.GetDisplayName(mechanism);
 		}
 		/// <summary>
 		/// Reads an attribute, which is separate from the element text that SaslMechanism uses.
 		/// </summary>
 		internal string GetMechanismName()
 		{
-			string result = base.GetAttribute(StringLookup.ResolveString(674338715), StringLookup.ResolveString(674338741));
-			return result;
+			return base.GetAttribute(StringLookup.ResolveString(674338715), StringLookup.ResolveString(674338741));
 		}
 	}
 }

@@ -31,8 +31,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				Error result = this.error;
-				return result;
+				return this.error;
 			}
 			set
 			{
@@ -43,8 +42,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				Failure result = this.failure;
-				return result;
+				return this.failure;
 			}
 			set
 			{
@@ -55,8 +53,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				Exception result = this.exception;
-				return result;
+				return this.exception;
 			}
 			set
 			{
@@ -70,8 +67,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				bool result = this.auto;
-				return result;
+				return this.auto;
 			}
 			set
 			{
@@ -82,8 +78,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				Mechanisms result = this.mechanisms;
-				return result;
+				return this.mechanisms;
 			}
 			set
 			{
@@ -94,8 +89,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				SaslMechanism result = this.saslMechanism;
-				return result;
+				return this.saslMechanism;
 			}
 			set
 			{
@@ -106,8 +100,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				SaslProperties result = this.saslProperties;
-				return result;
+				return this.saslProperties;
 			}
 			set
 			{
@@ -118,8 +111,7 @@ namespace Matrix.Xmpp.Sasl{
 		{
 			get
 			{
-				SaslProcessor result = this.customSaslProcessor;
-				return result;
+				return this.customSaslProcessor;
 			}
 			set
 			{

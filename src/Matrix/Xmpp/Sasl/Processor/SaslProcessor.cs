@@ -17,8 +17,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		public abstract void Parse(Challenge ch);
 		internal XmppClient GetXmppClient()
 		{
-			XmppClient result = this.xmppClient;
-			return result;
+			return this.xmppClient;
 		}
 		internal void SetXmppClient(XmppClient client)
 		{
@@ -26,8 +25,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		}
 		internal SaslProperties GetSaslProperties()
 		{
-			SaslProperties result = this.saslProperties;
-			return result;
+			return this.saslProperties;
 		}
 		internal void SetSaslProperties(SaslProperties properties)
 		{
@@ -37,8 +35,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		{
 			get
 			{
-				string result = this.username;
-				return result;
+				return this.username;
 			}
 			set
 			{
@@ -49,8 +46,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		{
 			get
 			{
-				string result = this.password;
-				return result;
+				return this.password;
 			}
 			set
 			{
@@ -61,8 +57,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		{
 			get
 			{
-				string result = this.server;
-				return result;
+				return this.server;
 			}
 			set
 			{
@@ -77,8 +72,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		public static string ToB64String(string sin)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(sin);
-			string result = Convert.ToBase64String(bytes, 0, bytes.Length);
-			return result;
+			return Convert.ToBase64String(bytes, 0, bytes.Length);
 		}
 		/// <summary>
 		/// This reverses ToB64String and throws FormatException on input that is not valid Base64.
@@ -86,8 +80,7 @@ namespace Matrix.Xmpp.Sasl.Processor{
 		public string FromB64String(string sin)
 		{
 			byte[] bytes = Convert.FromBase64String(sin);
-			string result = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-			return result;
+			return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 		}
 	}
 }
