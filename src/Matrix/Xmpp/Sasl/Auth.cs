@@ -1,5 +1,4 @@
 using Matrix.Xmpp.Base;
-using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl{
 	public partial class Auth : Matrix.Xmpp.Base.Sasl
 	{

@@ -1,6 +1,5 @@
 using Matrix.Xml;
 using System.Linq;
-using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl{
 	public partial class Failure : XmppXElement
 	{

@@ -61,7 +61,7 @@ namespace Matrix.Xmpp.Sasl{
 			}
 		}
 		/// <summary>
-		/// Defaults to false because nothing shown sets it.
+		/// True lets the library pick the mechanism from Mechanisms; false uses SaslMechanism.
 		/// </summary>
 		public bool Auto
 		{

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl.Processor{
 	/// <summary>
 	/// Settings for token-based login, with the token kept exactly as set.

@@ -1,6 +1,5 @@
 using Matrix.Xmpp.Sasl.Processor;
 using System;
-using System.Runtime.CompilerServices;
 namespace Matrix.Xmpp.Sasl.Processor.Facebook{
 	/// <summary>
 	/// Login settings for a token-based service. The caller fills them in, and they travel as
