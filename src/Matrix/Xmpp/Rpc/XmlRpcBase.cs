@@ -1,5 +1,4 @@
 using Matrix.Xml;
-using System.Xml.Linq;
 namespace Matrix.Xmpp.Rpc{
 	public abstract class XmlRpcBase : XmppXElement
 	{
@@ -18,8 +17,7 @@ namespace Matrix.Xmpp.Rpc{
 		public void SetParameters(Parameters @params)
 		{
 			RemoveAll<RpcStructElement>();
-			XElement el = XmlRpcSerializer.ToXElement(@params);
-			Add(el);
+			Add(XmlRpcSerializer.ToXElement(@params));
 		}
 	}
 }

@@ -17,8 +17,8 @@ namespace Matrix.Xmpp.Rpc{
 			RpcNameElement fault = el.Element<RpcNameElement>();
 			if (fault != null)
 			{
-				StructParameter fault2 = XmlRpcParser.ParseStruct(fault.Element<RpcMemberElement>(true));
-				result.Add(new XmlRpcException(Convert.ToInt16(fault2[StringLookup.ResolveString(674337892)]), (string)fault2[StringLookup.ResolveString(674337812)]));
+				StructParameter faultStruct = XmlRpcParser.ParseStruct(fault.Element<RpcMemberElement>(true));
+				result.Add(new XmlRpcException(Convert.ToInt16(faultStruct[StringLookup.ResolveString(674337892)]), (string)faultStruct[StringLookup.ResolveString(674337812)]));
 			}
 			else
 			{
@@ -101,8 +101,7 @@ namespace Matrix.Xmpp.Rpc{
 										// the current thread culture.
 										System.Globalization.NumberFormatInfo numberFormatInfo = new System.Globalization.NumberFormatInfo();
 										numberFormatInfo.NumberDecimalSeparator = StringLookup.ResolveString(674329825);
-										System.Globalization.NumberFormatInfo formatProvider = numberFormatInfo;
-										result = double.Parse(firstXmppXElement.Value, formatProvider);
+										result = double.Parse(firstXmppXElement.Value, numberFormatInfo);
 									}
 									else
 									{
