@@ -49,9 +49,9 @@ namespace Matrix.Xmpp.Base
         public void RemoveGroup(string groupname)
         {
             // Removes only the first matching group element. An unknown group is a no-op.
-            var g = GetGroupElements().FirstOrDefault(e => e.Value == groupname);
-            if (g != null)
-                g.Remove();
+            var group = GetGroupElements().FirstOrDefault(e => e.Value == groupname);
+            if (group != null)
+                group.Remove();
         }
 
         #region << Private Methods >>
@@ -67,8 +67,7 @@ namespace Matrix.Xmpp.Base
         /// </summary>
         public List<string> GetGroups()
         {
-            var ns = GetGroupElements();
-            return ns.Select(e => e.Value).ToList();
+            return GetGroupElements().Select(e => e.Value).ToList();
         }
     }
 }

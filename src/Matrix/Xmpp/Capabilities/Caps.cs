@@ -137,9 +137,7 @@ namespace Matrix.Xmpp.Capabilities
 
             // The string is encoded as UTF-8 before hashing, so non-ASCII names give the same
             // bytes on every side.
-            var hash = ComputeBase64Hash(Encoding.UTF8.GetBytes(ss.ToString()), hashAlgorithm);
-
-            return hash;
+            return ComputeBase64Hash(Encoding.UTF8.GetBytes(ss.ToString()), hashAlgorithm);
         }
 
         internal static string ComputeBase64Hash(byte[] data, HashAlgorithms algorithm)

@@ -189,9 +189,9 @@ namespace Matrix.Xmpp.XData
 		/// </summary>
 		public Item AddItem()
 		{
-			Item i = new Item();
-			Add(i);
-			return i;
+			Item item = new Item();
+			Add(item);
+			return item;
 		}
 		
 		/// <summary>
