@@ -39,7 +39,7 @@ internal sealed class BitInput
 	/// <summary>
 	/// Peeks at the next n bits (n at most 16), first bit lowest; -1 if fewer are available.
 	/// </summary>
-	public int method_0(int n)
+	public int PeekBits(int n)
 	{
 		while (bitCount < n)
 		{
@@ -54,9 +54,9 @@ internal sealed class BitInput
 	}
 
 	/// <summary>
-	/// Drops n bits that a method_0 call has made available.
+	/// Drops n bits that a PeekBits call has made available.
 	/// </summary>
-	public void method_1(int n)
+	public void DropBits(int n)
 	{
 		bits >>= n;
 		bitCount -= n;
@@ -65,7 +65,7 @@ internal sealed class BitInput
 	/// <summary>
 	/// Number of bits available.
 	/// </summary>
-	public int method_3()
+	public int GetAvailableBits()
 	{
 		return bitCount + 8 * (end - position);
 	}
@@ -75,7 +75,7 @@ internal sealed class BitInput
 	/// </summary>
 	public void AlignToByte()
 	{
-		method_1(bitCount & 7);
+		DropBits(bitCount & 7);
 	}
 
 	/// <summary>

@@ -93,12 +93,12 @@ internal sealed class Decompressor
 		{
 			case Mode.Header:
 			{
-				int header = input.method_0(16);
+				int header = input.PeekBits(16);
 				if (header < 0)
 				{
 					return false;
 				}
-				input.method_1(16);
+				input.DropBits(16);
 				int cmf = header & 0xFF;
 				int flg = header >> 8;
 				if ((cmf & 0x0F) != 8 || (cmf << 8 | flg) % 31 != 0)
@@ -354,10 +354,10 @@ internal sealed class Decompressor
 
 	private int Read(int n)
 	{
-		int value = input.method_0(n);
+		int value = input.PeekBits(n);
 		if (value >= 0)
 		{
-			input.method_1(n);
+			input.DropBits(n);
 		}
 		return value;
 	}

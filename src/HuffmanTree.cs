@@ -122,29 +122,29 @@ sealed class HuffmanTree
 	public int ReadSymbol(BitInput input)
 	{
 		int lookahead;
-		int peek = lookahead = input.method_0(9);
+		int peek = lookahead = input.PeekBits(9);
 		if (peek >= 0)
 		{
 			short symbol = tree[lookahead];
 			if (symbol >= 0)
 			{
-				input.method_1((int)(symbol & 15));
+				input.DropBits(symbol & 15);
 				return (int)(symbol >> 4);
 			}
 			int subtree = -((int)(symbol >> 4));
 			int bitlen = (int)(symbol & 15);
-			if ((lookahead = input.method_0(bitlen)) >= 0)
+			if ((lookahead = input.PeekBits(bitlen)) >= 0)
 			{
 				symbol = tree[subtree | lookahead >> 9];
-				input.method_1((int)(symbol & 15));
+				input.DropBits(symbol & 15);
 				return (int)(symbol >> 4);
 			}
-			int available = input.method_3();
-			lookahead = input.method_0(available);
+			int available = input.GetAvailableBits();
+			lookahead = input.PeekBits(available);
 			symbol = tree[subtree | lookahead >> 9];
 			if ((int)(symbol & 15) <= available)
 			{
-				input.method_1((int)(symbol & 15));
+				input.DropBits(symbol & 15);
 				return (int)(symbol >> 4);
 			}
 			// Returns -1 when the remaining input is too short to resolve a symbol.
@@ -152,12 +152,12 @@ sealed class HuffmanTree
 		}
 		else
 		{
-			int available = input.method_3();
-			lookahead = input.method_0(available);
+			int available = input.GetAvailableBits();
+			lookahead = input.PeekBits(available);
 			short symbol = tree[lookahead];
 			if (symbol >= 0 && (int)(symbol & 15) <= available)
 			{
-				input.method_1((int)(symbol & 15));
+				input.DropBits(symbol & 15);
 				return (int)(symbol >> 4);
 			}
 			return -1;
