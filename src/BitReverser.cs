@@ -8,7 +8,7 @@ internal static class BitReverser
 	/// Reverses a code kept left-aligned in 16 bits: a code of n bits comes back in the low n bits,
 	/// first bit lowest.
 	/// </summary>
-	public static short smethod_0(int code)
+	public static short Reverse16(int code)
 	{
 		int reversed = 0;
 		for (int i = 0; i < 16; i++)

@@ -52,7 +52,7 @@ internal sealed class HuffmanEncoder
 			int length = lengths[i];
 			if (length != 0)
 			{
-				codes[i] = BitReverser.smethod_0(next[length]++ << 16 - length);
+				codes[i] = BitReverser.Reverse16(next[length]++ << 16 - length);
 			}
 		}
 	}

@@ -45,7 +45,7 @@ sealed class HuffmanTree
 		int[] nextCode = new int[16];
 		for (int i = 0; i < codeLengths.Length; i++)
 		{
-			int bits = (int)codeLengths[i];
+			int bits = codeLengths[i];
 			if (bits > 0)
 			{
 				blCount[bits]++;
@@ -80,17 +80,17 @@ sealed class HuffmanTree
 			{
 				// Entries store (symbol << 4) | length. A negative entry points to a subtable at
 				// -(entry >> 4), and its low 4 bits give the lookahead width.
-				tree[(int)BitReverser.smethod_0(i)] = (short)(-treePtr << 4 | bits);
+				tree[BitReverser.Reverse16(i)] = (short)(-treePtr << 4 | bits);
 				treePtr += 1 << bits - 9;
 			}
 		}
 		for (int i = 0; i < codeLengths.Length; i++)
 		{
-			int bits = (int)codeLengths[i];
+			int bits = codeLengths[i];
 			if (bits != 0)
 			{
 				code = nextCode[bits];
-				int revCode = (int)BitReverser.smethod_0(code);
+				int revCode = BitReverser.Reverse16(code);
 				if (bits <= 9)
 				{
 					do
@@ -104,7 +104,7 @@ sealed class HuffmanTree
 				}
 				else
 				{
-					int subTree = (int)tree[revCode & 511];
+					int subTree = tree[revCode & 511];
 					int treeLen = 1 << (subTree & 15);
 					subTree = -(subTree >> 4);
 					do
@@ -121,31 +121,30 @@ sealed class HuffmanTree
 
 	public int ReadSymbol(BitInput input)
 	{
-		int lookahead;
-		int peek = lookahead = input.PeekBits(9);
-		if (peek >= 0)
+		int lookahead = input.PeekBits(9);
+		if (lookahead >= 0)
 		{
 			short symbol = tree[lookahead];
 			if (symbol >= 0)
 			{
 				input.DropBits(symbol & 15);
-				return (int)(symbol >> 4);
+				return symbol >> 4;
 			}
-			int subtree = -((int)(symbol >> 4));
-			int bitlen = (int)(symbol & 15);
+			int subtree = -(symbol >> 4);
+			int bitlen = symbol & 15;
 			if ((lookahead = input.PeekBits(bitlen)) >= 0)
 			{
 				symbol = tree[subtree | lookahead >> 9];
 				input.DropBits(symbol & 15);
-				return (int)(symbol >> 4);
+				return symbol >> 4;
 			}
 			int available = input.GetAvailableBits();
 			lookahead = input.PeekBits(available);
 			symbol = tree[subtree | lookahead >> 9];
-			if ((int)(symbol & 15) <= available)
+			if ((symbol & 15) <= available)
 			{
 				input.DropBits(symbol & 15);
-				return (int)(symbol >> 4);
+				return symbol >> 4;
 			}
 			// Returns -1 when the remaining input is too short to resolve a symbol.
 			return -1;
@@ -155,10 +154,10 @@ sealed class HuffmanTree
 			int available = input.GetAvailableBits();
 			lookahead = input.PeekBits(available);
 			short symbol = tree[lookahead];
-			if (symbol >= 0 && (int)(symbol & 15) <= available)
+			if (symbol >= 0 && (symbol & 15) <= available)
 			{
 				input.DropBits(symbol & 15);
-				return (int)(symbol >> 4);
+				return symbol >> 4;
 			}
 			return -1;
 		}
