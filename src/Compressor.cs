@@ -45,12 +45,12 @@ internal sealed class Compressor
 		return engine.GetChecksum();
 	}
 
-	public int GetAvailableBytes()
+	public int GetTotalIn()
 	{
 		return engine.GetTotalIn();
 	}
 
-	public long GetTotalInput()
+	public long GetTotalOut()
 	{
 		return totalOutput;
 	}
