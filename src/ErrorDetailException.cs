@@ -34,8 +34,8 @@ internal sealed class StringResources : Exception
     {
     }
 
-    public static string MessageTextOne = StringLookup.smethod_1(674356374);
-    public static string MessageTextTwo = StringLookup.smethod_1(674356399);
-    public static string MessageTextThree = StringLookup.smethod_1(674356288);
-    public static string MessageTextFour = StringLookup.smethod_1(674356254);
+    public static string UnassignedCodePoint = StringLookup.smethod_1(674356374);
+    public static string ProhibitedCharacter = StringLookup.smethod_1(674356399);
+    public static string MixedDirections = StringLookup.smethod_1(674356288);
+    public static string RightToLeftNotAtEnds = StringLookup.smethod_1(674356254);
 }

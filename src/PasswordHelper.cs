@@ -54,7 +54,7 @@ static class PasswordHelper
 		{
 			// This check runs on the raw input, before any character is removed or mapped.
 			if (ContainsAnyInRanges(sb, StringPrepTables.char_0))
-				throw new StringResources(StringResources.MessageTextOne);
+				throw new StringResources(StringResources.UnassignedCodePoint);
 		}
 
 		RemoveChars(sb, StringPrepTables.char_1);
@@ -71,13 +71,13 @@ static class PasswordHelper
 			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_13))
-			throw new StringResources(StringResources.MessageTextTwo);
+			throw new StringResources(StringResources.ProhibitedCharacter);
 
 		// If a string contains any RandAL character, the string MUST NOT contain any LCat character.
 		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.char_14);
 		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.char_15);
 		if (containsR_ALCat && containsLCat)
-			throw new StringResources(StringResources.MessageTextThree);
+			throw new StringResources(StringResources.MixedDirections);
 
 		// If a string contains any RandALCat character, an RandALCat character MUST be the first character of the
 		// string, and an RandALCat character MUST be the last character of the string.
@@ -86,7 +86,7 @@ static class PasswordHelper
 			// sb[0] is always in range here, because a char_14 match means the string holds at
 			// least one character.
 			if (!IsInRanges(sb[0], StringPrepTables.char_14) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.char_14))
-				throw new StringResources(StringResources.MessageTextFour);
+				throw new StringResources(StringResources.RightToLeftNotAtEnds);
 		}
 		return sb.ToString();
 	}
@@ -111,7 +111,7 @@ static class PasswordHelper
 		if (!allowUnassigned)
 		{
 			if (ContainsAnyInRanges(sb, StringPrepTables.char_0))
-				throw new StringResources(StringResources.MessageTextOne);
+				throw new StringResources(StringResources.UnassignedCodePoint);
 		}
 
 		RemoveChars(sb, StringPrepTables.char_1);
@@ -129,20 +129,20 @@ static class PasswordHelper
 			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_13) ||
 			ContainsAny(sb, BidiControlChars))
-			throw new StringResources(StringResources.MessageTextTwo);
+			throw new StringResources(StringResources.ProhibitedCharacter);
 
 		// If a string contains any RandAL character, the string MUST NOT contain any LCat character.
 		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.char_14);
 		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.char_15);
 		if (containsR_ALCat && containsLCat)
-			throw new StringResources(StringResources.MessageTextThree);
+			throw new StringResources(StringResources.MixedDirections);
 
 		// If a string contains any RandALCat character, an RandALCat character MUST be the first character of the
 		// string, and an RandALCat character MUST be the last character of the string.
 		if (containsR_ALCat)
 		{
 			if (!IsInRanges(sb[0], StringPrepTables.char_14) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.char_14))
-				throw new StringResources(StringResources.MessageTextFour);
+				throw new StringResources(StringResources.RightToLeftNotAtEnds);
 		}
 		return sb.ToString();
 	}
@@ -164,7 +164,7 @@ static class PasswordHelper
 		if (!allowUnassigned)
 		{
 			if (ContainsAnyInRanges(sb, StringPrepTables.char_0))
-				throw new StringResources(StringResources.MessageTextOne);
+				throw new StringResources(StringResources.UnassignedCodePoint);
 		}
 
 		// Unlike the other two profiles, no char_2 mapping is done, so those characters reach the
@@ -181,20 +181,20 @@ static class PasswordHelper
 			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_13))
-			throw new StringResources(StringResources.MessageTextTwo);
+			throw new StringResources(StringResources.ProhibitedCharacter);
 
 		// If a string contains any RandAL character, the string MUST NOT contain any LCat character.
 		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.char_14);
 		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.char_15);
 		if (containsR_ALCat && containsLCat)
-			throw new StringResources(StringResources.MessageTextThree);
+			throw new StringResources(StringResources.MixedDirections);
 
 		// If a string contains any RandALCat character, an RandALCat character MUST be the first character of the
 		// string, and an RandALCat character MUST be the last character of the string.
 		if (containsR_ALCat)
 		{
 			if (!IsInRanges(sb[0], StringPrepTables.char_14) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.char_14))
-				throw new StringResources(StringResources.MessageTextFour);
+				throw new StringResources(StringResources.RightToLeftNotAtEnds);
 		}
 		return sb.ToString();
 	}
@@ -219,7 +219,7 @@ static class PasswordHelper
 			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_13))
-			throw new StringResources(StringResources.MessageTextTwo);
+			throw new StringResources(StringResources.ProhibitedCharacter);
 
 		string result = sb.ToString();
 		// FormKC is applied after the checks, to the text they accepted.
