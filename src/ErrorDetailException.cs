@@ -10,8 +10,8 @@ internal sealed class ErrorDetailException : ErrorBaseException
 
     public ErrorDetailException(int errorCode)
     {
-        this.errorCode = (errorCode);
-        this.subCode = (0);
+        this.errorCode = errorCode;
+        this.subCode = 0;
     }
 
     private readonly int errorCode;

@@ -22,12 +22,12 @@ internal sealed class GssapiProcessor : SaslProcessor
         }
         else
         {
-            string text = string.Format(StringLookup.Get(674339152), xmppClient.Hostname, GetWindowsDomain());
-            securityContext = new SecurityContext(text);
+            string targetName = string.Format(StringLookup.Get(674339152), xmppClient.Hostname, GetWindowsDomain());
+            securityContext = new SecurityContext(targetName);
         }
         try
         {
-            byte[] bytes = default(byte[]);
+            byte[] bytes;
             // The first call passes null to produce the opening token that goes in the Auth
             // element.
             securityContext.ProcessToken(null, out bytes);
@@ -47,7 +47,7 @@ internal sealed class GssapiProcessor : SaslProcessor
     public override void Parse(Challenge ch)
     {
         byte[] bytes = ch.Bytes;
-        byte[] responseBytes = default(byte[]);
+        byte[] responseBytes;
         securityContext.ProcessToken(bytes, out responseBytes);
         xmppClient.Send(new Response
         {
@@ -66,8 +66,8 @@ internal sealed class GssapiProcessor : SaslProcessor
         if (current != null)
         {
             string name = current.Name;
-            string text = name.Substring(0, name.IndexOf('\\'));
-            return text.ToUpper();
+            string domain = name.Substring(0, name.IndexOf('\\'));
+            return domain.ToUpper();
         }
         return null;
     }
