@@ -112,19 +112,17 @@ internal sealed class DnsResolver
 
     private bool HasOption(DnsQueryOptions option)
     {
-        DnsQueryOptions flag = option;
         // An option counts as set only when all of its bits are present in the current options.
-        return ((this.queryOptions & flag) == flag);
+        return ((this.queryOptions & option) == option);
     }
 
     private void SetOption(DnsQueryOptions option, bool value)
     {
-        DnsQueryOptions flag = option;
         // Flips the bit only when its current state differs, so setting an option to the value it
         // already has leaves the options unchanged.
-        if (((this.queryOptions & flag) == flag) != value)
+        if (((this.queryOptions & option) == option) != value)
         {
-            this.queryOptions ^= flag;
+            this.queryOptions ^= option;
         }
     }
 
@@ -193,7 +191,7 @@ internal sealed class DnsResolver
             throw new ArgumentNullException();
         }
         IntPtr ptr;
-        IntPtr zero;
+        IntPtr servers;
         IntPtr head;
         List<DnsRecord> list = new List<DnsRecord>();
         DnsRecord item;
@@ -201,14 +199,14 @@ internal sealed class DnsResolver
         // Options are read once, so changes made during the query do not affect it.
         DnsQueryOptions options = this.queryOptions;
         object reserved = new object();
-        zero = IntPtr.Zero;
+        servers = IntPtr.Zero;
         ptr = IntPtr.Zero;
         head = IntPtr.Zero;
         try
         {
             // A nonzero status, including no records found, yields an empty list rather than an
             // exception.
-            if (DnsQuery_A(name, recordType, options, zero, ref ptr, IntPtr.Zero) == 0)
+            if (DnsQuery_A(name, recordType, options, servers, ref ptr, IntPtr.Zero) == 0)
             {
                 // The list head is kept apart from ptr because ptr is advanced while walking the
                 // list, and only the head may be passed to DnsRecordListFree.
@@ -238,11 +236,11 @@ internal sealed class DnsResolver
             // Runs on success, on failure and when parsing throws; head stays zero when the query
             // fails, so nothing is released then.
             DnsRecordListFree(head, DnsFreeType.DnsFreeRecordList);
-            // zero is passed as the server list and is never allocated here, so this branch only
+            // servers is passed as the server list and is never allocated here, so this branch only
             // matters if a server list is ever supplied.
-            if (zero != IntPtr.Zero)
+            if (servers != IntPtr.Zero)
             {
-                Marshal.FreeCoTaskMem(zero);
+                Marshal.FreeCoTaskMem(servers);
             }
         }
     }
