@@ -10,7 +10,7 @@ internal static partial class InstanceFactory
 	{
 		private static readonly Dictionary<Type, Func<T, U, V, object>> constructors = new Dictionary<Type, Func<T, U, V, object>>();
 
-		public static object Invoke2(Type type, T first, U second, V third)
+		public static object Create(Type type, T first, U second, V third)
 		{
 			EnsureConstructor(type);
 			return constructors[type](first, second, third);
@@ -38,8 +38,7 @@ internal static partial class InstanceFactory
 			};
 			ParameterExpression[] arguments = parameters.Take(argumentTypes.Length).ToArray();
 			NewExpression body = Expression.New(constructor, arguments);
-			Func<T, U, V, object> value = Expression.Lambda<Func<T, U, V, object>>(body, parameters).Compile();
-			constructors[type] = value;
+			constructors[type] = Expression.Lambda<Func<T, U, V, object>>(body, parameters).Compile();
 		}
 	}
 
@@ -60,6 +59,6 @@ internal static partial class InstanceFactory
 
 	public static object CreateInstanceWithThreeArgs<TArg1, TArg2, TArg3>(this Type type, TArg1 arg1, TArg2 arg2, TArg3 arg3)
 	{
-		return FactoryCache<TArg1, TArg2, TArg3>.Invoke2(type, arg1, arg2, arg3);
+		return FactoryCache<TArg1, TArg2, TArg3>.Create(type, arg1, arg2, arg3);
 	}
 }
