@@ -52,20 +52,20 @@ internal sealed class KoreanSortKeyBuilder
         KoreanSortKeyBuilder.SortCombiningMarks(stringBuilder);
 
         // Composition
-        int com1 = 0;
+        int lastWeight = 0;
         // The first character is treated as a starter even if its weight is nonzero.
         int starterPos = 0;
         int i;
         for (i = 0; i < stringBuilder.Length; ++i)
         {
-            int com2 = KoreanSortKeyBuilder.GetWeight(stringBuilder[i]);
+            int weight = KoreanSortKeyBuilder.GetWeight(stringBuilder[i]);
         
             if (i > 0)
             {
                 // After canonical ordering, a character is blocked from the starter unless the
                 // previous character is the starter itself (weight 0, e.g. L+V or LV+T jamo) or has a
                 // smaller weight than it; a starter after a mark is blocked.
-                if (com1 == 0 || com1 < com2)
+                if (lastWeight == 0 || lastWeight < weight)
                 {
                     // Try to compose with the first code point(Stater)
                     Char first = stringBuilder[starterPos];
@@ -82,20 +82,20 @@ internal sealed class KoreanSortKeyBuilder
                         --i;
                         if (i == starterPos)
                         {
-                            com1 = 0;
+                            lastWeight = 0;
                             continue;
                         }
-                        com1 = KoreanSortKeyBuilder.GetWeight(stringBuilder[i - 1]);
+                        lastWeight = KoreanSortKeyBuilder.GetWeight(stringBuilder[i - 1]);
                         continue;
                     }
                 }
             }
 
             // Only weight-0 characters become the new composition target.
-            if (com2 == 0)
+            if (weight == 0)
                 starterPos = i;
 
-            com1 = com2;
+            lastWeight = weight;
         }
 
         return stringBuilder.ToString();
@@ -239,7 +239,7 @@ internal sealed class KoreanSortKeyBuilder
             {
                 Char ch = arr[index2 - LookupTables.SizeLimit];
                 if (ch == 0) return -1;
-                return (int)ch;
+                return ch;
             }
         }
 
@@ -252,7 +252,7 @@ internal sealed class KoreanSortKeyBuilder
     internal static string DecomposeSyllable(char ch)
     {
         // Hangul Decomposition by using algorithmic formula
-        int sindex = (int)ch - 44032;
+        int sindex = ch - 44032;
         if (sindex < 0 || sindex >= KoreanSortKeyBuilder.HangulSyllableCount) return ch.ToString();
 
         StringBuilder sb = new StringBuilder();
@@ -271,10 +271,10 @@ internal sealed class KoreanSortKeyBuilder
     internal static int ComposeJamo(char first, char second)
     {
         // 1. check L and V
-        int l = (int)first - 4352;
+        int l = first - 4352;
         if (0 <= l && l < 19)    // check validity of L
         {
-            int v = (int)second - 4449;
+            int v = second - 4449;
             if (0 <= v && v < 21) // check V
             {
                 // Example: l = 1, v = 0 gives 44032 + 21 * 28 = 44620, a syllable with no trailing
@@ -284,13 +284,13 @@ internal sealed class KoreanSortKeyBuilder
         }
 
         // 2. check LV and T
-        int sindex = (int)first - 44032;
+        int sindex = first - 44032;
         // sindex % 28 == 0 means the syllable has no trailing consonant yet, so one may be added.
         if (0 <= sindex && sindex < KoreanSortKeyBuilder.HangulSyllableCount && (sindex % 28) == 0)
         {
-            int t = (int)second - 4519;
+            int t = second - 4519;
             if (0 < t && t < 28)
-                return ((int)first + t);
+                return first + t;
         }
 
         return -1;
