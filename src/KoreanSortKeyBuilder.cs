@@ -17,7 +17,7 @@ internal sealed class KoreanSortKeyBuilder
     /// <summary>Normalizes a string by decomposition, canonical ordering and composition.</summary>
     /// <param name="str">The string to be normalized.</param>
     /// <returns>The normalized string.</returns>
-    public static string BuildSortKey(string str)
+    public static string Normalize(string str)
     {
         // Decompose Hangul letters
         StringBuilder stringBuilder = new StringBuilder();

@@ -62,7 +62,7 @@ static class PasswordHelper
 
 		// Every prohibition and bidi check below runs on the string returned here, not on the
 		// mapped builder.
-		sb = new StringBuilder(KoreanSortKeyBuilder.BuildSortKey(sb.ToString()));
+		sb = new StringBuilder(KoreanSortKeyBuilder.Normalize(sb.ToString()));
 		if (ContainsAny(sb, StringPrepTables.char_5) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_7) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_8) ||
@@ -117,7 +117,7 @@ static class PasswordHelper
 		RemoveChars(sb, StringPrepTables.char_1);
 		MapChars(sb, StringPrepTables.char_2, StringPrepTables.string_0);
 
-		sb = new StringBuilder(KoreanSortKeyBuilder.BuildSortKey(sb.ToString()));
+		sb = new StringBuilder(KoreanSortKeyBuilder.Normalize(sb.ToString()));
 		if (ContainsAny(sb, StringPrepTables.char_4) ||
 			ContainsAny(sb, StringPrepTables.char_5) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_6) ||
@@ -171,7 +171,7 @@ static class PasswordHelper
 		// checks unchanged.
 		RemoveChars(sb, StringPrepTables.char_1);
 
-		sb = new StringBuilder(KoreanSortKeyBuilder.BuildSortKey(sb.ToString()));
+		sb = new StringBuilder(KoreanSortKeyBuilder.Normalize(sb.ToString()));
 		if (ContainsAny(sb, StringPrepTables.char_5) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_6) ||
 			ContainsAnyInRanges(sb, StringPrepTables.char_7) ||
