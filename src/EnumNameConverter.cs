@@ -11,7 +11,7 @@ using Matrix.Attributes;
 internal static class EnumNameConverter
 {
     /// <summary>
-    /// Keyed by the "Namespace.Type.Member" string from ComputeValue, so same-named members of
+    /// Keyed by the "Namespace.Type.Member" string from GetQualifiedName, so same-named members of
     /// different enums never share an entry.
     /// </summary>
     private static Dictionary<string, string> namedEnumValueCache = new Dictionary<string, string>();
@@ -56,7 +56,7 @@ internal static class EnumNameConverter
     /// <summary>
     /// Returns a string value for a particular enum value.
     /// </summary>
-    private static string ComputeValue<T>(this T value)
+    private static string GetQualifiedName<T>(this T value)
         where T : struct, IConvertible                        
     {
         // The constraint admits int and other convertible structs, so enums are checked at run
@@ -90,7 +90,7 @@ internal static class EnumNameConverter
         where T : struct, IConvertible
     {
         // A cache hit skips the reflection below.
-        string key = ComputeValue<T>(value);
+        string key = GetQualifiedName<T>(value);
         if (namedEnumValueCache.ContainsKey(key))
             return namedEnumValueCache[key];
 
