@@ -54,9 +54,9 @@ internal sealed class FacebookSaslProcessor : SaslProcessor
     /// Example: "a=1&amp;b=x%20y" gives {a:"1", b:"x y"}. For a duplicate key the first value wins.
     /// Each part must contain '='.
     /// </summary>
-    private static Dictionary<string, string> ParseResponse(string response)
+    private static Dictionary<string, string> ParseChallenge(string challenge)
     {
-        string[] param = response.Split(new char[] { '&' });
+        string[] param = challenge.Split(new char[] { '&' });
 
         Dictionary<string, string> dic = new Dictionary<string, string>();
         foreach (string s in param)
@@ -103,7 +103,7 @@ internal sealed class FacebookSaslProcessor : SaslProcessor
     /// With an access token, the session key and signature are left out; otherwise both are sent.
     /// method and nonce come from the challenge, so a challenge missing either throws here.
     /// </summary>
-    private string Compute(Dictionary<string, string> dic)
+    private string BuildResponse(Dictionary<string, string> dic)
     {
         string ret = string.Empty;
         ret += "method=" + Uri.EscapeDataString(dic["method"]);
@@ -130,8 +130,8 @@ internal sealed class FacebookSaslProcessor : SaslProcessor
         // The challenge body is a UTF-8 query string; the reply goes back base64-encoded.
         string s = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 
-        Dictionary<string, string> dic = ParseResponse(s);
-        string response = Compute(dic);
+        Dictionary<string, string> dic = ParseChallenge(s);
+        string response = BuildResponse(dic);
 
         GetXmppClient().Send(new Response(ToB64String(response)));
 
