@@ -19,18 +19,17 @@ namespace Matrix.Xmpp.Client
         internal FileStream TransferStream;
 
         /// <summary>
-        /// Tracked separately from BytesTransmitted, so the count of bytes sent and the count
-        /// confirmed by the peer can differ while a transfer is in flight.
+        /// The block size that the peer's in-band open offered for this transfer.
         /// </summary>
-        private long bytesAcknowledged;
+        private long offeredBlockSize;
 
-        private int blockSize;
+        private int sequence;
 
         private bool cancelled;
 
         private SI streamInitiation;
 
-        private string localPath;
+        private string offerIqId;
 
         /// <summary>
         /// Gets or sets the <see cref="FileTransferEventArgs.Direction"/>.
@@ -113,24 +112,24 @@ namespace Matrix.Xmpp.Client
             BytesTransmitted = bytes;
         }
 
-        internal long GetBytesAcknowledged()
+        internal long GetOfferedBlockSize()
         {
-            return bytesAcknowledged;
+            return offeredBlockSize;
         }
 
-        internal void SetBytesAcknowledged(long bytes)
+        internal void SetOfferedBlockSize(long blockSize)
         {
-            bytesAcknowledged = bytes;
+            offeredBlockSize = blockSize;
         }
 
-        internal int GetBlockSize()
+        internal int GetSequence()
         {
-            return blockSize;
+            return sequence;
         }
 
-        internal void SetBlockSize(int size)
+        internal void SetSequence(int value)
         {
-            blockSize = size;
+            sequence = value;
         }
 
         internal bool IsCancelled()
@@ -156,14 +155,14 @@ namespace Matrix.Xmpp.Client
             streamInitiation = si;
         }
 
-        internal string GetLocalPath()
+        internal string GetOfferIqId()
         {
-            return localPath;
+            return offerIqId;
         }
 
-        internal void SetLocalPath(string path)
+        internal void SetOfferIqId(string id)
         {
-            localPath = path;
+            offerIqId = id;
         }
 
         /// <summary>

@@ -192,9 +192,8 @@ namespace Matrix.Xmpp.Client
 
 				if (ftea != null)
 				{
-					// The offered block size is stored in the acknowledged byte field of the
-					// transfer.
-					ftea.SetBytesAcknowledged(open.BlockSize);
+					// The offered block size is stored with the transfer.
+					ftea.SetOfferedBlockSize(open.BlockSize);
 
 					if (OpenFile(ftea))
 					{
@@ -377,7 +376,7 @@ namespace Matrix.Xmpp.Client
 					this.XmppClient.InvokeWithEventArgs(OnStart, this, ftea);
 
 				// start sending data
-				ftea.SetBlockSize(-1);
+				ftea.SetSequence(-1);
 				ftea.SetBytesTransmitted(0);
 				ftea.TransferStream = new FileStream(ftea.Filename, FileMode.Open, FileAccess.Read);
 				SendData(ftea);
@@ -450,13 +449,13 @@ namespace Matrix.Xmpp.Client
 			// The block counter starts at -1 after the open result, so the first Data stanza
 			// carries sequence 0 and each later one counts up by one; the read that produced fewer
 			// bytes than the buffer still counts as a block.
-			ftea.SetBlockSize(ftea.GetBlockSize() + 1);
+			ftea.SetSequence(ftea.GetSequence() + 1);
 
 			ftea.SetBytesTransmitted(ftea.BytesTransmitted + bytes);
 
 			// send socket iq request
 			Matrix.Xmpp.IBB.Data data = new Matrix.Xmpp.IBB.Data();
-			data.Sequence = ftea.GetBlockSize();
+			data.Sequence = ftea.GetSequence();
 			data.Sid = ftea.Sid;
 
 			// Base64 grows the payload by about a third, so a 4096 byte block travels as 5464
@@ -542,12 +541,12 @@ namespace Matrix.Xmpp.Client
 				ftea.SetFileSize(file.Size);
 				ftea.SetSessionId(si.Id);
 				ftea.SetStreamInitiation(si);
-				// The offer's iq id is kept in the local path field because DenyFile and
+				// The offer's iq id is kept with the transfer because DenyFile and
 				// AcceptFile must answer with that same id, possibly long after this handler
 				// returns when Blocking is false.
-				ftea.SetLocalPath(iq.Id);
+				ftea.SetOfferIqId(iq.Id);
 
-				// OnFile is invoked directly, not through RaiseEvent, so handlers run
+				// OnFile is invoked directly, not through InvokeWithEventArgs, so handlers run
 				// synchronously and can set Accept or Directory before the decision below.
 				if (OnFile != null)
 					OnFile(this, ftea);
@@ -575,7 +574,7 @@ namespace Matrix.Xmpp.Client
 			{
 				Type = IqType.Error,
 				To = ftea.Jid,
-				Id = ftea.GetLocalPath()
+				Id = ftea.GetOfferIqId()
 			};
 
 			Error e = new Error
@@ -616,7 +615,7 @@ namespace Matrix.Xmpp.Client
 			{
 				Type = IqType.Result,
 				To = ftea.Jid,
-				Id = ftea.GetLocalPath()
+				Id = ftea.GetOfferIqId()
 			};
 
 			SI siResult = new SI();
