@@ -271,7 +271,7 @@ namespace Matrix.Xmpp.Client
 
         public void DiscoverInformation(Matrix.Jid to, Matrix.Jid from)
         {
-            DiscoverInformation(to, from, null, (EventHandler<IqEventArgs>)null, null);
+            DiscoverInformation(to, from, null, null, null);
         }
 
         public void DiscoverInformation(Matrix.Jid to, EventHandler<IqEventArgs> cb)
@@ -447,8 +447,8 @@ namespace Matrix.Xmpp.Client
         /// </summary>
         internal override void HandleClose(object sender, EventArgs e)
         {
-            jid = null;
-            caps = null;
+            serverJid = null;
+            serverCaps = null;
             requestedCaps = false;
         }
 
@@ -460,8 +460,8 @@ namespace Matrix.Xmpp.Client
 
             // Only the first stream features seen in a session set caps; later features are
             // ignored until disconnect.
-            if (caps == null)
-                caps = sf.Caps;
+            if (serverCaps == null)
+                serverCaps = sf.Caps;
         }
 
         internal override void HandleStreamHeader(object sender, StanzaEventArgs e)
@@ -472,8 +472,8 @@ namespace Matrix.Xmpp.Client
 
             // The first stream start's From is kept as the server jid used for server-side caps
             // discovery.
-            if (jid == null)
-                jid = s.From;
+            if (serverJid == null)
+                serverJid = s.From;
         }
 
         internal override void HandlePresence(object sender, PresenceEventArgs e)
@@ -497,12 +497,12 @@ namespace Matrix.Xmpp.Client
             }
 
             // attempt one server-side discovery
-            if ((caps != null) && !requestedCaps && (caps.Hash != null) && !CapsStorage.Contains(caps.Version))
+            if ((serverCaps != null) && !requestedCaps && (serverCaps.Hash != null) && !CapsStorage.Contains(serverCaps.Version))
             {
                 // The flag is set before sending so later presences do not repeat the server
                 // query, even if this one fails or is never cached.
                 requestedCaps = true;
-                DiscoverInformation(jid, caps.Node + '#' + caps.Version, OnDiscoInfoIq, caps);
+                DiscoverInformation(serverJid, serverCaps.Node + '#' + serverCaps.Version, OnDiscoInfoIq, serverCaps);
             }       
         }
 
@@ -515,7 +515,7 @@ namespace Matrix.Xmpp.Client
             {
                 if (e.Iq.Type == Xmpp.IqType.Result)
                 {
-                    // State is always the Caps passed by OnPresenceReceived, so c is the
+                    // State is always the Caps passed by HandlePresence, so c is the
                     // advertised caps this reply must match.
                     Matrix.Xmpp.Capabilities.Caps c = e.State as Matrix.Xmpp.Capabilities.Caps;
 
@@ -671,8 +671,8 @@ namespace Matrix.Xmpp.Client
         /// </summary>
         private bool capsHashChanged = true;
 
-        private Matrix.Jid jid;
-        private Matrix.Xmpp.Capabilities.Caps caps; // stream features
+        private Matrix.Jid serverJid;
+        private Matrix.Xmpp.Capabilities.Caps serverCaps; // stream features
         private bool requestedCaps;
     }
 }
