@@ -637,7 +637,6 @@ namespace Matrix.Xmpp.Client
             iq.To = to;
             iq.Type = IqType.Set;
 
-            PubSubIq pubsub = iq;
             Publish publish = new Publish();
             publish.Node = node;
 
@@ -646,9 +645,9 @@ namespace Matrix.Xmpp.Client
                 publish.AddItem(itm);
             }
 
-            pubsub.PubSub.Publish = publish;
+            iq.PubSub.Publish = publish;
 
-            return pubsub;
+            return iq;
         }
 		#endregion
 
@@ -706,7 +705,6 @@ namespace Matrix.Xmpp.Client
             iq.To = to;
             iq.Type = IqType.Set;
 
-            PubSubIq pubsub = iq;
             Retract retract = new Retract();
             retract.Node = node;
 
@@ -717,9 +715,9 @@ namespace Matrix.Xmpp.Client
                 retract.AddItem(item);
             }
 
-            pubsub.PubSub.Retract = retract;
+            iq.PubSub.Retract = retract;
 
-            return pubsub;
+            return iq;
         }
 		#endregion
 
