@@ -663,13 +663,13 @@ namespace Matrix.Xmpp.Client
 
             // Prebind works only over BOSH. With any other transport it sets the flag but does not
             // open a connection.
-            BoshSocket s = transportSocket as BoshSocket;
-            if (s != null)
+            BoshSocket boshSocket = transportSocket as BoshSocket;
+            if (boshSocket != null)
             {
-                s.SetStreamNegotiated(true);
+                boshSocket.SetStreamNegotiated(true);
                 // Two concurrent requests are set up before Open, so the BOSH session starts with
                 // that limit.
-                s.SetConcurrentRequests(2);
+                boshSocket.SetConcurrentRequests(2);
 
                 Open();
             }
@@ -765,12 +765,12 @@ namespace Matrix.Xmpp.Client
                 {
                     if (OnRosterItem != null)
                     {
-                        Roster.RosterEventArgs e1 = new Roster.RosterEventArgs(ri);
+                        Roster.RosterEventArgs itemArgs = new Roster.RosterEventArgs(ri);
                         // Every item carries the roster version of the enclosing query, so a
                         // client can store it and pass it to RequestRoster(version) later.
-                        e1.Version = roster.Version;
+                        itemArgs.Version = roster.Version;
 
-                        InvokeWithEventArgs(OnRosterItem, this, e1);
+                        InvokeWithEventArgs(OnRosterItem, this, itemArgs);
                     }
                 }
 
@@ -912,10 +912,10 @@ namespace Matrix.Xmpp.Client
             {
                 // A result without a bind child is ignored. The client then stays unbound, and
                 // neither the roster nor presence is requested.
-                Matrix.Xmpp.Bind.Bind b = iq.Element<Matrix.Xmpp.Bind.Bind>();
-                if (b != null)
+                Matrix.Xmpp.Bind.Bind bind = iq.Element<Matrix.Xmpp.Bind.Bind>();
+                if (bind != null)
                 {
-                    Jid jid = b.Jid;
+                    Jid jid = bind.Jid;
                     boundJid = jid;
 
                     if (OnBind != null)
@@ -938,12 +938,12 @@ namespace Matrix.Xmpp.Client
                     // sid and rid. Otherwise they are handed out right after bind.
                     if (prebind && !clientRequestedSession)
                     {
-                        BoshSocket s = transportSocket as BoshSocket;
-                        if (s != null)
+                        BoshSocket boshSocket = transportSocket as BoshSocket;
+                        if (boshSocket != null)
                         {
                             PrebindEventArgs args = new PrebindEventArgs();
-                            args.Sid = s.GetSid();
-                            args.Rid = s.GetRid();
+                            args.Sid = boshSocket.GetSid();
+                            args.Rid = boshSocket.GetRid();
                             args.Jid = jid;
                             
 
@@ -1090,13 +1090,13 @@ namespace Matrix.Xmpp.Client
                 // raised.
                 if (e.Iq.Query != null && e.Iq.Query is Matrix.Xmpp.Register.Register)
                 {
-                    RegisterEventArgs r = new RegisterEventArgs { Register = e.Iq.Query as Matrix.Xmpp.Register.Register };
+                    RegisterEventArgs registerArgs = new RegisterEventArgs { Register = e.Iq.Query as Matrix.Xmpp.Register.Register };
 
-                    // Handlers fill in the fields of r.Register. That same object becomes the
+                    // Handlers fill in the fields of Register. That same object becomes the
                     // query of the set request, so its state after the event is exactly what gets
                     // sent.
                     if (OnRegisterInformation != null)
-                        InvokeWithEventArgs(OnRegisterInformation, sender, r);
+                        InvokeWithEventArgs(OnRegisterInformation, sender, registerArgs);
 
                     // create a new IQ set request
                     Iq iq = new Iq
@@ -1106,7 +1106,7 @@ namespace Matrix.Xmpp.Client
                     };
 
                     iq.GenerateId();
-                    iq.Query = r.Register;
+                    iq.Query = registerArgs.Register;
 
                     // The original stream features are passed along as state so that login can
                     // resume with them once registration succeeds.
@@ -1149,12 +1149,12 @@ namespace Matrix.Xmpp.Client
         /// </summary>
         private void OnSessionResultCallback(object sender, IqEventArgs e)
         {            
-            BoshSocket s = transportSocket as BoshSocket;
-            if (prebind && s != null)
+            BoshSocket boshSocket = transportSocket as BoshSocket;
+            if (prebind && boshSocket != null)
             {
                 PrebindEventArgs args = new PrebindEventArgs();
-                args.Sid = s.GetSid();
-                args.Rid = s.GetRid();
+                args.Sid = boshSocket.GetSid();
+                args.Rid = boshSocket.GetRid();
                 args.Jid = e.State as Jid;
 
                 if (OnPrebind != null)
