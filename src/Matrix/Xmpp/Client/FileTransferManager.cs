@@ -237,28 +237,28 @@ namespace Matrix.Xmpp.Client
 		{
 			if (iq.Type == IqType.Set)
 			{
-				Iq i;
+				Iq result;
 				Matrix.Xmpp.IBB.Data data = iq.Query as Matrix.Xmpp.IBB.Data;
 				// The sender must match the peer recorded for the sid, so another contact cannot
 				// inject data into a running transfer.
 				if (GetTransfer(data.Sid, iq.From) != null && HandleData(data))
 				{
-					i = new Iq();
-					i.Type = IqType.Result;
-					i.To = iq.From;
-					i.Id = iq.Id;
+					result = new Iq();
+					result.Type = IqType.Result;
+					result.To = iq.From;
+					result.Id = iq.Id;
 
-					this.XmppClient.Send(i);
+					this.XmppClient.Send(result);
 				}
 				else
 				{
-				   Iq e = new Iq();
-					e.Type = IqType.Error;
-					e.To = iq.From;
-					e.Id = iq.Id;
-					e.Error = new Error(ErrorCondition.ItemNotFound);
+				   Iq error = new Iq();
+					error.Type = IqType.Error;
+					error.To = iq.From;
+					error.Id = iq.Id;
+					error.Error = new Error(ErrorCondition.ItemNotFound);
 
-					this.XmppClient.Send(e);
+					this.XmppClient.Send(error);
 				}
 			}
 		}
