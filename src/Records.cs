@@ -64,11 +64,11 @@ internal struct EntryQuad
 
 internal struct SrvRecordData
 {
-	public string Label;
-	public ushort Major;
-	public ushort Minor;
-	public ushort Build;
-	public ushort Revision;
+	public string Target;
+	public ushort Priority;
+	public ushort Weight;
+	public ushort Port;
+	public ushort Pad;
 }
 
 internal struct UIntQuad

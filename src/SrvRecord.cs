@@ -1,29 +1,29 @@
 internal sealed class SrvRecord : DnsRecord
 {
-	private int major;
-	private int minor;
-	private int build;
+	private int priority;
+	private int weight;
+	private int port;
 	private string name;
 
 	internal SrvRecord(SrvRecordData srvRecordData)
 	{
-		this.name = srvRecordData.Label;
-		this.major = (int)srvRecordData.Major;
-		this.build = (int)srvRecordData.Build;
-		this.minor = (int)srvRecordData.Minor;
+		this.name = srvRecordData.Target;
+		this.priority = srvRecordData.Priority;
+		this.port = srvRecordData.Port;
+		this.weight = srvRecordData.Weight;
 	}
-	public int GetMajor()
+	public int GetPriority()
 	{
-		return this.major;
+		return this.priority;
 	}
 
-	public int GetMinor()
+	public int GetWeight()
 	{
-		return this.minor;
+		return this.weight;
 	}
-	public int GetBuild()
+	public int GetPort()
 	{
-		return this.build;
+		return this.port;
 	}
 	public string GetName()
 	{
@@ -31,13 +31,13 @@ internal sealed class SrvRecord : DnsRecord
 	}
 	public override string ToString()
 	{
-		// Arguments go in the order major, minor, build, name, so placeholder {0} is major and {3}
-		// is the name.
+		// Arguments go in the order priority, weight, port, name, so placeholder {0} is the
+		// priority and {3} is the name.
 		return string.Format(StringLookup.ResolveString(674317961), new object[]
 		{
-			this.GetMajor(),
-			this.GetMinor(),
-			this.GetBuild(),
+			this.GetPriority(),
+			this.GetWeight(),
+			this.GetPort(),
 			this.GetName()
 		});
 	}

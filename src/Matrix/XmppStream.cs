@@ -1069,7 +1069,7 @@ namespace Matrix
                 SrvRecord s = PickSrvRecord(srvRecords);
 
                 transportSocket.Hostname = s.GetName();
-                transportSocket.Port = s.GetBuild();
+                transportSocket.Port = s.GetPort();
                 transportSocket.Connect();
 
                 // The return skips both the OnError event and Close, so a failed attempt that
@@ -1475,7 +1475,7 @@ namespace Matrix
                 {
                     SrvRecord srv = PickSrvRecord(srvRecords);
                     Hostname = srv.GetName();
-                    Port = srv.GetBuild();
+                    Port = srv.GetPort();
                 }
             }
             catch (Exception)
@@ -1490,12 +1490,12 @@ namespace Matrix
             // Only SRV records take part; other record types in the list are ignored. Sorting
             // ascending puts the lowest priority value, the preferred one, first.
             List<SrvRecord> sortedSrvs = (from el in records.OfType<SrvRecord>()
-                                               orderby el.GetMajor() ascending
+                                               orderby el.GetPriority() ascending
                                                select el).ToList();
 
             // get only the SRV records with the minimum priority value (this finest) from sortedsrvs list
             IEnumerable<SrvRecord> tempSrvs = from s in sortedSrvs
-                                         where s.GetMajor() == sortedSrvs.Min(z => z.GetMajor())
+                                         where s.GetPriority() == sortedSrvs.Min(z => z.GetPriority())
                                          select s;
 
 
@@ -1507,7 +1507,7 @@ namespace Matrix
             if (n > 1)
             {
                 // The sum of all weights
-                int sum = tempSrvs.Sum(s => s.GetMinor());
+                int sum = tempSrvs.Sum(s => s.GetWeight());
 
                 // select a record if sum is = 0
                 if (sum == 0)
@@ -1532,8 +1532,8 @@ namespace Matrix
                     // with it.
                     retValue = tempSrvs.First(s =>
                     {
-                        currentWeightValue += s.GetMinor();
-                        return r > currentWeightValue - s.GetMinor() && r <= currentWeightValue;
+                        currentWeightValue += s.GetWeight();
+                        return r > currentWeightValue - s.GetWeight() && r <= currentWeightValue;
                     });
                 }
 
