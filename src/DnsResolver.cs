@@ -223,7 +223,7 @@ internal sealed class DnsResolver
                     }
                     // Each record links to the next; a zero link ends the walk, so the loop only
                     // starts after a successful query has produced a first record.
-                    ptr = record.Handle;
+                    ptr = record.Next;
                 }
                 while (ptr != IntPtr.Zero);
             }

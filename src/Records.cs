@@ -22,22 +22,22 @@ internal struct ByteBuffers
 }
 
 /// <summary>
-/// Field order and the MarshalAs sizes define the native layout: Type and Code marshal as 16-bit
-/// values, Size and Offset as 32-bit values. Reordering fields changes that layout.
+/// Field order and the MarshalAs sizes define the native layout: Type and DataLength marshal as
+/// 16-bit values, Ttl and Reserved as 32-bit values. Reordering fields changes that layout.
 /// </summary>
 internal struct RawDnsRecord
 {
-	public IntPtr Handle;
+	public IntPtr Next;
 	public string Name;
 	[MarshalAs(UnmanagedType.U2)]
 	public DnsRecordType Type;
 	[MarshalAs(UnmanagedType.U2)]
-	public ushort Code;
+	public ushort DataLength;
 	public ValueUnion Flags;
 	[MarshalAs(UnmanagedType.U4)]
-	public uint Size;
+	public uint Ttl;
 	[MarshalAs(UnmanagedType.U4)]
-	public uint Offset;
+	public uint Reserved;
 
 	/// <summary>
 	/// Bits and Raw share offset 0, so both read the same 32-bit value.
