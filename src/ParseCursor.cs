@@ -11,8 +11,8 @@ internal sealed class ParseCursor : SpanMarker
 	/// </summary>
 	private int[] startOffsets = new int[8];
 	private int[] endOffsets = new int[8];
-	private int[] lengths = new int[8];
-	private int[] ranks = new int[8];
+	private int[] valueStarts = new int[8];
+	private int[] valueEnds = new int[8];
 	private bool[] literals = new bool[8];
 
 	/**
@@ -57,27 +57,27 @@ internal sealed class ParseCursor : SpanMarker
 	}
 
 	/**
-	* Retrieves the length stored for the entry at <code>index</code>.
+	* Retrieves the value start offset of the entry at <code>index</code>.
 	* @param index The index to check
-	* @return The length of <code>index</code>.
+	* @return The value start offset of <code>index</code>.
 	*/
-	public int GetLength(int index)
+	public int GetValueStart(int index)
 	{
 		if (index >= count)
 			throw new IndexOutOfRangeException();
-		return lengths[index];
+		return valueStarts[index];
 	}
 
 	/**
-	* Retrieves the rank stored for the entry at <code>index</code>.
+	* Retrieves the value end offset of the entry at <code>index</code>.
 	* @param index The index to check
-	* @return The rank of <code>index</code>.
+	* @return The value end offset of <code>index</code>.
 	*/
-	public int GetRank(int index)
+	public int GetValueEnd(int index)
 	{
 		if (index >= count)
 			throw new IndexOutOfRangeException();
-		return ranks[index];
+		return valueEnds[index];
 	}
 
 	/**
@@ -105,26 +105,26 @@ internal sealed class ParseCursor : SpanMarker
 	* Adds index data.
 	* @param start The start offset of the entry
 	* @param end The end offset of the entry
-	* @param length The length of the entry
-	* @param rank The rank of the entry
+	* @param valueStart The value start offset of the entry
+	* @param valueEnd The value end offset of the entry
 	* @param literal The flag of the entry
 	*/
-	public void Add(int start, int end, int length, int rank, bool literal)
+	public void Add(int start, int end, int valueStart, int valueEnd, bool literal)
 	{
 		// All arrays grow together because they share one count.
 		if (count == startOffsets.Length)
 		{
 			startOffsets = Grow(startOffsets);
 			endOffsets = Grow(endOffsets);
-			lengths = Grow(lengths);
-			ranks = Grow(ranks);
+			valueStarts = Grow(valueStarts);
+			valueEnds = Grow(valueEnds);
 			literals = Grow(literals);
 		}
 
 		startOffsets[count] = start;
 		endOffsets[count] = end;
-		lengths[count] = length;
-		ranks[count] = rank;
+		valueStarts[count] = valueStart;
+		valueEnds[count] = valueEnd;
 		literals[count] = literal;
 		++count;
 	}

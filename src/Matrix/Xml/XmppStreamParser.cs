@@ -255,8 +255,8 @@ namespace Matrix.Xml
                     
 					name = encoding.GetString(buf, base_0, length);
 
-                    base_0 = position.GetLength(i);                         // Value bounds, without the quotes.
-                    length = position.GetRank(i) - base_0;
+                    base_0 = position.GetValueStart(i);                     // Value bounds, without the quotes.
+                    length = position.GetValueEnd(i) - base_0;
                     
                     // GetAttString returns null for an empty or incomplete value. LINQ to XML
                     // treats a null attribute value as removal, so such attributes end up absent.
