@@ -26,7 +26,7 @@ static class PasswordHelper
 
 
 	/// <summary>
-	/// Same as PrepareWithUnassigned(value, false), so any char_0 match is rejected.
+	/// Same as PrepareWithUnassigned(value, false), so any Unassigned match is rejected.
 	/// </summary>
 	public static string Prepare(string value)
 	{
@@ -53,29 +53,29 @@ static class PasswordHelper
 		if (!allowUnassigned)
 		{
 			// This check runs on the raw input, before any character is removed or mapped.
-			if (ContainsAnyInRanges(sb, StringPrepTables.char_0))
+			if (ContainsAnyInRanges(sb, StringPrepTables.Unassigned))
 				throw new StringResources(StringResources.MessageTextOne);
 		}
 
-		RemoveChars(sb, StringPrepTables.char_1);
-		MapChars(sb, StringPrepTables.char_2, StringPrepTables.string_0);
+		RemoveChars(sb, StringPrepTables.MappedToNothing);
+		MapChars(sb, StringPrepTables.CaseFoldChars, StringPrepTables.CaseFoldMappings);
 
 		// Every prohibition and bidi check below runs on the string returned here, not on the
 		// mapped builder.
 		sb = new StringBuilder(KoreanSortKeyBuilder.BuildSortKey(sb.ToString()));
-		if (ContainsAny(sb, StringPrepTables.char_5) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_7) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_8) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_9) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_10) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_13))
+		if (ContainsAny(sb, StringPrepTables.NonAsciiSpaces) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonAsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.PrivateUse) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonCharacters) ||
+			ContainsAnyInRanges(sb, StringPrepTables.Surrogates) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForPlainText) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForCanonical) ||
+			ContainsAnyInRanges(sb, StringPrepTables.DisplayChanging))
 			throw new StringResources(StringResources.MessageTextTwo);
 
 		// If a string contains any RandAL character, the string MUST NOT contain any LCat character.
-		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.char_14);
-		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.char_15);
+		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.RandALCat);
+		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.LCat);
 		if (containsR_ALCat && containsLCat)
 			throw new StringResources(StringResources.MessageTextThree);
 
@@ -83,9 +83,9 @@ static class PasswordHelper
 		// string, and an RandALCat character MUST be the last character of the string.
 		if (containsR_ALCat)
 		{
-			// sb[0] is always in range here, because a char_14 match means the string holds at
+			// sb[0] is always in range here, because a RandALCat match means the string holds at
 			// least one character.
-			if (!IsInRanges(sb[0], StringPrepTables.char_14) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.char_14))
+			if (!IsInRanges(sb[0], StringPrepTables.RandALCat) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.RandALCat))
 				throw new StringResources(StringResources.MessageTextFour);
 		}
 		return sb.ToString();
@@ -99,7 +99,7 @@ static class PasswordHelper
 
 
 	/// <summary>
-	/// Checks everything the plain profile does, plus char_4, char_6 and BidiControlChars.
+	/// Checks everything the plain profile does, plus NodeprepProhibited, AsciiControls and BidiControlChars.
 	/// </summary>
 	public static string PrepareNodeWithUnassigned(string value, bool allowUnassigned)
 	{
@@ -110,30 +110,30 @@ static class PasswordHelper
 
 		if (!allowUnassigned)
 		{
-			if (ContainsAnyInRanges(sb, StringPrepTables.char_0))
+			if (ContainsAnyInRanges(sb, StringPrepTables.Unassigned))
 				throw new StringResources(StringResources.MessageTextOne);
 		}
 
-		RemoveChars(sb, StringPrepTables.char_1);
-		MapChars(sb, StringPrepTables.char_2, StringPrepTables.string_0);
+		RemoveChars(sb, StringPrepTables.MappedToNothing);
+		MapChars(sb, StringPrepTables.CaseFoldChars, StringPrepTables.CaseFoldMappings);
 
 		sb = new StringBuilder(KoreanSortKeyBuilder.BuildSortKey(sb.ToString()));
-		if (ContainsAny(sb, StringPrepTables.char_4) ||
-			ContainsAny(sb, StringPrepTables.char_5) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_6) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_7) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_8) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_9) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_10) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_13) ||
+		if (ContainsAny(sb, StringPrepTables.NodeprepProhibited) ||
+			ContainsAny(sb, StringPrepTables.NonAsciiSpaces) ||
+			ContainsAnyInRanges(sb, StringPrepTables.AsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonAsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.PrivateUse) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonCharacters) ||
+			ContainsAnyInRanges(sb, StringPrepTables.Surrogates) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForPlainText) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForCanonical) ||
+			ContainsAnyInRanges(sb, StringPrepTables.DisplayChanging) ||
 			ContainsAny(sb, BidiControlChars))
 			throw new StringResources(StringResources.MessageTextTwo);
 
 		// If a string contains any RandAL character, the string MUST NOT contain any LCat character.
-		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.char_14);
-		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.char_15);
+		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.RandALCat);
+		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.LCat);
 		if (containsR_ALCat && containsLCat)
 			throw new StringResources(StringResources.MessageTextThree);
 
@@ -141,7 +141,7 @@ static class PasswordHelper
 		// string, and an RandALCat character MUST be the last character of the string.
 		if (containsR_ALCat)
 		{
-			if (!IsInRanges(sb[0], StringPrepTables.char_14) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.char_14))
+			if (!IsInRanges(sb[0], StringPrepTables.RandALCat) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.RandALCat))
 				throw new StringResources(StringResources.MessageTextFour);
 		}
 		return sb.ToString();
@@ -163,29 +163,29 @@ static class PasswordHelper
 
 		if (!allowUnassigned)
 		{
-			if (ContainsAnyInRanges(sb, StringPrepTables.char_0))
+			if (ContainsAnyInRanges(sb, StringPrepTables.Unassigned))
 				throw new StringResources(StringResources.MessageTextOne);
 		}
 
-		// Unlike the other two profiles, no char_2 mapping is done, so those characters reach the
+		// Unlike the other two profiles, no CaseFoldChars mapping is done, so those characters reach the
 		// checks unchanged.
-		RemoveChars(sb, StringPrepTables.char_1);
+		RemoveChars(sb, StringPrepTables.MappedToNothing);
 
 		sb = new StringBuilder(KoreanSortKeyBuilder.BuildSortKey(sb.ToString()));
-		if (ContainsAny(sb, StringPrepTables.char_5) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_6) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_7) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_8) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_9) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_10) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_13))
+		if (ContainsAny(sb, StringPrepTables.NonAsciiSpaces) ||
+			ContainsAnyInRanges(sb, StringPrepTables.AsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonAsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.PrivateUse) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonCharacters) ||
+			ContainsAnyInRanges(sb, StringPrepTables.Surrogates) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForPlainText) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForCanonical) ||
+			ContainsAnyInRanges(sb, StringPrepTables.DisplayChanging))
 			throw new StringResources(StringResources.MessageTextTwo);
 
 		// If a string contains any RandAL character, the string MUST NOT contain any LCat character.
-		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.char_14);
-		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.char_15);
+		bool containsR_ALCat = ContainsAnyInRanges(sb, StringPrepTables.RandALCat);
+		bool containsLCat = ContainsAnyInRanges(sb, StringPrepTables.LCat);
 		if (containsR_ALCat && containsLCat)
 			throw new StringResources(StringResources.MessageTextThree);
 
@@ -193,7 +193,7 @@ static class PasswordHelper
 		// string, and an RandALCat character MUST be the last character of the string.
 		if (containsR_ALCat)
 		{
-			if (!IsInRanges(sb[0], StringPrepTables.char_14) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.char_14))
+			if (!IsInRanges(sb[0], StringPrepTables.RandALCat) || !IsInRanges(sb[sb.Length - 1], StringPrepTables.RandALCat))
 				throw new StringResources(StringResources.MessageTextFour);
 		}
 		return sb.ToString();
@@ -205,20 +205,20 @@ static class PasswordHelper
 		// string.
 		StringBuilder sb = new StringBuilder(value);
 
-		// Mapping runs before removal here, the reverse of the other profiles, so char_1
-		// characters brought in by a string_2 replacement are removed too.
-		MapChars(sb, StringPrepTables.char_5, StringPrepTables.string_2);
-		RemoveChars(sb, StringPrepTables.char_1);
+		// Mapping runs before removal here, the reverse of the other profiles, so MappedToNothing
+		// characters brought in by a NonAsciiSpaceMappings replacement are removed too.
+		MapChars(sb, StringPrepTables.NonAsciiSpaces, StringPrepTables.NonAsciiSpaceMappings);
+		RemoveChars(sb, StringPrepTables.MappedToNothing);
 
-		if (ContainsAny(sb, StringPrepTables.char_5) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_6) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_7) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_8) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_9) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_10) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_11) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_12) ||
-			ContainsAnyInRanges(sb, StringPrepTables.char_13))
+		if (ContainsAny(sb, StringPrepTables.NonAsciiSpaces) ||
+			ContainsAnyInRanges(sb, StringPrepTables.AsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonAsciiControls) ||
+			ContainsAnyInRanges(sb, StringPrepTables.PrivateUse) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NonCharacters) ||
+			ContainsAnyInRanges(sb, StringPrepTables.Surrogates) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForPlainText) ||
+			ContainsAnyInRanges(sb, StringPrepTables.NotForCanonical) ||
+			ContainsAnyInRanges(sb, StringPrepTables.DisplayChanging))
 			throw new StringResources(StringResources.MessageTextTwo);
 
 		string result = sb.ToString();

@@ -4,7 +4,7 @@
 internal static class StringPrepTables
 {
 	// A.1: unassigned code points in Unicode 3.2
-	public static readonly char[][] char_0 = {
+	public static readonly char[][] Unassigned = {
 		new[] { '\u0221' }, new[] { '\u0234', '\u024F' }, new[] { '\u02AE', '\u02AF' }, new[] { '\u02EF', '\u02FF' },
 		new[] { '\u0350', '\u035F' }, new[] { '\u0370', '\u0373' }, new[] { '\u0376', '\u0379' }, new[] { '\u037B', '\u037D' },
 		new[] { '\u037F', '\u0383' }, new[] { '\u038B' }, new[] { '\u038D' }, new[] { '\u03A2' },
@@ -96,15 +96,15 @@ internal static class StringPrepTables
 	};
 
 	// B.1: commonly mapped to nothing
-	public static readonly char[] char_1 = {
+	public static readonly char[] MappedToNothing = {
 		'\u00AD', '\u034F', '\u1806', '\u180B', '\u180C', '\u180D', '\u200B', '\u200C',
 		'\u200D', '\u2060', '\uFE00', '\uFE01', '\uFE02', '\uFE03', '\uFE04', '\uFE05',
 		'\uFE06', '\uFE07', '\uFE08', '\uFE09', '\uFE0A', '\uFE0B', '\uFE0C', '\uFE0D',
 		'\uFE0E', '\uFE0F', '\uFEFF'
 	};
 
-	// B.2: mapping for case-folding used with NFKC (keys; string_0[k] replaces char_2[k])
-	public static readonly char[] char_2 = {
+	// B.2: mapping for case-folding used with NFKC (keys; CaseFoldMappings[k] replaces CaseFoldChars[k])
+	public static readonly char[] CaseFoldChars = {
 		'\u0041', '\u0042', '\u0043', '\u0044', '\u0045', '\u0046', '\u0047', '\u0048',
 		'\u0049', '\u004A', '\u004B', '\u004C', '\u004D', '\u004E', '\u004F', '\u0050',
 		'\u0051', '\u0052', '\u0053', '\u0054', '\u0055', '\u0056', '\u0057', '\u0058',
@@ -276,8 +276,8 @@ internal static class StringPrepTables
 		'\uFF38', '\uFF39', '\uFF3A'
 	};
 
-	// B.2: replacements, parallel to char_2
-	public static readonly string[] string_0 = {
+	// B.2: replacements, parallel to CaseFoldChars
+	public static readonly string[] CaseFoldMappings = {
 		"a", "b", "c", "d", "e", "f", "g", "h",
 		"i", "j", "k", "l", "m", "n", "o", "p",
 		"q", "r", "s", "t", "u", "v", "w", "x",
@@ -450,69 +450,69 @@ internal static class StringPrepTables
 	};
 
 	// Nodeprep only (RFC 3920 / RFC 6122 A.5): C.1.1 ASCII space plus " & ' / : < > @
-	public static readonly char[] char_4 = {
+	public static readonly char[] NodeprepProhibited = {
 		'\u0020', '\u0022', '\u0026', '\u0027', '\u002F', '\u003A', '\u003C', '\u003E',
 		'\u0040'
 	};
 
 	// C.1.2: non-ASCII space characters
-	public static readonly char[] char_5 = {
+	public static readonly char[] NonAsciiSpaces = {
 		'\u00A0', '\u1680', '\u2000', '\u2001', '\u2002', '\u2003', '\u2004', '\u2005',
 		'\u2006', '\u2007', '\u2008', '\u2009', '\u200A', '\u200B', '\u202F', '\u205F',
 		'\u3000'
 	};
 
-	// SASLprep (RFC 4013 2.1): C.1.2 mapped to SPACE, parallel to char_5
-	public static readonly string[] string_2 = {
+	// SASLprep (RFC 4013 2.1): C.1.2 mapped to SPACE, parallel to NonAsciiSpaces
+	public static readonly string[] NonAsciiSpaceMappings = {
 		" ", " ", " ", " ", " ", " ", " ", " ",
 		" ", " ", " ", " ", " ", " ", " ", " ",
 		" "
 	};
 
 	// C.2.1: ASCII control characters
-	public static readonly char[][] char_6 = {
+	public static readonly char[][] AsciiControls = {
 		new[] { '\u0000', '\u001F' }, new[] { '\u007F' }
 	};
 
 	// C.2.2: non-ASCII control characters
-	public static readonly char[][] char_7 = {
+	public static readonly char[][] NonAsciiControls = {
 		new[] { '\u0080', '\u009F' }, new[] { '\u06DD' }, new[] { '\u070F' }, new[] { '\u180E' },
 		new[] { '\u200C', '\u200D' }, new[] { '\u2028', '\u2029' }, new[] { '\u2060', '\u2063' }, new[] { '\u206A', '\u206F' },
 		new[] { '\uFEFF' }, new[] { '\uFFF9', '\uFFFC' }
 	};
 
 	// C.3: private use
-	public static readonly char[][] char_8 = {
+	public static readonly char[][] PrivateUse = {
 		new[] { '\uE000', '\uF8FF' }
 	};
 
 	// C.4: non-character code points
-	public static readonly char[][] char_9 = {
+	public static readonly char[][] NonCharacters = {
 		new[] { '\uFDD0', '\uFDEF' }, new[] { '\uFFFE', '\uFFFF' }
 	};
 
 	// C.5: surrogate codes (so any UTF-16 surrogate, i.e. every char above U+FFFF, is prohibited)
-	public static readonly char[][] char_10 = {
+	public static readonly char[][] Surrogates = {
 		new[] { '\uD800', '\uDFFF' }
 	};
 
 	// C.6: inappropriate for plain text
-	public static readonly char[][] char_11 = {
+	public static readonly char[][] NotForPlainText = {
 		new[] { '\uFFF9', '\uFFFD' }
 	};
 
 	// C.7: inappropriate for canonical representation
-	public static readonly char[][] char_12 = {
+	public static readonly char[][] NotForCanonical = {
 		new[] { '\u2FF0', '\u2FFB' }
 	};
 
 	// C.8: change display properties or are deprecated
-	public static readonly char[][] char_13 = {
+	public static readonly char[][] DisplayChanging = {
 		new[] { '\u0340', '\u0341' }, new[] { '\u200E', '\u200F' }, new[] { '\u202A', '\u202E' }, new[] { '\u206A', '\u206F' }
 	};
 
 	// D.1: characters with bidirectional property R or AL
-	public static readonly char[][] char_14 = {
+	public static readonly char[][] RandALCat = {
 		new[] { '\u05BE' }, new[] { '\u05C0' }, new[] { '\u05C3' }, new[] { '\u05D0', '\u05EA' },
 		new[] { '\u05F0', '\u05F4' }, new[] { '\u061B' }, new[] { '\u061F' }, new[] { '\u0621', '\u063A' },
 		new[] { '\u0640', '\u064A' }, new[] { '\u066D', '\u066F' }, new[] { '\u0671', '\u06D5' }, new[] { '\u06DD' },
@@ -525,7 +525,7 @@ internal static class StringPrepTables
 	};
 
 	// D.2: characters with bidirectional property L
-	public static readonly char[][] char_15 = {
+	public static readonly char[][] LCat = {
 		new[] { '\u0041', '\u005A' }, new[] { '\u0061', '\u007A' }, new[] { '\u00AA' }, new[] { '\u00B5' },
 		new[] { '\u00BA' }, new[] { '\u00C0', '\u00D6' }, new[] { '\u00D8', '\u00F6' }, new[] { '\u00F8', '\u0220' },
 		new[] { '\u0222', '\u0233' }, new[] { '\u0250', '\u02AD' }, new[] { '\u02B0', '\u02B8' }, new[] { '\u02BB', '\u02C1' },
