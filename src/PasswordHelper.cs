@@ -264,12 +264,12 @@ static class PasswordHelper
             else if (2 == d.Length)
             {
 				// Two characters, check the range it's from (included) to (included)
-                char c = d[0];
-                char c_2 = d[1];
+                char from = d[0];
+                char to = d[1];
 
                 for (int i = 0; i < stringBuilder.Length; i++)
                 {
-                    if (c <= stringBuilder[i] && c_2 >= stringBuilder[i])
+                    if (from <= stringBuilder[i] && to >= stringBuilder[i])
                         return true;
                 }
 
@@ -294,10 +294,10 @@ static class PasswordHelper
             else if (2 == d.Length)
             {
                 // Two characters, check the range it's from (included) to (included)
-                char c = d[0];
-                char c_2 = d[1];
+                char from = d[0];
+                char to = d[1];
 
-                    if (c <= chr && c_2 >= chr)
+                    if (from <= chr && to >= chr)
                         return true;
             }
         }
