@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 /// </summary>
 internal struct NativeBufferHandle : IDisposable
 {
-	public int Kind;
+	public int Version;
 	public int Count;
 	public IntPtr Handle;
 
@@ -17,7 +17,7 @@ internal struct NativeBufferHandle : IDisposable
 	/// </summary>
 	public NativeBufferHandle(int size)
 	{
-		Kind = 0;
+		Version = 0;
 		Count = 1;
 		NativeByteBlock block = new NativeByteBlock(size);
 		// The record is copied into unmanaged memory; its data pointer is released in Dispose.
@@ -27,7 +27,7 @@ internal struct NativeBufferHandle : IDisposable
 
 	public NativeBufferHandle(byte[] data)
 	{
-		Kind = 0;
+		Version = 0;
 		Count = 1;
 		NativeByteBlock block = new NativeByteBlock(data);
 		Handle = Marshal.AllocHGlobal(Marshal.SizeOf(block));
@@ -40,7 +40,7 @@ internal struct NativeBufferHandle : IDisposable
 		if (buffers == null || buffers.Length == 0)
 			throw new ArgumentException(StringLookup.ResolveString(674361192));
 
-		Kind = 0;
+		Version = 0;
 		Count = buffers.Length;
 
 		// Each record is Length, BlockType, then Pointer, matching NativeByteBlock's field order.
@@ -152,14 +152,14 @@ internal struct NativeByteBlock : IDisposable
 	public NativeByteBlock(int size)
 	{
 		Length = size;
-		BlockType = 2;
+		BlockType = (int)BufferKind.Token;
 		Pointer = Marshal.AllocHGlobal(size);
 	}
 
 	public NativeByteBlock(byte[] data)
 	{
 		Length = data.Length;
-		BlockType = 2;
+		BlockType = (int)BufferKind.Token;
 		Pointer = Marshal.AllocHGlobal(Length);
 		Marshal.Copy(data, 0, Pointer, Length);
 	}
@@ -210,12 +210,12 @@ internal struct TypedBytes
 /// </summary>
 internal struct NativeHandlePair
 {
-	public IntPtr Head;
-	public IntPtr Tail;
+	public IntPtr Lower;
+	public IntPtr Upper;
 
 	public NativeHandlePair(int unused)
 	{
-		Tail = IntPtr.Zero;
-		Head = IntPtr.Zero;
+		Upper = IntPtr.Zero;
+		Lower = IntPtr.Zero;
 	}
 }

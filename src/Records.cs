@@ -3,13 +3,13 @@ using System.Runtime.InteropServices;
 
 internal struct SequenceState
 {
-	public uint Value;
-	public int Index;
+	public uint LowPart;
+	public int HighPart;
 
 	public SequenceState(int unused)
 	{
-		Value = 0u;
-		Index = 0;
+		LowPart = 0u;
+		HighPart = 0;
 	}
 }
 
@@ -92,8 +92,8 @@ internal struct TaggedRecord
 
 internal struct UIntSet
 {
-	public uint Eta;
-	public uint Theta;
-	public uint Iota;
-	public uint Kappa;
+	public uint MaxToken;
+	public uint MaxSignature;
+	public uint BlockSize;
+	public uint SecurityTrailer;
 }

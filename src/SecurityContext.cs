@@ -163,17 +163,17 @@ internal sealed class SecurityContext
 		output = null;
 		NativeHandlePair handle = ContextHandle;
 		UIntSet sizes = default(UIntSet);
-		// The sizes are queried on each call, and Kappa and Iota from them set the token and
-		// padding buffer lengths.
+		// The sizes are queried on each call, and SecurityTrailer and BlockSize from them set the
+		// token and padding buffer lengths.
 		if (QueryContextAttributes(ref handle, 0u, out sizes) != 0)
 		{
 			throw new Exception(StringLookup.ResolveString(674360864));
 		}
 		TypedBytes[] array = new TypedBytes[3]
 		{
-			new TypedBytes(new byte[sizes.Kappa], BufferKind.Token),
+			new TypedBytes(new byte[sizes.SecurityTrailer], BufferKind.Token),
 			new TypedBytes(input, BufferKind.Data),
-			new TypedBytes(new byte[sizes.Iota], BufferKind.Padding)
+			new TypedBytes(new byte[sizes.BlockSize], BufferKind.Padding)
 		};
 		NativeBufferHandle message = new NativeBufferHandle(array);
 		try
