@@ -76,26 +76,26 @@ internal sealed class SecurityContext
 
 	private void InitializeContext(byte[] input, out byte[] output)
 	{
-		uint num = default(uint);
+		uint status = default(uint);
 		output = null;
 		SequenceState expiry = new SequenceState(0);
 		if (!credentialsAcquired)
 		{
-			uint num2;
+			uint acquireStatus;
 			if (contextFlags == ContextFlags.Kerberos)
 			{
-				num2 = AcquireCredentialsHandle(null, StringLookup.ResolveString(674360979), 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref credentialsHandle, ref expiry);
-				if (num2 != 0)
+				acquireStatus = AcquireCredentialsHandle(null, StringLookup.ResolveString(674360979), 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref credentialsHandle, ref expiry);
+				if (acquireStatus != 0)
 				{
-					throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360972) + num2);
+					throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360972) + acquireStatus);
 				}
 			}
 			else if (contextFlags == ContextFlags.Negotiate)
 			{
-				num2 = AcquireCredentialsHandle(null, StringLookup.ResolveString(674360919), 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref credentialsHandle, ref expiry);
-				if (num2 != 0)
+				acquireStatus = AcquireCredentialsHandle(null, StringLookup.ResolveString(674360919), 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref credentialsHandle, ref expiry);
+				if (acquireStatus != 0)
 				{
-					throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360972) + num2);
+					throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360972) + acquireStatus);
 				}
 			}
 			credentialsAcquired = true;
@@ -104,11 +104,11 @@ internal sealed class SecurityContext
 		NativeBufferHandle outputBuffer = new NativeBufferHandle(12288);
 		try
 		{
-			uint num3;
+			uint contextAttributes;
 			if (input == null)
 			{
 				// The first call has no context and no input. It creates ContextHandle.
-				num = InitializeSecurityContext(ref credentialsHandle, IntPtr.Zero, targetName, 2, 0, 0, IntPtr.Zero, 0, out ContextHandle, out outputBuffer, out num3, out expiry);
+				status = InitializeSecurityContext(ref credentialsHandle, IntPtr.Zero, targetName, 2, 0, 0, IntPtr.Zero, 0, out ContextHandle, out outputBuffer, out contextAttributes, out expiry);
 			}
 			else
 			{
@@ -117,7 +117,7 @@ internal sealed class SecurityContext
 				{
 					// Later calls pass ContextHandle in and receive the updated handle back into
 					// the same field.
-					num = InitializeSecurityContextWithInput(ref credentialsHandle, ref ContextHandle, targetName, 2, 0, 0, ref inputBuffer, 0, out ContextHandle, out outputBuffer, out num3, out expiry);
+					status = InitializeSecurityContextWithInput(ref credentialsHandle, ref ContextHandle, targetName, 2, 0, 0, ref inputBuffer, 0, out ContextHandle, out outputBuffer, out contextAttributes, out expiry);
 				}
 				finally
 				{
@@ -125,14 +125,14 @@ internal sealed class SecurityContext
 				}
 			}
 			// This one status gets its own message before the general check below.
-			if (num == 2148074252u)
+			if (status == 2148074252u)
 			{
 				throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360903));
 			}
-			switch (num)
+			switch (status)
 			{
 			default:
-				throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360861) + num);
+				throw new Matrix.Xmpp.Sasl.Processor.Gssapi.SSPIException(StringLookup.ResolveString(674360861) + status);
 			case 0u:
 			case 590610u:
 				output = outputBuffer.ToByteArray();
@@ -145,7 +145,7 @@ internal sealed class SecurityContext
 		}
 		// Any accepted status other than zero keeps the exchange open, so the next server token
 		// comes back here with the existing context.
-		SetContinueNeeded(num != 0);
+		SetContinueNeeded(status != 0);
 	}
 
 	private bool IsContinueNeeded()
@@ -169,13 +169,13 @@ internal sealed class SecurityContext
 		{
 			throw new Exception(StringLookup.ResolveString(674360864));
 		}
-		TypedBytes[] array = new TypedBytes[3]
+		TypedBytes[] buffers = new TypedBytes[3]
 		{
 			new TypedBytes(new byte[sizes.SecurityTrailer], BufferKind.Token),
 			new TypedBytes(input, BufferKind.Data),
 			new TypedBytes(new byte[sizes.BlockSize], BufferKind.Padding)
 		};
-		NativeBufferHandle message = new NativeBufferHandle(array);
+		NativeBufferHandle message = new NativeBufferHandle(buffers);
 		try
 		{
 			if (EncryptMessage(ref handle, 2147483649u, ref message, 0u) != 0)
@@ -196,17 +196,17 @@ internal sealed class SecurityContext
 		NativeHandlePair handle = ContextHandle;
 		// headerLength must lie between zero and input.Length, or Array.Copy throws. A null input
 		// also throws here.
-		byte[] array = new byte[headerLength];
-		Array.Copy(input, 0, array, 0, headerLength);
-		int num = input.Length - headerLength;
-		byte[] array2 = new byte[num];
-		Array.Copy(input, headerLength, array2, 0, num);
-		TypedBytes[] array3 = new TypedBytes[2]
+		byte[] header = new byte[headerLength];
+		Array.Copy(input, 0, header, 0, headerLength);
+		int bodyLength = input.Length - headerLength;
+		byte[] body = new byte[bodyLength];
+		Array.Copy(input, headerLength, body, 0, bodyLength);
+		TypedBytes[] buffers = new TypedBytes[2]
 		{
-			new TypedBytes(array, BufferKind.Data),
-			new TypedBytes(array2, BufferKind.Stream)
+			new TypedBytes(header, BufferKind.Data),
+			new TypedBytes(body, BufferKind.Stream)
 		};
-		NativeBufferHandle message = new NativeBufferHandle(array3);
+		NativeBufferHandle message = new NativeBufferHandle(buffers);
 		try
 		{
 			if (DecryptMessage(ref handle, ref message, 0u, out var _) != 0)
