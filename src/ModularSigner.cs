@@ -16,18 +16,18 @@ internal sealed class ModularSigner
 
 	public static byte[] Sign(byte[] data, EntryQuad key)
 	{
-		BigNumber modulusMinusOne = key.First - (BigNumber)1;
+		BigNumber modulusMinusOne = key.Modulus - (BigNumber)1;
 		BigNumber nonce;
 		do
 		{
-			nonce = GenerateNonce(key.First.BitCount() - 1);
+			nonce = GenerateNonce(key.Modulus.BitCount() - 1);
 		}
 		while (nonce.Gcd(modulusMinusOne) != (BigNumber)1);
-		BigNumber first = key.Second.ModPow(nonce, key.First);
-		BigNumber second = PositiveModulo(PositiveModulo(nonce.ModInverse(modulusMinusOne) * (new BigNumber(data) - key.Fourth * first), modulusMinusOne), modulusMinusOne);
+		BigNumber first = key.Generator.ModPow(nonce, key.Modulus);
+		BigNumber second = PositiveModulo(PositiveModulo(nonce.ModInverse(modulusMinusOne) * (new BigNumber(data) - key.PrivateKey * first), modulusMinusOne), modulusMinusOne);
 		byte[] firstBytes = first.GetBytes();
 		byte[] secondBytes = second.GetBytes();
-		int length = (key.First.BitCount() + 7) / 8 * 2;
+		int length = (key.Modulus.BitCount() + 7) / 8 * 2;
 		byte[] signature = new byte[length];
 		Array.Copy(firstBytes, 0, signature, length / 2 - firstBytes.Length, firstBytes.Length);
 		Array.Copy(secondBytes, 0, signature, length - secondBytes.Length, secondBytes.Length);
@@ -55,12 +55,12 @@ internal sealed class ModularSigner
 		Array.Copy(signature, half, secondBytes, 0, secondBytes.Length);
 		BigNumber first = new BigNumber(firstBytes);
 		BigNumber second = new BigNumber(secondBytes);
-		if (first < (BigNumber)1 || first > key.First - (BigNumber)1)
+		if (first < (BigNumber)1 || first > key.Modulus - (BigNumber)1)
 		{
 			return false;
 		}
-		BigNumber left = PositiveModulo(key.Third.ModPow(first, key.First) * first.ModPow(second, key.First), key.First);
-		BigNumber right = key.Second.ModPow(new BigNumber(data), key.First);
+		BigNumber left = PositiveModulo(key.PublicKey.ModPow(first, key.Modulus) * first.ModPow(second, key.Modulus), key.Modulus);
+		BigNumber right = key.Generator.ModPow(new BigNumber(data), key.Modulus);
 		return left == right;
 	}
 }

@@ -56,10 +56,10 @@ internal struct RawDnsRecord
 
 internal struct EntryQuad
 {
-	public BigNumber First;
-	public BigNumber Second;
-	public BigNumber Third;
-	public BigNumber Fourth;
+	public BigNumber Modulus;
+	public BigNumber Generator;
+	public BigNumber PublicKey;
+	public BigNumber PrivateKey;
 }
 
 internal struct SrvRecordData

@@ -110,7 +110,7 @@ namespace Matrix.Tests
         {
             Func<long, BigNumber> number = v => new BigNumber(BitConverter.GetBytes(v).Reverse().ToArray());
             long p = 2147483647, g = 7, x = 12345;
-            var key = new EntryQuad { First = number(p), Second = number(g), Third = number((long)System.Numerics.BigInteger.ModPow(g, x, p)), Fourth = number(x) };
+            var key = new EntryQuad { Modulus = number(p), Generator = number(g), PublicKey = number((long)System.Numerics.BigInteger.ModPow(g, x, p)), PrivateKey = number(x) };
             byte[] data = { 1, 2, 3 };
             Assert.True(ModularSigner.VerifySignature(data, ModularSigner.Sign(data, key), key));
             Assert.False(ModularSigner.VerifySignature(new byte[] { 0 }, new byte[8], key));
