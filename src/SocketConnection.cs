@@ -103,7 +103,6 @@ internal sealed class SocketConnection : BaseSocket
         Socket listener = (Socket)result.AsyncState;
         this.socket = listener.EndAccept(result);
         listener.Close();
-        this.buffer = null;
         this.buffer = new byte[1024];
         this.socket.BeginReceive(this.buffer, 0, 1024, SocketFlags.None, new AsyncCallback(OnGreetingReceived), null);
     }
@@ -116,14 +115,14 @@ internal sealed class SocketConnection : BaseSocket
             if (this.buffer[0] != 5)
                 throw new Exception(StringLookup.smethod_1(674360290));
 
-            int num = (int)this.buffer[1];
-            Dictionary<int, int> dictionary = new Dictionary<int, int>();
-            for (int i = 2; i < num + 2; i++)
-                dictionary.Add((int)this.buffer[i], (int)this.buffer[i]);
+            int methodCount = this.buffer[1];
+            Dictionary<int, int> methods = new Dictionary<int, int>();
+            for (int i = 2; i < methodCount + 2; i++)
+                methods.Add(this.buffer[i], this.buffer[i]);
 
             byte[] array = new byte[2];
             array[0] = 5;
-            if (dictionary.ContainsKey(0))
+            if (methods.ContainsKey(0))
                 array[1] = 0;
             else
                 array[1] = byte.MaxValue;
@@ -164,21 +163,21 @@ internal sealed class SocketConnection : BaseSocket
             if (this.buffer[3] != 3)
                 throw new Exception(string.Empty);
 
-            int num = (int)this.buffer[4];
-            string @string = Encoding.ASCII.GetString(this.buffer, 5, num);
-            string str = this.GetDestinationHash();
-            if (string.Compare(@string, str, true) != 0)
+            int hashLength = this.buffer[4];
+            string requestedHash = Encoding.ASCII.GetString(this.buffer, 5, hashLength);
+            string expectedHash = this.GetDestinationHash();
+            if (string.Compare(requestedHash, expectedHash, true) != 0)
                 throw new Exception(StringLookup.smethod_1(674360200));
 
-            byte[] array = new byte[7 + num];
+            byte[] array = new byte[7 + hashLength];
             array[0] = 5;
             array[1] = 0;
             array[2] = 0;
             array[3] = 3;
-            array[4] = (byte)num;
-            Encoding.ASCII.GetBytes(@string, 0, num, array, 5);
-            array[5 + num] = 0;
-            array[6 + num] = 0;
+            array[4] = (byte)hashLength;
+            Encoding.ASCII.GetBytes(requestedHash, 0, hashLength, array, 5);
+            array[5 + hashLength] = 0;
+            array[6 + hashLength] = 0;
             this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnConnectReplySent), null);
         }
         catch (Exception)
@@ -222,7 +221,6 @@ internal sealed class SocketConnection : BaseSocket
         connectDone.Reset();
         isConnected = false;
         base.Connect();
-        this.buffer = null;
         this.buffer = new byte[1024];
         isConnected = false;
         IPHostEntry ipHostEntry = Dns.Resolve(this.Hostname);
@@ -266,8 +264,8 @@ internal sealed class SocketConnection : BaseSocket
     {
         try
         {
-            int num = this.socket.EndReceive(result);
-            if (num != 2)
+            int received = this.socket.EndReceive(result);
+            if (received != 2)
                 throw new Exception(StringLookup.smethod_1(674360246));
 
             if (this.buffer[1] == byte.MaxValue)
@@ -290,15 +288,15 @@ internal sealed class SocketConnection : BaseSocket
 
     private void SendConnectRequest()
     {
-        string str = this.GetDestinationHash();
-        int length = str.Length;
+        string hash = this.GetDestinationHash();
+        int length = hash.Length;
         byte[] array = new byte[7 + length];
         array[0] = 5;
         array[1] = 1;
         array[2] = 0;
         array[3] = 3;
         array[4] = (byte)length;
-        Encoding.ASCII.GetBytes(str, 0, length, array, 5);
+        Encoding.ASCII.GetBytes(hash, 0, length, array, 5);
         array[5 + length] = 0;
         array[6 + length] = 0;
         this.socket.BeginSend(array, 0, array.Length, SocketFlags.None, new AsyncCallback(OnConnectRequestSent), null);
