@@ -43,19 +43,16 @@ internal sealed class NamespaceManager
     
     public string FindValue(string key)
     {
-        Dictionary<string, string> dic = null;
-        foreach (Dictionary<string, string> d in prefixStack)
+        foreach (Dictionary<string, string> scope in prefixStack)
         {
-            dic = d;
-            if (dic.Count <= 0)
+            if (scope.Count <= 0)
             {
                 continue;
             }                
             
-            if (dic.ContainsKey(key))
+            if (scope.ContainsKey(key))
             {
-                string val = dic[key];
-                return val;
+                return scope[key];
             }
         }
         // Empty string, not null, means no scope holds the key.
