@@ -7,12 +7,12 @@ internal sealed class RandomHelper
 {
 	public static byte[] GenerateRandomBytes(int length)
 	{
-		byte[] array = new byte[length];
-		using (RNGCryptoServiceProvider rNGCryptoServiceProvider = new RNGCryptoServiceProvider())
+		byte[] bytes = new byte[length];
+		using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
 		{
-			rNGCryptoServiceProvider.GetBytes(array);
+			rng.GetBytes(bytes);
 		}
-		return array;
+		return bytes;
 	}
 
 	public static string GenerateRandomString(int length)
