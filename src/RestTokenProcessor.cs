@@ -53,11 +53,11 @@ internal sealed class RestTokenProcessor : SaslProcessor
      */
     private void Acquire()
     {
-        var v = (HttpWebRequest)WebRequest.Create("https://talk.live.com/Generate.aspx");
-        v.Method = "POST";
-        v.ContentType = "text/xml";
+        var request = (HttpWebRequest)WebRequest.Create("https://talk.live.com/Generate.aspx");
+        request.Method = "POST";
+        request.ContentType = "text/xml";
         // The request travels as async state so both callbacks can end it.
-        v.BeginGetRequestStream(new AsyncCallback(Requested), v);
+        request.BeginGetRequestStream(new AsyncCallback(Requested), request);
     }
 
     private void Requested(IAsyncResult r)
