@@ -16,7 +16,6 @@ sealed class XmlRpcSerializer
     {
         if (parameters != null && parameters.Count > 0)
         {
-            object obj = null;
             if (parameters[0] is Matrix.Xmpp.Rpc.XmlRpcException)
             {
                 return Serialize(parameters[0] as Matrix.Xmpp.Rpc.XmlRpcException);
@@ -27,10 +26,8 @@ sealed class XmlRpcSerializer
 
                 foreach (object o in parameters)
                 {
-                    obj = o;
-
                     RpcArrayElement p = new RpcArrayElement();
-                    Serialize(obj, p);
+                    Serialize(o, p);
                     m.Add(p);
                 }
                 return m;
