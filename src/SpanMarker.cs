@@ -1,19 +1,19 @@
 internal class SpanMarker
 {
 	/// <summary>
-	/// Both indexes start at -1, so an unset start or end can be told apart from position zero.
+	/// Both indexes start at -1, so an unset name end or end can be told apart from position zero.
 	/// </summary>
-	private int startIndex = -1;
+	private int nameEnd = -1;
 	private int endIndex = -1;
 	private char startChar;
 	private char endChar;
-	public int GetStartIndex()
+	public int GetNameEnd()
 	{
-		return this.startIndex;
+		return this.nameEnd;
 	}
-	public void SetStartIndex(int value)
+	public void SetNameEnd(int value)
 	{
-		this.startIndex = value;
+		this.nameEnd = value;
 	}
 	public int GetEndIndex()
 	{

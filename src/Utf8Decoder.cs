@@ -3,7 +3,7 @@ using System.Text;
 
 /// <summary>
 /// Reads XML tokens from UTF-8 bytes. For a complete token it stores in the cursor the index just
-/// past the token (SetEndIndex); a tag also gets the index just past its name (SetStartIndex) and a
+/// past the token (SetEndIndex); a tag also gets the index just past its name (SetNameEnd) and a
 /// start tag its attributes as Add(nameStart, nameEnd, valueStart, valueEnd, literal), the value
 /// bounds excluding the quotes and literal meaning the value holds no reference and no tab or line
 /// break. A reference stores its character (SetStartChar), and the low surrogate of a pair too
@@ -284,7 +284,7 @@ internal sealed class Utf8Decoder : CodecBase
 		int pos = ScanName(buf, off + 2, end);
 		if (pos == NeedMore)
 			return XmlToken.PartialToken;
-		token.SetStartIndex(pos);
+		token.SetNameEnd(pos);
 		pos = SkipSpace(buf, pos, end);
 		if (pos >= end)
 			return XmlToken.PartialToken;
@@ -303,7 +303,7 @@ internal sealed class Utf8Decoder : CodecBase
 		int pos = ScanName(buf, off + 1, end);
 		if (pos == NeedMore)
 			return XmlToken.PartialToken;
-		token.SetStartIndex(pos);
+		token.SetNameEnd(pos);
 		for (;;)
 		{
 			int next = SkipSpace(buf, pos, end);

@@ -284,7 +284,7 @@ namespace Matrix.Xml
 			
 			// Skips the leading '<', which is one character wide in the codec's encoding. The
 			// cursor's start index is where the name ends.
-			name = encoding.GetString(buf, pos + this.parser.GetMinBytesPerChar(), position.GetStartIndex() - pos - this.parser.GetMinBytesPerChar());
+			name = encoding.GetString(buf, pos + this.parser.GetMinBytesPerChar(), position.GetNameEnd() - pos - this.parser.GetMinBytesPerChar());
 			int indexOf = name.IndexOf(':');
 			prefix = null;
 			
