@@ -3,13 +3,13 @@ using System.Runtime.InteropServices;
 
 internal struct SequenceState
 {
-	public uint Value;
-	public int Index;
+	public uint LowPart;
+	public int HighPart;
 
 	public SequenceState(int unused)
 	{
-		Value = 0u;
-		Index = 0;
+		LowPart = 0u;
+		HighPart = 0;
 	}
 }
 
@@ -22,22 +22,22 @@ internal struct ByteBuffers
 }
 
 /// <summary>
-/// Field order and the MarshalAs sizes define the native layout: Type and Code marshal as 16-bit
-/// values, Size and Offset as 32-bit values. Reordering fields changes that layout.
+/// Field order and the MarshalAs sizes define the native layout: Type and DataLength marshal as
+/// 16-bit values, Ttl and Reserved as 32-bit values. Reordering fields changes that layout.
 /// </summary>
 internal struct RawDnsRecord
 {
-	public IntPtr Handle;
+	public IntPtr Next;
 	public string Name;
 	[MarshalAs(UnmanagedType.U2)]
 	public DnsRecordType Type;
 	[MarshalAs(UnmanagedType.U2)]
-	public ushort Code;
+	public ushort DataLength;
 	public ValueUnion Flags;
 	[MarshalAs(UnmanagedType.U4)]
-	public uint Size;
+	public uint Ttl;
 	[MarshalAs(UnmanagedType.U4)]
-	public uint Offset;
+	public uint Reserved;
 
 	/// <summary>
 	/// Bits and Raw share offset 0, so both read the same 32-bit value.
@@ -56,19 +56,19 @@ internal struct RawDnsRecord
 
 internal struct EntryQuad
 {
-	public BigNumber First;
-	public BigNumber Second;
-	public BigNumber Third;
-	public BigNumber Fourth;
+	public BigNumber Modulus;
+	public BigNumber Generator;
+	public BigNumber PublicKey;
+	public BigNumber PrivateKey;
 }
 
 internal struct SrvRecordData
 {
-	public string Label;
-	public ushort Major;
-	public ushort Minor;
-	public ushort Build;
-	public ushort Revision;
+	public string Target;
+	public ushort Priority;
+	public ushort Weight;
+	public ushort Port;
+	public ushort Pad;
 }
 
 internal struct UIntQuad
@@ -92,8 +92,8 @@ internal struct TaggedRecord
 
 internal struct UIntSet
 {
-	public uint Eta;
-	public uint Theta;
-	public uint Iota;
-	public uint Kappa;
+	public uint MaxToken;
+	public uint MaxSignature;
+	public uint BlockSize;
+	public uint SecurityTrailer;
 }

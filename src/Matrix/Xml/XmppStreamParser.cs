@@ -255,8 +255,8 @@ namespace Matrix.Xml
                     
 					name = encoding.GetString(buf, base_0, length);
 
-                    base_0 = position.GetLength(i);                         // Value bounds, without the quotes.
-                    length = position.GetRank(i) - base_0;
+                    base_0 = position.GetValueStart(i);                     // Value bounds, without the quotes.
+                    length = position.GetValueEnd(i) - base_0;
                     
                     // GetAttString returns null for an empty or incomplete value. LINQ to XML
                     // treats a null attribute value as removal, so such attributes end up absent.
@@ -284,7 +284,7 @@ namespace Matrix.Xml
 			
 			// Skips the leading '<', which is one character wide in the codec's encoding. The
 			// cursor's start index is where the name ends.
-			name = encoding.GetString(buf, pos + this.parser.GetMinBytesPerChar(), position.GetStartIndex() - pos - this.parser.GetMinBytesPerChar());
+			name = encoding.GetString(buf, pos + this.parser.GetMinBytesPerChar(), position.GetNameEnd() - pos - this.parser.GetMinBytesPerChar());
 			int indexOf = name.IndexOf(':');
 			prefix = null;
 			
