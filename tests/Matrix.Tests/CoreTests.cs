@@ -61,9 +61,9 @@ namespace Matrix.Tests
             message.SetTag("subject", "a");
             message.SetTag("subject", "b");
             Assert.Equal("b", message.GetTag("subject"));
-            message.method_10("flag", true);
+            message.SetOrRemoveTag("flag", true);
             Assert.True(message.HasTag("flag"));
-            message.method_10("flag", false);
+            message.SetOrRemoveTag("flag", false);
             Assert.False(message.HasTag("flag"));
 
             message.Replace(new Delay());

@@ -92,7 +92,7 @@ namespace Matrix.Xml
         /// <summary>
         /// Adds an empty tag when value is true and removes it otherwise.
         /// </summary>
-        public void method_10(string tagName, bool value)
+        public void SetOrRemoveTag(string tagName, bool value)
         {
             if (value)
                 SetTag(tagName);

@@ -25,7 +25,7 @@ namespace Matrix.Xmpp.Register
         public bool Remove
         {
             get { return HasTag("remove"); }
-            set { method_10("remove", value); }
+            set { SetOrRemoveTag("remove", value); }
         }
     }
 }

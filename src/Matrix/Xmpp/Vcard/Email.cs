@@ -30,31 +30,31 @@ namespace Matrix.Xmpp.Vcard
         public bool IsHome
         {
             get { return HasTag(StringLookup.ResolveString(674339589)); }
-            set { method_10(StringLookup.ResolveString(674339589), value); }
+            set { SetOrRemoveTag(StringLookup.ResolveString(674339589), value); }
         }
 
         public bool IsWork
         {
             get { return HasTag(StringLookup.ResolveString(674339634)); }
-            set { method_10(StringLookup.ResolveString(674339634), value); }
+            set { SetOrRemoveTag(StringLookup.ResolveString(674339634), value); }
         }
 
         public bool IsInternet
         {
             get { return HasTag(StringLookup.ResolveString(674339492)); }
-            set { method_10(StringLookup.ResolveString(674339492), value); }
+            set { SetOrRemoveTag(StringLookup.ResolveString(674339492), value); }
         }
 
         public bool IsX400
         {
             get { return HasTag(StringLookup.ResolveString(674339413)); }
-            set { method_10(StringLookup.ResolveString(674339413), value); }
+            set { SetOrRemoveTag(StringLookup.ResolveString(674339413), value); }
         }
 
         public bool IsPreferred
         {
             get { return HasTag(StringLookup.ResolveString(674339541)); }
-            set { method_10(StringLookup.ResolveString(674339541), value); }
+            set { SetOrRemoveTag(StringLookup.ResolveString(674339541), value); }
         }
         #endregion
     }   
