@@ -250,17 +250,17 @@ namespace Matrix.Xml
                 int i;
                 for(i = 0; i < position.GetCount(); i++)
 				{
-                    int base_0 = position.GetStartOffset(i);                // Attribute name bounds.
-                    int length = position.GetEndOffset(i) - base_0;
+                    int start = position.GetStartOffset(i);                // Attribute name bounds.
+                    int length = position.GetEndOffset(i) - start;
                     
-					name = encoding.GetString(buf, base_0, length);
+					name = encoding.GetString(buf, start, length);
 
-                    base_0 = position.GetLength(i);                         // Value bounds, without the quotes.
-                    length = position.GetRank(i) - base_0;
+                    start = position.GetLength(i);                         // Value bounds, without the quotes.
+                    length = position.GetRank(i) - start;
                     
                     // GetAttString returns null for an empty or incomplete value. LINQ to XML
                     // treats a null attribute value as removal, so such attributes end up absent.
-                    newAttr = this.GetAttString(buf, base_0, length);
+                    newAttr = this.GetAttString(buf, start, length);
 				
 					// Check for namespace
 					if(name.StartsWith("xmlns:")) {
