@@ -44,13 +44,11 @@ namespace Matrix
 		{
 			// If the Jid is already registered, the existing entry is kept and the new handler and
 			// state are dropped; true is returned either way.
-			object obj = this.syncRoot;
-			bool result;
-			lock (obj)
+			lock (this.syncRoot)
 			{
 				if (this.jidCallbacks.ContainsKey(jid))
 				{
-					result = true;
+					return true;
 				}
 				else
 				{
@@ -61,16 +59,14 @@ namespace Matrix
 						Comparer = comparer,
 						State = state
 					});
-					result = true;
+					return true;
 				}
 			}
-			return result;
 		}
 
 		private void OnClientMessage(object sender, MessageEventArgs e)
 		{
-			object obj = this.syncRoot;
-			lock (obj)
+			lock (this.syncRoot)
 			{
 				if (e.Message == null)
 				{
@@ -78,24 +74,24 @@ namespace Matrix
 				}
 				// Keys and values are copied in the dictionary's matching enumeration order, so
 				// the same index pairs each Jid with its entry.
-				PendingAck[] array = new PendingAck[this.jidCallbacks.Count];
-				Jid[] array2 = new Jid[this.jidCallbacks.Count];
-				this.jidCallbacks.Values.CopyTo(array, 0);
-				this.jidCallbacks.Keys.CopyTo(array2, 0);
-				for (int i = 0; i < array.Length; i++)
+				PendingAck[] entries = new PendingAck[this.jidCallbacks.Count];
+				Jid[] jids = new Jid[this.jidCallbacks.Count];
+				this.jidCallbacks.Values.CopyTo(entries, 0);
+				this.jidCallbacks.Keys.CopyTo(jids, 0);
+				for (int i = 0; i < entries.Length; i++)
 				{
-					PendingAck @class = array[i];
+					PendingAck entry = entries[i];
 					// Every entry whose comparer returns 0 against the sender fires, not just the
 					// first.
-					if (@class.Comparer.Compare(array2[i], e.Message.From) == 0)
+					if (entry.Comparer.Compare(jids[i], e.Message.From) == 0)
 					{
 						// When several entries match, e.State ends up holding the last match's
 						// state.
-						e.State = @class.State;
+						e.State = entry.State;
 						// Handlers run while the lock is held.
-						@class.MessageHandler(this, new MessageEventArgs(e.Message)
+						entry.MessageHandler(this, new MessageEventArgs(e.Message)
 						{
-							State = @class.State
+							State = entry.State
 						});
 					}
 				}
