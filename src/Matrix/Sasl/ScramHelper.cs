@@ -52,17 +52,17 @@ namespace Matrix.Sasl
             var iterations = dict["i"];
 
             // Drops the leading "n,," header added in GenerateFirstClientMessage.
-            var clientFinalMessageWithoutProof = firstClientMsg.Substring(3);
+            var clientFirstMessageBare = firstClientMsg.Substring(3);
 
             var sb = new StringBuilder("c=biws,");
             sb.Append("r=");
             sb.Append(this.clientNonce);
             sb.Append(combinedNonce);
-            string clientFinalMessageWithoutProof2 = sb.ToString();
+            string clientFinalMessageWithoutProof = sb.ToString();
 
             // Both sides must build this text with identical characters, or the proof and
             // signatures will not match.
-            var authMessage = string.Concat(clientFinalMessageWithoutProof, ",", sMessage, ",", clientFinalMessageWithoutProof2);
+            var authMessage = string.Concat(clientFirstMessageBare, ",", sMessage, ",", clientFinalMessageWithoutProof);
 
             // Throws FormatException if the salt is not valid base64 or the iteration count is not
             // numeric.
@@ -74,7 +74,7 @@ namespace Matrix.Sasl
             var clientSignature = Hash.HMAC(clientStoredKey, authMessage);
             var clientProof = XOR(clientKey, clientSignature);
 
-            string clientFinalMsg = clientFinalMessageWithoutProof2;
+            string clientFinalMsg = clientFinalMessageWithoutProof;
             clientFinalMsg += ",p=";
             clientFinalMsg += Convert.ToBase64String(clientProof);
             return clientFinalMsg;
@@ -137,10 +137,10 @@ namespace Matrix.Sasl
 
             var decodedProof = Convert.FromBase64String(proof);
 
-            var clientMsgWithoutProof = this.GetClientFinalMsgWithoutChannelBinding(this.firstClientMsg);
+            var clientFirstMessageBare = this.GetClientFirstMessageBare(this.firstClientMsg);
             var clientFinalWithoutProof = this.RemoveProofFromClient(finalClient);
 
-            var authMessage = string.Concat(clientMsgWithoutProof, ",", this.firstServerMsg, ",", clientFinalWithoutProof);
+            var authMessage = string.Concat(clientFirstMessageBare, ",", this.firstServerMsg, ",", clientFinalWithoutProof);
 
             var clientSignature = Hash.HMAC(this.storedKey, authMessage);
             var serverSignature = Hash.HMAC(this.serverKey, authMessage);
@@ -247,7 +247,7 @@ namespace Matrix.Sasl
 
         }
 
-        private string GetClientFinalMsgWithoutChannelBinding(string client)
+        private string GetClientFirstMessageBare(string client)
         {
             // The client-first message without its gs2 header ("n,," or "n,a=authzid,"): the
             // bare message that starts with n=user and that the client puts in its auth message.
