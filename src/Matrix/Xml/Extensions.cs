@@ -32,7 +32,7 @@ namespace Matrix.Xml
 	        }
 	        while (true)
             {
-	            XNode node = LoadXmlReaderInnerMethod(reader, skipText);
+	            XNode node = ReadTopLevelNode(reader, skipText);
 	            if (node == null)
 	            {
 		            break;
@@ -47,10 +47,10 @@ namespace Matrix.Xml
             }
         }
 
-	    private static XNode LoadXmlReaderInnerMethod(XmlReader reader, bool skipText)
+	    private static XNode ReadTopLevelNode(XmlReader reader, bool skipText)
 	    {
 		XNode result = null;
-		XElement xElement = null;
+		XElement parent = null;
 		// Builds one top-level node per call. Open non-empty elements are tracked as the current
 		// parent, and each finished child node is attached to it.
 		do
@@ -78,33 +78,33 @@ namespace Matrix.Xml
 				}
 				if (!isEmptyElement)
 				{
-					if (xElement != null)
+					if (parent != null)
 					{
-						xElement.Add(element);
+						parent.Add(element);
 					}
-					xElement = element;
+					parent = element;
 					continue;
 				}
 				result = element;
 				break;
 			case XmlNodeType.EndElement:
-				if (xElement == null)
+				if (parent == null)
 				{
 					return null;
 				}
 				// An element read as non-empty but with no content gets an empty text node, so it
 				// serializes with a separate end tag rather than self-closing.
-				if (xElement.IsEmpty)
+				if (parent.IsEmpty)
 				{
-					xElement.Add(string.Empty);
+					parent.Add(string.Empty);
 				}
 				// Reaching the end tag of the outermost open element completes one top-level node;
 				// inner end tags just climb back to the parent.
-				if (xElement.Parent == null)
+				if (parent.Parent == null)
 				{
-					return xElement;
+					return parent;
 				}
-				xElement = xElement.Parent;
+				parent = parent.Parent;
 				continue;
 			case XmlNodeType.Text:
 			case XmlNodeType.Whitespace:
@@ -141,11 +141,11 @@ namespace Matrix.Xml
 			case XmlNodeType.XmlDeclaration:
 				continue;
 			}
-			if (xElement == null)
+			if (parent == null)
 			{
 				return result;
 			}
-			xElement.Add(result);
+			parent.Add(result);
 		}
 		while (reader.Read());
 		return null;
