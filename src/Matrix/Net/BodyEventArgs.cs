@@ -38,18 +38,18 @@ namespace Matrix.Net
 			this.m_WebrequestId = webrequestId;
 		}
 
-		private List<string> m_Keys;
+		private List<string> m_StanzaIds;
 
-		internal List<string> GetKeys()
+		internal List<string> GetStanzaIds()
 		{
 			// Returns the stored list itself, not a copy; changes made by the caller are seen by
-			// later readers. It is null until SetKeys runs.
-			return this.m_Keys;
+			// later readers. It is null until SetStanzaIds runs.
+			return this.m_StanzaIds;
 		}
 
-		internal void SetKeys(List<string> keys)
+		internal void SetStanzaIds(List<string> stanzaIds)
 		{
-			this.m_Keys = keys;
+			this.m_StanzaIds = stanzaIds;
 		}
 	}
 }

@@ -42,8 +42,8 @@ namespace Matrix.Net
         private volatile bool readPending;
 
         /// <summary>
-        /// Raised by Send to get the body to post: the listener sets Body and the keys (the ids of
-        /// the stanzas in it).
+        /// Raised by Send to get the body to post: the listener sets Body and the stanza ids (the ids
+        /// of the stanzas in it).
         /// </summary>
         public event EventHandler<BodyEventArgs> OnGetBody;
 

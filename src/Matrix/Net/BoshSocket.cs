@@ -48,7 +48,7 @@ namespace Matrix.Net
         /// </summary>
         private readonly Queue<SocketEventArgs> queue;
 
-        private bool bConnectionClosed;
+        private bool bConnectionOpen;
         private int iSenderThreadInterval;
         private bool bConnected;
         private bool bStreamBinded;
@@ -85,11 +85,11 @@ namespace Matrix.Net
         private BoshConnection CreateConnection()
         {
             var connection = new BoshConnection(this);
-            connection.OnGetBody += Receiver_OnReceive;
-            connection.OnBodySent += OnReceive;
+            connection.OnGetBody += Sender_OnGetBody;
+            connection.OnBodySent += Sender_OnBodySent;
             connection.OnWebRequest += OnWebrequest;
             connection.OnFailure += Sender_OnFailure;
-            connection.OnResponse += Receiver_OnReceive2;
+            connection.OnResponse += Receiver_OnResponse;
             connection.OnException += Receiver_OnException;
             return connection;
         }
@@ -216,16 +216,12 @@ namespace Matrix.Net
         /// <summary>
         /// Stellt den nächsten zu sendenden Body zusammen
         /// </summary>
-        private void Receiver_OnReceive(object sender, BodyEventArgs e)
+        private void Sender_OnGetBody(object sender, BodyEventArgs e)
         {
-            Queue<SocketEventArgs> myQueue = null;
-            bool lockTaken = false;
-            try
+            lock (queue)
             {
                 // The queue lock is held while the next body is built, so a Send(XmppXElement)
                 // running at the same time cannot enqueue halfway through the drain.
-                Monitor.Enter(myQueue = queue, ref lockTaken);
-
                 BoshConnection oSender = sender as BoshConnection;
 
                 // A retrying connection gets an empty session-creation body, with the start rid
@@ -233,29 +229,25 @@ namespace Matrix.Net
                 // without being sent.
                 if (oSender.GetRetrying())
                 {
-                    e.SetKeys(new List<string>());
+                    e.SetStanzaIds(new List<string>());
                     e.Body = GetEmptyBody();
                 }
                 else
                 {
                     SocketEventArgs se = GetNextSocketEventArgs();
-                    e.SetKeys(se.GetStringList());
+                    e.SetStanzaIds(se.GetStanzaIds());
                     e.Body = se.GetXmppElement() as Body;
                 }
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(myQueue);
             }
         }
 
         /// <summary>
         /// Leitet die gesendeten Bodys an den XmppClient weiter und meldet die gesendeten Stanzas
         /// </summary>
-        private void OnReceive(object sender, BodyEventArgs e)
+        private void Sender_OnBodySent(object sender, BodyEventArgs e)
         {
             ((XmppClient) xmppStream).RaiseSendBody(sender, e);
-            foreach (var s in e.GetKeys())
+            foreach (var s in e.GetStanzaIds())
             {
                 var se = new SocketEventArgs();
                 se.Id = s;
@@ -276,19 +268,12 @@ namespace Matrix.Net
         /// </summary>
         private void Sender_OnFailure(object sender, EventArgs e)
         {
-            Queue<SocketEventArgs> myQueue = null;
-            bool lockTaken = false;
-            try
+            lock (queue)
             {
-                Monitor.Enter(myQueue = queue, ref lockTaken);
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(myQueue);
             }
         }
 
-        private void Receiver_OnReceive2(object sender, BodyEventArgs e)
+        private void Receiver_OnResponse(object sender, BodyEventArgs e)
         {
             ((XmppClient) xmppStream).RaiseReceiveBody(sender, e);
 
@@ -361,7 +346,7 @@ namespace Matrix.Net
             // at once, without another attempt.
             if (oReceiver.GetRetrying())
             {
-                bConnectionClosed = false;
+                bConnectionOpen = false;
                 FireOnError(e.Exception);
                 Disconnect();
                 return;
@@ -384,9 +369,9 @@ namespace Matrix.Net
                 }
                 else
                 {
-                    // Clearing bConnectionClosed stops the send loop, which then aborts any
+                    // Clearing bConnectionOpen stops the send loop, which then aborts any
                     // running requests.
-                    bConnectionClosed = false;
+                    bConnectionOpen = false;
                     // Wenn wir bereits Pausieren, dann schalten wir zumindest den Stream weg
                     if (xmppStream.StreamActive)
                     {
@@ -397,7 +382,7 @@ namespace Matrix.Net
             }
             else
             {
-                bConnectionClosed = false;
+                bConnectionOpen = false;
                 FireOnError(e.Exception);
                 Disconnect();
             }
@@ -460,12 +445,12 @@ namespace Matrix.Net
             // requests, before this connection starts its own.
             if (thSending != null && thSending != System.Threading.Thread.CurrentThread)
             {
-                bConnectionClosed = false;
+                bConnectionOpen = false;
                 thSending.Join();
             }
 
             bConnected = true;
-            bConnectionClosed = true;
+            bConnectionOpen = true;
             bFirstRun = false;
             bTerminateThreads = false;
             oSender1.SetTerminating(false);
@@ -557,9 +542,9 @@ namespace Matrix.Net
         private void CheckForSending()
         {
             // The loop runs until the stream is bound, a terminate arrives, an error clears
-            // bConnectionClosed, or a new connection replaces it. Kill is then called to abort any
+            // bConnectionOpen, or a new connection replaces it. Kill is then called to abort any
             // request still open.
-            while (!bStreamBinded && !bTerminateThreads && bConnectionClosed && thSending == System.Threading.Thread.CurrentThread)
+            while (!bStreamBinded && !bTerminateThreads && bConnectionOpen && thSending == System.Threading.Thread.CurrentThread)
             {
                 bool bWasSent = false;
 
@@ -643,7 +628,7 @@ namespace Matrix.Net
             bConnected = false;
             bRestartSended = false;
             // Ends the send loop, which then aborts the open requests.
-            bConnectionClosed = false;
+            bConnectionOpen = false;
             // A prebind ends with its connection, so the next Open negotiates a session of its
             // own and keeps sending after bind.
             SetStreamNegotiated(false);
@@ -716,18 +701,11 @@ namespace Matrix.Net
             var se = new SocketEventArgs {Id = Guid.NewGuid().ToString()};
             se.SetXmppElement(el);
 
-            bool lockTaken = false;
-            try
+            lock (queue)
             {
-                Monitor.Enter(queue, ref lockTaken);
-
                 queue.Enqueue(se);
 
                 return se.Id;
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(queue);
             }
         }
 
@@ -782,7 +760,7 @@ namespace Matrix.Net
 
             if (IsSecure())
             {
-                InitN();
+                InitKeys();
             }
 
             // The rid is set after the keys are built and before the first send. Each following
@@ -826,11 +804,8 @@ namespace Matrix.Net
         private SocketEventArgs GetNextSocketEventArgs()
         {
             var se = new SocketEventArgs();
-            bool lockTaken = false;
-            try
+            lock (queue)
             {
-                Monitor.Enter(queue, ref lockTaken);
-
                 // The rid is increased once for every body built here, whether or not the queue
                 // held stanzas. Every request therefore gets a strictly rising number, and the
                 // first body after the session request carries the random start rid plus 1.
@@ -847,7 +822,7 @@ namespace Matrix.Net
                     // Keys are used from the end of the chain backwards: each key is the hash of
                     // the one before it, so the server can check a key by hashing it and comparing
                     // with the last one it received. The index is moved before reading, so the top
-                    // entry set by InitN is never sent as Key; it only goes out as NewKey.
+                    // entry set by InitKeys is never sent as Key; it only goes out as NewKey.
                     iCurrentKey--;
                     body.Key = arOTPs[iCurrentKey];
 
@@ -856,7 +831,7 @@ namespace Matrix.Net
                     // old key, so the sequence never breaks.
                     if (iCurrentKey == 0)
                     {
-                        InitN();
+                        InitKeys();
                         body.NewKey = arOTPs[iCurrentKey];
                     }
                 }
@@ -878,29 +853,25 @@ namespace Matrix.Net
                 {
                     while (queue.Count > 0)
                     {
-                        SocketEventArgs oEAData1 = queue.Dequeue();
+                        SocketEventArgs queued = queue.Dequeue();
 
                         // The terminate and no-op markers only shape the body and are never added
                         // to it. Their ids are not recorded, so they never trigger an OnSent
                         // event.
-                        if (oEAData1.GetXmppElement() is TerminateMarker)
+                        if (queued.GetXmppElement() is TerminateMarker)
                         {
                             body.Type = Matrix.Xmpp.Bosh.Type.Terminate;
                         }
-                        else if (!(oEAData1.GetXmppElement() is NoOpElement))
+                        else if (!(queued.GetXmppElement() is NoOpElement))
                         {
-                            body.Add(oEAData1.GetXmppElement());
-                            se.GetStringList().Add(oEAData1.Id);
+                            body.Add(queued.GetXmppElement());
+                            se.GetStanzaIds().Add(queued.Id);
                         }
                     }
                 }
 
                 se.SetXmppElement(body);
                 return se;
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(queue);
             }
         }
 
@@ -924,7 +895,7 @@ namespace Matrix.Net
         /// <summary>
         /// Initialisiert die One Time Passwords
         /// </summary>
-        private void InitN()
+        private void InitKeys()
         {
             // Random.Next excludes the upper bound, so with the defaults 1000 and 9999 the chain
             // length falls in 1000..9998.
@@ -969,7 +940,7 @@ namespace Matrix.Net
             return Matrix.Util.Hash.HexToString(nByte);
         }
 
-        private DateTime GetLongerTimeStampedSender()
+        private DateTime GetLastWriteTime()
         {
             return oSender1.GetLastWriteTime() > oSender2.GetLastWriteTime() ? oSender1.GetLastWriteTime() : oSender2.GetLastWriteTime();
         }
@@ -981,7 +952,7 @@ namespace Matrix.Net
         {
             // Inactivity is counted from the most recent write on either connection. The result is
             // negative once that time has run out.
-            var ts = DateTime.Now - GetLongerTimeStampedSender();
+            var ts = DateTime.Now - GetLastWriteTime();
             return iInactivity - (int) ts.TotalSeconds;
         }
     }

@@ -58,11 +58,11 @@ namespace Matrix.Net
     /// </summary>
     public string Id { get; set; }
 
-    private readonly List<string> whitespacepingTags = new List<string>();
+    private readonly List<string> stanzaIds = new List<string>();
 
-    internal List<string> GetStringList()
+    internal List<string> GetStanzaIds()
     {
-      return this.whitespacepingTags;
+      return this.stanzaIds;
     }
 
     #endregion
