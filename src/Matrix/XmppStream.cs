@@ -449,7 +449,7 @@ namespace Matrix
         /// </summary>
         protected void FireOnLogin()
         {
-            FireOnLogin((object)this);
+            FireOnLogin(this);
         }
 
         /// <summary>

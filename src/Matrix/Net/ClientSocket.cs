@@ -65,9 +65,7 @@ namespace Matrix.Net
     /// </summary>
     private SecurityResult DoStartSsl()
     {
-      SecurityResult result = this.DoStartSecurityLayer(SslProtocols.None);
-
-      return result;
+      return this.DoStartSecurityLayer(SslProtocols.None);
     }
 
     /// <summary>
