@@ -1569,7 +1569,7 @@ namespace Matrix
             int time = keepAliveInterval * 1000;
 
             // create timer
-            TimerCallback timerDelegate = new TimerCallback(KeepAliveTest);
+            TimerCallback timerDelegate = new TimerCallback(SendKeepAlive);
             keepAliveTimer = new Timer(timerDelegate, null, time, time);
         }
 
@@ -1589,7 +1589,7 @@ namespace Matrix
         /// Sends a whitespace keep alive message.
         /// </summary>
         /// <param name="st">The st.</param>
-        private void KeepAliveTest(object st)
+        private void SendKeepAlive(object st)
         {
             // force keep-alive to be sent
             SendText(" ");

@@ -546,7 +546,7 @@ namespace Matrix.Net
             // request still open.
             while (!bStreamBinded && !bTerminateThreads && bConnectionOpen && thSending == System.Threading.Thread.CurrentThread)
             {
-                bool bWasSent = false;
+                bool bSendNow = false;
 
                 // With both connections busy nothing is sent. Queued data waits for a free
                 // connection, and an empty queue only starts a poll when no connection is waiting
@@ -554,26 +554,26 @@ namespace Matrix.Net
                 if (CheckIsEqualBusy())
                 {
                     // Wenn beide Sender arbeiten, dann warten wir
-                    bWasSent = false;
+                    bSendNow = false;
                 }
                 else if (queue.Count > 0)
                 {
                     if (CheckIsWriting())
                     {
-                        bWasSent = false;
+                        bSendNow = false;
                     }
                     else
                     {
-                        bWasSent = true;
+                        bSendNow = true;
                     }
                 }
                 else if (CheckIsFree())
                 {
-                    bWasSent = true;
+                    bSendNow = true;
                 }
 
 
-                if (bWasSent)
+                if (bSendNow)
                 {
                     var oSender = WhichSender();
                     oSender.Send(false);
