@@ -280,7 +280,9 @@ namespace Matrix.Stubs
             var pkcs12 = new Mono.Security.X509.PKCS12 { Password = "-" };
             pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(raw));
             pkcs12.AddPkcs8ShroudedKeyBag(key);
-            return new X509Certificate2(pkcs12.GetBytes(), "-");
+            var certificate = new X509Certificate2(pkcs12.GetBytes(), "-");
+            // Mono loses the private key of about one such import in a hundred; that one is made anew.
+            return certificate.PrivateKey != null ? certificate : Make(subject, issuer);
         }
     }
 }
