@@ -133,11 +133,15 @@ namespace Matrix.Tests
         private static List<RosterItem> Fetch(XmppClient client, string version)
         {
             var items = new List<RosterItem>();
+            bool inResult = false;
             Login.Await<object>(done =>
             {
-                EventHandler<RosterEventArgs> item = (s, e) => items.Add(e.RosterItem);
+                // A push still on its way raises OnRosterItem too, but outside OnRosterStart and OnRosterEnd.
+                EventHandler<EventArgs> start = (s, e) => inResult = true;
+                EventHandler<RosterEventArgs> item = (s, e) => { if (inResult) items.Add(e.RosterItem); };
                 EventHandler<EventArgs> end = null;
-                end = (s, e) => { client.OnRosterItem -= item; client.OnRosterEnd -= end; done(e); };
+                end = (s, e) => { client.OnRosterStart -= start; client.OnRosterItem -= item; client.OnRosterEnd -= end; done(e); };
+                client.OnRosterStart += start;
                 client.OnRosterItem += item;
                 client.OnRosterEnd += end;
                 client.RequestRoster(version);
